@@ -1,0 +1,9 @@
+namespace Velsavo.Enapi
+{
+	public enum EnapiDataSource
+	{
+		Unknown,
+		Wireless,
+		Wired
+	}
+}

@@ -1,0 +1,9 @@
+namespace Velsavo.Enapi.Exceptions
+{
+	public class EnapiOperationFailedException : AbstractEnapiCommandException
+	{
+		public EnapiOperationFailedException(Models.EnapiCommand command, string message = null) : base(command, message)
+		{
+		}
+	}
+}

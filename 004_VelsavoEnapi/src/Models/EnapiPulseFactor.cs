@@ -1,0 +1,8 @@
+namespace Velsavo.Enapi.Models
+{
+	public class EnapiPulseFactor
+	{
+		public ushort Numerator { get; set; }
+		public ushort Denominator { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Velsavo.Enapi.Models
+{
+	public class EnapiUpgradeBridgeModemParams
+	{
+		public string FirmwareUrl { get; set; }
+	}
+}

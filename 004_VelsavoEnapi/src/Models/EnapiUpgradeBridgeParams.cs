@@ -1,0 +1,7 @@
+namespace Velsavo.Enapi.Models
+{
+	public class EnapiUpgradeBridgeParams
+	{
+		public EnapiMcuUpgradeParams[] Mcus { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace Velsavo.Enapi.QueryObjects
+{
+	internal enum EnapiWiredMeterRoutingSubcommand : byte
+	{
+		DELETE = 2,
+		DELETE_ALL,
+		GET = 5
+	}
+}

@@ -1,0 +1,27 @@
+using Velsavo.Enapi.Models;
+using Velsavo.Helpers;
+
+namespace Velsavo.Enapi.QueryObjects
+{
+    internal class GetEnapiMacAddress : AbstractEnapiQueryObject
+    {
+        internal override byte[] GenerateRequest(EnapiVersion version)
+        {
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.EnapiMacAddress));
+
+            return request.ToArray();
+        }
+
+        internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
+        {
+            uint dataIndex;
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable2Command.EnapiMacAddress), out dataIndex, 6);
+
+            Address = ByteHelper.BytesToMacAddress(dataBytes, dataIndex);
+
+            return dataTotalLength;
+        }
+
+        public string Address { get; protected set; }
+    }
+}

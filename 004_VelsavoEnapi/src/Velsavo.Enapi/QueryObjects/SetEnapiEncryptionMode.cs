@@ -1,0 +1,20 @@
+using Velsavo.Enapi.Models;
+
+namespace Velsavo.Enapi.QueryObjects
+{
+    internal class SetEnapiEncryptionMode : GetEnapiEncryptionMode
+    {
+        internal SetEnapiEncryptionMode(EnapiEncryptionMode mode)
+        {
+            Mode = mode;
+        }
+
+        internal override byte[] GenerateRequest(EnapiVersion version)
+        {
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetEnapiEncryptionMode, 1));
+            request.WriteByte((byte)Mode);
+
+            return request.ToArray();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Velsavo.Enapi.Models;
+using Velsavo.Helpers;
+
+namespace Velsavo.Enapi.QueryObjects
+{
+    internal class SetEnapiExtensionCardReadInterval : GetEnapiExtensionCardReadInterval
+    {
+        internal SetEnapiExtensionCardReadInterval(uint interval)
+        {
+            Interval = interval;
+        }
+
+        internal override byte[] GenerateRequest(EnapiVersion version)
+        {
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.SetEnapiExtentionCardReadInterval, 4));
+
+            var dataBytes = ByteHelper.UnsignedIntToBytes(Interval);
+            request.Write(dataBytes, 0, dataBytes.Length);
+
+            return request.ToArray();
+        }
+    }
+}

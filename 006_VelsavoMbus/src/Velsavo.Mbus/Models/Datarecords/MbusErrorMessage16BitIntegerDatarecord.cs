@@ -1,0 +1,25 @@
+using Velsavo.Helpers;
+using System;
+
+namespace Velsavo.Mbus.Models.Datarecords
+{
+    public class MbusErrorMessage16BitIntegerDatarecord : AbstractMbus16BitIntegerDatarecord
+    {
+        public static Dib.DataCodingType DIB_DATA_CODING = Datarecords.Dib.DataCodingType.Integer16bit;
+        public static byte[] VIB_BYTES = new byte[] { 0xFD, 0x97, 0x1D };
+        public ushort ErrorMessage { get; private set; }
+
+        internal override int ProcessData(byte[] dataBytes, int offset)
+        {
+            int processed = base.ProcessData(dataBytes, offset);
+            if (this.Bytes == null || this.Bytes.Length != 2) { throw new Exception("Cannot convert MBUS-datarecord into error message; missing data"); }
+            this.ErrorMessage = ByteHelper.BytesToUnsignedShort(this.Bytes, 0, true);
+            return processed;
+        }
+
+        public override string ToString()
+        {
+            return this.ErrorMessage.ToString("X4");
+        }
+    }
+}

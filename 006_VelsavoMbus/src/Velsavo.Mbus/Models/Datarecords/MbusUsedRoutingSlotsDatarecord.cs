@@ -1,0 +1,8 @@
+namespace Velsavo.Mbus.Models.Datarecords
+{
+    public class MbusUsedRoutingSlotsDatarecord : AbstractMbus16BitIntegerDatarecord
+    {
+        public static Dib.DataCodingType DIB_DATA_CODING = Datarecords.Dib.DataCodingType.Integer16bit;
+        public static byte[] VIB_BYTES = new byte[] { 0xFF, 0x01 };
+    }
+}

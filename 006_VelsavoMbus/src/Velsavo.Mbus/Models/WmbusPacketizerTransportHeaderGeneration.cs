@@ -1,0 +1,9 @@
+namespace Velsavo.Mbus
+{
+    public enum WmbusPacketizerTransportHeaderGeneration
+    {
+        Long,
+        LongIfEncrypted,
+        Short
+    }
+}

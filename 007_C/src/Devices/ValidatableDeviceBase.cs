@@ -1,0 +1,7 @@
+namespace Velsavo.Devices
+{
+    public abstract class ValidatableDeviceBase : RuntimeDevice
+    {
+        public abstract bool Validate();
+    }
+}

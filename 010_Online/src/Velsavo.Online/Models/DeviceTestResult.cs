@@ -1,0 +1,54 @@
+using System;
+
+namespace Velsavo.Online.Models
+{
+    public class DeviceTestResult : ICloneable, IEquatable<DeviceTestResult>
+    {
+        private string _cachedString = null;
+
+        public string Value { get; set; }
+        public string Unit { get; set; }
+        public string Comment { get; set; }
+
+
+        public object Clone()
+        {
+            var ctr = new DeviceTestResult()
+            {
+                Value = this.Value,
+                Unit = this.Unit,
+                Comment = this.Comment,
+            };
+            return ctr;
+        }
+
+        public bool Equals(DeviceTestResult other)
+        {
+            if (other == null) return false;
+            if (other.Comment == this.Comment && other.Unit == this.Unit) return true;
+            return false;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return this.Equals(obj as DeviceTestResult);
+        }
+
+        public override string ToString()
+        {
+            if (string.IsNullOrEmpty(this._cachedString))
+            {
+                string s = this.Value ?? "";
+                if (!string.IsNullOrEmpty(this.Comment)) s = this.Comment + " " + s;
+                if (!string.IsNullOrEmpty(this.Unit)) s = s + " " + this.Unit;
+                this._cachedString = s;
+            }
+            return this._cachedString;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.ToString().GetHashCode();
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+
+namespace Velsavo.Utils
+{
+    public class TimeoutGuard
+    {
+        private double RemainingSeconds;
+        private DateTime LastReportStamp;
+        private bool Timedout;
+
+        public TimeoutGuard(TimeSpan timespan)
+        {
+            RemainingSeconds = timespan.TotalSeconds;
+            LastReportStamp = DateTime.Now;
+            Timedout = false;
+        }
+
+        public bool HasTimedout()
+        {
+            if (!Timedout)
+            {
+                //Update time passed
+                DateTime now = DateTime.Now;
+                TimeSpan delta = now.Subtract(LastReportStamp);
+                RemainingSeconds -= delta.TotalSeconds;
+
+                //Check timeout
+                if (RemainingSeconds <= 0)
+                {
+                    Timedout = true;
+                }
+
+                //Update stamp
+                LastReportStamp = DateTime.Now;
+            }
+
+            //Return timeout
+            return Timedout;
+        }
+
+        public TimeSpan RemainingUntilTimeout()
+        {
+            //Did it timeout? Return immediately and avoid extra calculation
+            if (HasTimedout())
+            {
+                return TimeSpan.Zero;
+            }
+
+            DateTime timeoutpoint = DateTime.Now.AddSeconds(RemainingSeconds);
+            return timeoutpoint.Subtract(DateTime.Now);
+        }
+    }
+}
