@@ -13,7 +13,8 @@ namespace Velsavo.Helpers
         public enum Algorithm
         {
             En13757,
-            Modbus
+            Modbus,
+            Crc16IBM
         };
 
         private class CrcAlgorithmData
@@ -43,6 +44,16 @@ namespace Velsavo.Helpers
                     {
                         Algorithm = Algorithm.Modbus,
                         InitValue = 0xFFFF,
+                        ReflectIn = true,
+                        ReflectOut = true,
+                        XorOutValue = 0,
+                        Polynomial = 0x8005,
+                        LookupTable = null
+                    },
+                new CrcAlgorithmData
+                    {
+                        Algorithm = Algorithm.Crc16IBM,
+                        InitValue = 0,
                         ReflectIn = true,
                         ReflectOut = true,
                         XorOutValue = 0,

@@ -13,7 +13,7 @@ namespace Velsavo.Mioty.Models {
             }
 
             // Fallback to normal Convert if direct cast fails. Can throw
-            return (T)Convert.ChangeType(Value, typeof(T));
+            return (T)Convert.ChangeType(Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
         }
 
         public bool TryGetValue<T>(out T value) {
@@ -25,7 +25,7 @@ namespace Velsavo.Mioty.Models {
             }
 
             try {
-                value = (T)Convert.ChangeType(Value, typeof(T));
+                value = (T)Convert.ChangeType(Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                 return true;
             } catch {
                 return false;

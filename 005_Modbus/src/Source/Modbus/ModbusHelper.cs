@@ -14,7 +14,7 @@ namespace Velsavo.Modbus
         {
             var request = new ModbusRequest();
 
-            if (bytes.Length - bytesOffset <= 2)
+            if (bytes.Length - bytesOffset < 6)
                 throw new Exception("Modbus packet too small!");
 
             uint modbusPacketLength = 0;
@@ -54,7 +54,7 @@ namespace Velsavo.Modbus
                 if (Convert.ToUInt32(bytes.Length) - bytesOffset - modbusPacketLength >= 2)
                 {
                     var crcReceived = ByteHelper.BytesToUnsignedShort(bytes, bytesOffset + modbusPacketLength, true);
-                    var crcCalculated = CrcHelper.Calc(CrcHelper.Algorithm.VelsavoCrc16_Modbus, bytes, bytesOffset, modbusPacketLength);
+                    var crcCalculated = CrcHelper.Calc(CrcHelper.Algorithm.Modbus, bytes, bytesOffset, modbusPacketLength);
                     if (crcReceived != crcCalculated)
                         throw new Exception("CRC missmatch in Modbus packet!");
                 }
@@ -98,7 +98,7 @@ namespace Velsavo.Modbus
 
             if (appendCrc)
             {
-                var crcCalculated = CrcHelper.Calc(CrcHelper.Algorithm.VelsavoCrc16_Modbus, ms.ToArray());
+                var crcCalculated = CrcHelper.Calc(CrcHelper.Algorithm.Modbus, ms.ToArray());
                 ms.Write(ByteHelper.UnsignedShortToBytes(crcCalculated, true), 0, 2);
             }
 

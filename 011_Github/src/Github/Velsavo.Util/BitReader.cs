@@ -59,7 +59,7 @@ namespace Velsavo.Utils
                 {
                     if (set)
                     {
-                        result |= (uint)(1 << i);
+                        result |= 1u << LittleEndianBit(i, bitCount);
                     }
                 }
                 else
@@ -100,7 +100,7 @@ namespace Velsavo.Utils
                 {
                     if (set)
                     {
-                        result |= 1ul << i;
+                        result |= 1ul << LittleEndianBit(i, bitCount);
                     }
                 }
                 else
@@ -115,6 +115,13 @@ namespace Velsavo.Utils
             }
 
             return result;
+        }
+
+        // Bytes least significant first, each byte's bits most significant first
+        private static int LittleEndianBit(int i, int bitCount)
+        {
+            int byteStart = (i / 8) * 8;
+            return byteStart + Math.Min(8, bitCount - byteStart) - 1 - (i % 8);
         }
     }
 }
