@@ -1,0 +1,18 @@
+// Stand-in command: starts one of the stand-ins in this folder.
+using System;
+
+namespace Velsavo.Stubs
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0] : null)
+            {
+                default:
+                    Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> [options]");
+                    return 2;
+            }
+        }
+    }
+}
