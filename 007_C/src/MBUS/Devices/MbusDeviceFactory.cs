@@ -3,7 +3,7 @@ using Velsavo.Mbus;
 using Velsavo.Mbus.Models;
 using Velsavo.Mbus.Models.Datarecords;
 using Velsavo.Helpers;
-using Velsavo.Mbus.Models.Datarecords.Dib;
+using static Velsavo.Mbus.Models.Datarecords.Dib;
 using Velsavo.Online.Models;
 using log4net;
 using Velsavo.Devices.MbusDevices;
@@ -21,42 +21,42 @@ namespace Velsavo.Devices
 
         public static bool IsMbusMaster(MbusLinkHeader linkHeader)
         {
-            return MatchesDevice(linkHeader, MbusDeviceType.RadioConverterMeterSide, MbusMasterVersions);
+            return MatchesDevice(linkHeader, MbusDeviceType.RADIO_CONVERTER_METER, MbusMasterVersions);
         }
 
         public static bool IsMbusMaster(Article article)
         {
-            return MatchesDevice(article, MbusDeviceType.RadioConverterMeterSide, MbusMasterVersions);
+            return MatchesDevice(article, MbusDeviceType.RADIO_CONVERTER_METER, MbusMasterVersions);
         }
 
         public static bool IsModbusMaster(MbusLinkHeader linkHeader)
         {
-            return MatchesDevice(linkHeader, MbusDeviceType.RadioConverterMeterSide, ModbusMasterVersions);
+            return MatchesDevice(linkHeader, MbusDeviceType.RADIO_CONVERTER_METER, ModbusMasterVersions);
         }
 
         public static bool IsModbusMaster(Article article)
         {
-            return MatchesDevice(article, MbusDeviceType.RadioConverterMeterSide, ModbusMasterVersions);
+            return MatchesDevice(article, MbusDeviceType.RADIO_CONVERTER_METER, ModbusMasterVersions);
         }
 
         public static bool IsMbusOpticalPulseCounter(MbusLinkHeader linkHeader)
         {
-            return MatchesDevice(linkHeader, MbusDeviceType.ElectricityMeter, MbusOpticalPulseCounterVersions);
+            return MatchesDevice(linkHeader, MbusDeviceType.ELECTRICITY, MbusOpticalPulseCounterVersions);
         }
 
         public static bool IsMbusOpticalPulseCounter(Article article)
         {
-            return MatchesDevice(article, MbusDeviceType.ElectricityMeter, MbusOpticalPulseCounterVersions);
+            return MatchesDevice(article, MbusDeviceType.ELECTRICITY, MbusOpticalPulseCounterVersions);
         }
 
         public static bool IsHanP1Converter(MbusLinkHeader linkHeader)
         {
-            return MatchesDevice(linkHeader, MbusDeviceType.ElectricityMeter, HanP1ConverterVersions);
+            return MatchesDevice(linkHeader, MbusDeviceType.ELECTRICITY, HanP1ConverterVersions);
         }
 
         public static bool IsHanP1Converter(Article article)
         {
-            return MatchesDevice(article, MbusDeviceType.ElectricityMeter, HanP1ConverterVersions);
+            return MatchesDevice(article, MbusDeviceType.ELECTRICITY, HanP1ConverterVersions);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace Velsavo.Devices
             try
             {
                 // First check if encrypted...
-                if (transportHeader.Mode != MbusEncryptionMode.None)
+                if (MbusHelper.IsPayloadEncrypted(linkHeader, transportHeader))
                 {
                     Logger.Info($"Encrypted data detected... ");
                     Logger.Info($"There's {transportHeader.NbrOfEncryptedBlocks} encrypted blocks of 16 bytes each to decrypt...");
@@ -115,55 +115,55 @@ namespace Velsavo.Devices
                 MbusDeviceBase deviceEventData = null;
                 switch(deviceType)
                 {
-                    case MbusDeviceType.OtherMeter:
+                    case MbusDeviceType.OTHER:
                         deviceEventData = ProcessDecodedOtherMeterEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.ElectricityMeter:
+                    case MbusDeviceType.ELECTRICITY:
                         deviceEventData = ProcessDecodedElectricityMeterEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.AdConverter:
+                    case MbusDeviceType.AD_CONVERTER:
                         deviceEventData = ProcessDecodedAdConverterEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.SmokeDetector:
+                    case MbusDeviceType.SMOKE_DETECTOR:
                         deviceEventData = ProcessDecodedSmokeDetectorEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.RoomSensor:
+                    case MbusDeviceType.ROOM_SENSOR:
                         deviceEventData = ProcessDecodedRoomSensorEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.DoorWindowSensor:
+                    case MbusDeviceType.DOOR_WINDOW:
                         deviceEventData = ProcessDecodedDoorWindowSensorEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.WaterLeakageSensor:
+                    case MbusDeviceType.LEAKAGE_DETECTOR:
                         deviceEventData = ProcessDecodedLeakageSensorEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.CarbonDioxideSensor:
+                    case MbusDeviceType.CARBON_DIOXIDE:
                         deviceEventData = ProcessDecodedCarbonDioxodeSensorEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.EnvironmentalSensor:
+                    case MbusDeviceType.ENVIRONMENTAL_SENSOR:
                         deviceEventData = ProcessDecodedEnvironmentalSensorEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.RadioConverterMeterSide:
+                    case MbusDeviceType.RADIO_CONVERTER_METER:
                         deviceEventData = ProcessDecodedRadioConverterMeterEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.GatewayControl:
+                    case MbusDeviceType.COM_CONTROLLER:
                         deviceEventData = ProcessDecodedComControllerEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.RepeaterUnidirectional:
+                    case MbusDeviceType.U_REPEATER:
                         deviceEventData = ProcessDecodedUnidirectionalRepeaterEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
-                    case MbusDeviceType.VocSensor:
+                    case MbusDeviceType.VOC_SENSOR:
                         deviceEventData = ProcessDecodeVOCSensorEventData(linkHeader, transportHeader, allDataRecords);
                         break;
 
@@ -314,10 +314,10 @@ namespace Velsavo.Devices
             {
                 // Extract
                 ushort voltage1 = allDataRecords?.FindRecord<MbusVoltageDatarecord>()?.Value ?? 0;
-                MbusVoltageDatarecord voltage2 = allDataRecords?.FindRecord<MbusVoltageDatarecord>(new FunctionField(FunctionFieldType.MaximumValue));
+                MbusVoltageDatarecord voltage2 = allDataRecords?.FindRecord<MbusVoltageDatarecord>(FunctionFieldType.MaximumValue);
                 ushort highestVoltageLast24h = voltage2?.Value ?? 0;
                 byte hoursSinceHighestVoltage = allDataRecords?.FindRecord<MbusDurationDatarecord>(1, 0)?.Value ?? 0;
-                MbusVoltageDatarecord voltage3 = allDataRecords?.FindRecord<MbusVoltageDatarecord>(new FunctionField(FunctionFieldType.MinimumValue));
+                MbusVoltageDatarecord voltage3 = allDataRecords?.FindRecord<MbusVoltageDatarecord>(FunctionFieldType.MinimumValue);
                 ushort lowestVoltageLast24h = voltage3?.Value ?? 0;
                 byte hoursSinceLowestVoltage = allDataRecords?.FindRecord<MbusDurationDatarecord>(2, 0)?.Value ?? 0;
 

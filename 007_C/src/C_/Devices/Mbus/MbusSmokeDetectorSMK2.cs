@@ -41,7 +41,7 @@ namespace Velsavo.Devices.MbusDevices
             this.AddQuantityTestResult("Nbr of function tests", NbrOfFunctionTests);
             this.AddQuantityTestResult("Nbr of alarms", NbrOfAlarms);
 
-            var pcbTestMode = this.TransportStatus.ApplicationError == MbusTransportStatus.StatusApplicationError.PowerLow;
+            var pcbTestMode = this.TransportStatus.PowerLow;
             if(pcbTestMode)
             {
                 AddLog($"PCB test-mode detected");
