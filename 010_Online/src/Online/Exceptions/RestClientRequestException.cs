@@ -18,7 +18,7 @@ namespace Velsavo.Online.Exceptions
         public string ResponseBody { get; internal set; } = string.Empty;
 
         public RestClientRequestException(Uri requestUri, HttpMethod method, HttpStatusCode statusCode, string reasonPhrase = null)
-            : base(string.Format(Resources.Online.MethodRequestToUriFailedWithStatusCode, requestUri, method, FormatStatus(statusCode, reasonPhrase)))
+            : base(string.Format(Resources.Online.MethodRequestToUriFailedWithStatusCode, method + " " + requestUri, (int)statusCode, statusCode, reasonPhrase))
         {
             RequestUri = requestUri;
             Method = method;

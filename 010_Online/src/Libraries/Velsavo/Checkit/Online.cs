@@ -1,4 +1,4 @@
-using Helpers;
+using Velsavo.Helpers;
 using Velsavo.Online.Authorizations;
 using Velsavo.Online.Dtos;
 using Velsavo.Online.Exceptions;

@@ -1,0 +1,6 @@
+namespace Velsavo.Online {
+    public enum VelsavoOnlineClientUnauthenticatedReason {
+        Requested,
+        InvalidatedToken
+    }
+}

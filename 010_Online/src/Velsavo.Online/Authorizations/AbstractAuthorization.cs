@@ -1,0 +1,7 @@
+namespace Velsavo.Online.Authorizations
+{
+    public abstract class AbstractAuthorization
+    {
+        public abstract string GetHeaderValue();
+    }
+}
