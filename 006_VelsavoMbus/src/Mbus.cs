@@ -265,7 +265,7 @@ namespace Velsavo.Mbus
 
             byte networkLayerProtocolByte = Convert.ToByte(bytes[bytesOffset]);
 
-            if (networkLayerProtocolByte == (byte)MbusNWK.FixedLongFormat)
+            if (networkLayerProtocolByte == (byte)MbusNWK.FixedLongFormat || networkLayerProtocolByte == (byte)MbusNWK.SndNK)
             {
                 header = new MbusLongTransportHeader();
             }
@@ -278,6 +278,7 @@ namespace Velsavo.Mbus
 
             switch (networkLayerProtocolByte)
             {
+                case (byte)MbusNWK.SndNK:
                 case (byte)MbusNWK.FixedLongFormat:
                 case (byte)MbusNWK.VariableLongFormat:
                     header.HeaderSize = 0;
@@ -356,7 +357,7 @@ namespace Velsavo.Mbus
                     }
 
                     ms.WriteByte(Convert.ToByte(header.AccessNumber));
-                    ms.WriteByte(Convert.ToByte(header.Status));
+                    ms.WriteByte(Convert.ToByte(header.Status?.Value ?? 0));
 
                     byte[] bytes = ByteHelper.UnsignedShortToBytes(header.Configuration, true);
                     ms.Write(bytes, 0, bytes.Length);
@@ -366,7 +367,7 @@ namespace Velsavo.Mbus
                 case (byte)MbusNWK.CompactLongFormatEncrypted:
                 case (byte)MbusNWK.ExtendedLongFormat:
                 case (byte)MbusNWK.ExtendedLongFormatEncrypted:
-                    ms.WriteByte(Convert.ToByte(header.Status));
+                    ms.WriteByte(Convert.ToByte(header.Status?.Value ?? 0));
                     ms.WriteByte(Convert.ToByte(header.AccessNumber));
                     break;
                 default:

@@ -117,7 +117,7 @@ namespace Velsavo.Mbus
 			{
 				foreach( var packet in ReceivedPackets )
 				{
-					if( packet.TransportHeader != null && packet.TransportHeader.Equals( transportHeader ) )
+					if( packet.TransportHeader != null && transportHeader?.CompareTo( packet.TransportHeader ) == 0 )
 					{
 						return true;
 					}

@@ -55,7 +55,7 @@ namespace Velsavo.Mbus.Models.Datarecords
                 if (ValueLength > Data.Length) throw new InvalidOperationException("LVAR length is greater than the available data bytes");
                 if (ValueLength != 8) throw new InvalidOperationException("Unexpected value length!");
 
-                return ByteHelper.BytesToUnsignedLong(Data);
+                return ByteHelper.BytesToUnsignedLong(Data, 0);
             }
         }
 
@@ -70,7 +70,7 @@ namespace Velsavo.Mbus.Models.Datarecords
                 if (ValueLength > Data.Length) throw new InvalidOperationException("LVAR length is greater than the available data bytes");
                 if (ValueLength != 4) throw new InvalidOperationException("Unexpected value length!");
 
-                return ByteHelper.BytesToUnsignedInt(Data);
+                return ByteHelper.BytesToUnsignedInt(Data, 0);
             }
         }
 
@@ -85,7 +85,7 @@ namespace Velsavo.Mbus.Models.Datarecords
                 if (ValueLength > Data.Length) throw new InvalidOperationException("LVAR length is greater than the available data bytes");
                 if (ValueLength != 2) throw new InvalidOperationException("Unexpected value length!");
 
-                return ByteHelper.BytesToUnsignedShort(Data);
+                return ByteHelper.BytesToUnsignedShort(Data, 0);
             }
         }
 

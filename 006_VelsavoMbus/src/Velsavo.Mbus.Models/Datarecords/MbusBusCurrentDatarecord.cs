@@ -21,7 +21,7 @@ namespace Velsavo.Mbus.Models.Datarecords
 			}
 			// calculate current  
 
-			Current = ByteHelper.BytesToSignedShort(Bytes) * 0.01;
+			Current = ByteHelper.BytesToSignedShort(Bytes, 0) * 0.01;
 
 			return length;
 		}

@@ -55,6 +55,12 @@ namespace Velsavo.Mbus.Models
         [Description("Pressure")]
         PRESSURE = 0x68,
 
+        [Description("Time point (date and time)")]
+        TIME_POINT = 0x6D,
+
+        [Description("Extension (table FD)")]
+        EXT_FD = 0xFD,
+
         [Description("Dimensionless")]
         DIMENSIONLESS = 0xFD3A,
     }
