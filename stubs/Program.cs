@@ -9,6 +9,8 @@ namespace Velsavo.Stubs
         {
             switch (args.Length > 0 ? args[0] : null)
             {
+                case "mbus-meter":
+                    return MbusMeterTransport.Run(args);
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> [options]");
                     return 2;

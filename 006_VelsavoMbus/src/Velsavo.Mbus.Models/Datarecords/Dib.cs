@@ -128,12 +128,12 @@ namespace Velsavo.Mbus.Models.Datarecords
 
 						if (lvar <= 0xC9) //C0-C9
 						{
-							return 1 + ((lvar - 0xC0) * 2);
+							return 1 + (lvar - 0xC0);
 						}
 
 						if (lvar <= 0xD9) //D0-D9	
 						{
-							return 1 + ((lvar - 0xD0) * 2);
+							return 1 + (lvar - 0xD0);
 						}
 
 						if (lvar <= 0xEF) //E0-EF
