@@ -1,5 +1,6 @@
 // Stand-in command: starts one of the stand-ins in this folder.
 using System;
+using System.Threading;
 
 namespace Velsavo.Stubs
 {
@@ -9,6 +10,12 @@ namespace Velsavo.Stubs
         {
             switch (args.Length > 0 ? args[0] : null)
             {
+                case "online":
+                    // online <port> [seed.json]
+                    var server = new OnlineServer(int.Parse(args[1]), args.Length > 2 ? args[2] : OnlineServer.DefaultSeedPath).Start();
+                    Console.WriteLine("Velsavo Online stand-in: " + server.ApiUri);
+                    Thread.Sleep(Timeout.Infinite);
+                    return 0;
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> [options]");
                     return 2;
