@@ -33,6 +33,7 @@ namespace Velsavo.Stubs
             [JsonProperty("miotyblueprints")] public List<MiotyBlueprintDto> MiotyBlueprints { get; set; }
             [JsonProperty("printers")] public List<PrinterDto> Printers { get; set; }
             [JsonProperty("downloads")] public Dictionary<string, string> Downloads { get; set; }
+            [JsonProperty("platforms")] public Platforms Platforms { get; set; }
         }
 
         // An answer other than 200: status and body
@@ -122,8 +123,9 @@ namespace Velsavo.Stubs
             {
                 case "api":
                     return Online(method, parts.Skip(1).ToArray(), query, authorization, body);
+                default:
+                    return Platform(method, parts, query, authorization, body);
             }
-            throw Error("NotFound", "No endpoint " + method + " " + path, 404);
         }
 
         // Velsavo Online API

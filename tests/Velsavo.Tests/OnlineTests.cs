@@ -114,7 +114,7 @@ namespace Velsavo.Tests
             var article = await client.GetArticle(GatewayArticle);
             var certificate = await client.GetCertificateData(article.ArticleCertificate.RootCertificate, Encoding.ASCII);
 
-            Assert.Equal(new[] { 40, 41 }, articles.Select(a => a.AddressTemplateId.Value));
+            Assert.Equal(new[] { 40, 41, 42 }, articles.Select(a => a.AddressTemplateId.Value).Distinct());
             Assert.Equal(ArticleCategory.Gateway, article.Category);
             Assert.Equal("900", article.ConfigurationTemplate.FindSettingByName("report interval").ValueString);
             Assert.Equal(ConfigurationTemplateSettingType.MBusId, article.ConfigurationTemplate.Settings[0].Type);

@@ -30,7 +30,8 @@ namespace Velsavo.Online.ExternalConnectors
         private static CloudMqttConnector CreateCloudMqttConnector(ExternalConnection externalConnection)
         {
             string apiKey = externalConnection.FindSettingValue("ApiKey");
-            return new CloudMqttConnector(apiKey);
+            string apiUrl = externalConnection.TryFindSettingValue("ApiUrl", null);
+            return new CloudMqttConnector(apiKey, apiUrl);
         }
 
         private static BmeterConnector CreateBmeterConnector(ExternalConnection externalConnection)
@@ -60,7 +61,8 @@ namespace Velsavo.Online.ExternalConnectors
                 Select(x => x.Trim()).
                 Where(x => !string.IsNullOrEmpty(x)).
                 ToArray();
-            return new CedaloMqttConnector(cedaloToken, projectName, brokerName, clientRolenames);
+            string apiUrl = externalConnection.TryFindSettingValue("ApiUrl", null);
+            return new CedaloMqttConnector(cedaloToken, projectName, brokerName, clientRolenames, apiUrl);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Velsavo.Online.ExternalConnections
         string BrokerName;
         string[] ClientRolenames;
 
-        public CedaloMqttConnector(string apiToken, string projectName, string brokerName, string[] clientRolenames) : base(new Uri("https://platform.cedalo.cloud/api"), new BearerAuthorization(apiToken))
+        public CedaloMqttConnector(string apiToken, string projectName, string brokerName, string[] clientRolenames, string apiUrl = null) : base(new Uri(apiUrl ?? "https://platform.cedalo.cloud/api"), new BearerAuthorization(apiToken))
         {
             Logger.Info("Created!");
 

@@ -14,7 +14,7 @@ namespace Velsavo.Online.ExternalConnections
     {
         private static readonly ILog Logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        public CloudMqttConnector(string apiKey) : base(new Uri("https://api.cloudmqtt.com/api"), new BasicAuthorization(null, apiKey))
+        public CloudMqttConnector(string apiKey, string apiUrl = null) : base(new Uri(apiUrl ?? "https://api.cloudmqtt.com/api"), new BasicAuthorization(null, apiKey))
         {
             Logger.Info("Created!");
         }
