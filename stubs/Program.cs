@@ -9,6 +9,8 @@ namespace Velsavo.Stubs
         {
             switch (args.Length > 0 ? args[0] : null)
             {
+                case "gateway":
+                    return GatewayRun.Run(args.Length > 1 ? args[1] : "ttyGW0").GetAwaiter().GetResult();
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> [options]");
                     return 2;

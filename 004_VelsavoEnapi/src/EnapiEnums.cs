@@ -141,7 +141,9 @@ namespace Velsavo.Enapi.Models
 		ENAPI_GET_PULSE_VOLTAGE,
 		ENAPI_SET_MEASUREMENT,
 		ENAPI_GET_MEASUREMENT,
-		ENAPI_RESTART_CPU = 240
+		ENAPI_RESTART_CPU = 240,
+		Datagram = 0x0A,
+		FormattedDatagram = 0x0B
 	}
 
 	public enum EnapiExtensionTable : byte
@@ -149,7 +151,8 @@ namespace Velsavo.Enapi.Models
 		ENAPI_EXTENSION_TABLE_1 = 0xFA,
 		ENAPI_EXTENSION_TABLE_2 = 0xFB,
 		ENAPI_EXTENSION_TABLE_3 = 0xFC,
-		ENAPI_EXTENSION_TABLE_4 = 0xFD
+		ENAPI_EXTENSION_TABLE_4 = 0xFD,
+		DLMS_COSEM = 0xFE
 	}
 
 	public enum EnapiExtentionTable1Command : byte

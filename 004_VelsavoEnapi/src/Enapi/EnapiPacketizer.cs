@@ -163,7 +163,7 @@ namespace Velsavo.Enapi
         /// <param name="wmbusPacketBytes">The raw wmbus data packet to embed in the packet.</param>
         public EnapiPacket GenerateRawMbusDataPacket(byte[] wmbusPacketBytes, byte[] keyBytes = null)
         {
-            return GeneratePacket(EnapiCommand.Create(EnapiBaseCommand.RawMbus, Convert.ToUInt32(wmbusPacketBytes.Length)),
+            return GeneratePacket(EnapiCommand.Create(EnapiBaseCommand.ENAPI_RAW_MBUS_DATA, Convert.ToUInt32(wmbusPacketBytes.Length)),
                                   wmbusPacketBytes,
                                   true);
         }

@@ -45,7 +45,7 @@ namespace Velsavo.Enapi
                 {
                     nbrOfRetriesLeft--;
                     Logger.Warn(string.Format("NOT_SUPPORTED received with {0} retries left...", nbrOfRetriesLeft), e);
-                    if (nbrOfRetriesLeft < 1)
+                    if (nbrOfRetriesLeft < 0)
                     {
                         Logger.Info("No more attempts left -- we failed");
                         throw e;

@@ -9,7 +9,7 @@ namespace Velsavo.Enapi.Exceptions
 	{
 		public EnapiCommand Command { get; private set; }
 
-		public AbstractEnapiCommandException(EnapiCommand command, string message = null) : base(message ?? string.Format(Res.EnapiCommandException, command))
+		public AbstractEnapiCommandException(EnapiCommand command, string message = null) : base(message ?? string.Format(Res.EnapiCommandException, command, "", ""))
 		{
 			Command = command;
 		}

@@ -5,7 +5,7 @@ namespace Velsavo.Enapi.Exceptions
 {
 	public class EnapiCommandEncryptionKeyRequiredException : AbstractEnapiCommandException
 	{
-		public EnapiCommandEncryptionKeyRequiredException(EnapiCommand command) : base(command, string.Format(Res.EncryptionKeyRequiredException, command))
+		public EnapiCommandEncryptionKeyRequiredException(EnapiCommand command) : base(command, string.Format(Res.EncryptionKeyRequiredException, "", command, ""))
 		{
 		}
 	}

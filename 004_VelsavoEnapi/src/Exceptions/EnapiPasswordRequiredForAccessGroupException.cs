@@ -5,7 +5,7 @@ namespace Velsavo.Enapi.Exceptions
 		public byte? RequiredAccessGroup { get; private set; }
 
 		public EnapiPasswordRequiredForAccessGroupException(Models.EnapiCommand command, byte? requiredAccessGroup = null) : base(command,
-			string.Format(Resources.Enapi.PasswordRequiredForAccessGroupException, command, requiredAccessGroup))
+			string.Format(Resources.Enapi.PasswordRequiredForAccessGroupException, requiredAccessGroup))
 		{ 
 			RequiredAccessGroup = requiredAccessGroup;
 		}

@@ -18,7 +18,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             return GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiExtentionTable1Command.GET_AUTOMATIC_METER_LIST_CLEAR
+                EnapiExtentionTable1Command.ENAPI_AUTOMATIC_METER_LIST_CLEAR
                 )).ToArray();
         }
 
@@ -26,7 +26,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, EnapiCommand.Create(
-                    EnapiExtentionTable1Command.GET_AUTOMATIC_METER_LIST_CLEAR, 0
+                    EnapiExtentionTable1Command.ENAPI_AUTOMATIC_METER_LIST_CLEAR, 0
                     ), out uint headerIndexOfPayload, 1
                 );
 
@@ -54,7 +54,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiExtentionTable1Command.SET_AUTOMATIC_METER_LIST_CLEAR, 1
+                EnapiExtentionTable1Command.ENAPI_SET_AUTOMATIC_METER_LIST_CLEAR, 1
                 ));
 
             requestMemoryStream.WriteByte(Convert.ToByte(Enabled));
@@ -76,7 +76,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             return GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.GET_AUTOMATIC_METER_INSTALLATION
+                EnapiBaseCommand.ENAPI_AUTOMATIC_METER_INSTALLATION
                 )).ToArray();
         }
 
@@ -84,7 +84,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, EnapiCommand.Create(
-                    EnapiBaseCommand.GET_AUTOMATIC_METER_INSTALLATION, 0
+                    EnapiBaseCommand.ENAPI_AUTOMATIC_METER_INSTALLATION, 0
                     ), out uint headerIndexOfPayload, 1
                 );
 
@@ -112,7 +112,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.SET_AUTOMATIC_METER_INSTALLATION, 1
+                EnapiBaseCommand.ENAPI_SET_AUTOMATIC_METER_INSTALLATION, 1
                 ));
 
             requestMemoryStream.WriteByte(Convert.ToByte(Enabled));
@@ -147,7 +147,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                    EnapiExtentionTable3Command.GET_CERTIFICATE_FILE_HEADER, 1
+                    EnapiExtentionTable3Command.ENAPI_CA_FILE_HEADER, 1
                     )
                 );
 
@@ -160,7 +160,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, EnapiCommand.Create(
-                        EnapiExtentionTable3Command.GET_CERTIFICATE_FILE_HEADER
+                        EnapiExtentionTable3Command.ENAPI_CA_FILE_HEADER
                     ), out uint headerIndexOfPayload, 9
                 );
 
@@ -200,7 +200,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                    EnapiExtentionTable3Command.SET_CERTIFICATE_FILE_HEADER, 9
+                    EnapiExtentionTable3Command.ENAPI_SET_CA_FILE_HEADER, 9
                     )
                 );
 
@@ -252,7 +252,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                    EnapiExtentionTable3Command.GET_CERTIFICATE_TIMESTAMPS
+                    EnapiExtentionTable3Command.ENAPI_CA_FILE_TIMESTAMPS
                 )
             );
 
@@ -263,7 +263,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                     dataBytes, dataBytesOffset,
-                    EnapiCommand.Create(EnapiExtentionTable3Command.GET_CERTIFICATE_TIMESTAMPS), out uint headerIndexOfPayload, 24
+                    EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_CA_FILE_TIMESTAMPS), out uint headerIndexOfPayload, 24
                 );
 
             RootCertificateAppliedTimestamp = ByteHelper.BytesToUnsignedInt(dataBytes, headerIndexOfPayload, true);
@@ -346,7 +346,7 @@ namespace Velsavo.Enapi.QueryObjects
             int payloadBytesLength = payloadBytes.Length;
 
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                    EnapiExtentionTable3Command.SEND_CERTIFICATE_DATA, Convert.ToUInt32(payloadBytesLength)
+                    EnapiExtentionTable3Command.ENAPI_SEND_CA_FILE_BODY, Convert.ToUInt32(payloadBytesLength)
                 )
             );
 
@@ -359,7 +359,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                     dataBytes, dataBytesOffset,
-                    EnapiCommand.Create(EnapiExtentionTable3Command.SEND_CERTIFICATE_DATA_RESPONSE), out uint headerIndexOfPayload, 3
+                    EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_CA_FILE_BODY_RESP), out uint headerIndexOfPayload, 3
                 );
 
             var certificateDataSendingStatus = dataBytes[headerIndexOfPayload];
@@ -424,7 +424,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiExtentionTable3Command.APPLY_CERTIFICATES, 12));
+                EnapiExtentionTable3Command.ENAPI_APPLY_CA_FILES, 12));
 
             var rootCertTimestamp = ByteHelper.UnsignedIntToBytes(RootCertificateAppliedTimestamp, true);
             requestMemoryStream.Write(rootCertTimestamp, 0, rootCertTimestamp.Length);
@@ -442,7 +442,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                     dataBytes, dataBytesOffset,
-                    EnapiCommand.Create(EnapiExtentionTable3Command.APPLY_CERTIFICATES_RESPONSE), out uint headerIndexOfPayload, 13
+                    EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_APPLY_CA_FILES_RESP), out uint headerIndexOfPayload, 13
                 );
 
             if (dataBytes[headerIndexOfPayload] != 1)

@@ -17,7 +17,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             return GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.GET_DEBUG
+                EnapiBaseCommand.ENAPI_DEBUG
                 )).ToArray();
         }
 
@@ -25,7 +25,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, EnapiCommand.Create(
-                    EnapiBaseCommand.GET_DEBUG, 0
+                    EnapiBaseCommand.ENAPI_DEBUG, 0
                     ), out uint headerIndexOfPayload, 1
                 );
 
@@ -60,7 +60,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.SET_DEBUG, 1
+                EnapiBaseCommand.ENAPI_SET_DEBUG, 1
                 ));
 
             requestMemoryStream.WriteByte((byte)Debug);

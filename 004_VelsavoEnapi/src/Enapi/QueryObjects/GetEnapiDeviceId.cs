@@ -18,7 +18,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             return GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.GET_DEVICE_ID
+                EnapiBaseCommand.ENAPI_DEVICE_ID
                 )).ToArray();
         }
 
@@ -26,7 +26,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, EnapiCommand.Create(
-                    EnapiBaseCommand.GET_DEVICE_ID, 0
+                    EnapiBaseCommand.ENAPI_DEVICE_ID, 0
                     ), out uint headerIndexOfPayload, 8
                 );
 

@@ -17,7 +17,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             return GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiExtentionTable2Command.GET_DHCP_ENABLED
+                EnapiExtentionTable2Command.ENAPI_GET_DHCP
                 )).ToArray();
         }
 
@@ -25,7 +25,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, EnapiCommand.Create(
-                    EnapiExtentionTable2Command.GET_DHCP_ENABLED, 0
+                    EnapiExtentionTable2Command.ENAPI_GET_DHCP, 0
                     ), out uint headerIndexOfPayload, 1
                 );
 
@@ -53,7 +53,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiExtentionTable2Command.SET_DHCP_ENABLED, 1
+                EnapiExtentionTable2Command.ENAPI_SET_DHCP, 1
                 ));
 
             requestMemoryStream.WriteByte(Convert.ToByte(Enabled));

@@ -17,7 +17,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             return GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiExtentionTable2Command.GET_DNS_ADDRESS
+                EnapiExtentionTable2Command.ENAPI_GET_DNS_ADDRESS
                 )).ToArray();
         }
 
@@ -25,7 +25,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, EnapiCommand.Create(
-                    EnapiExtentionTable2Command.GET_DNS_ADDRESS, 0
+                    EnapiExtentionTable2Command.ENAPI_GET_DNS_ADDRESS, 0
                     ), out uint headerIndexOfPayload, 4
                 );
 
@@ -53,7 +53,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var memoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiExtentionTable2Command.SET_DNS_ADDRESS, 4
+                EnapiExtentionTable2Command.ENAPI_SET_DNS_ADDRESS, 4
                 ));
 
             var helpByteArray = ByteHelper.IpAddressToBytes(Address);

@@ -23,7 +23,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.GET_DUE_DATE, 1
+                EnapiBaseCommand.ENAPI_DUE_DATE, 1
                 ));
 
             requestMemoryStream.WriteByte(base.Index);
@@ -35,7 +35,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, EnapiCommand.Create(
-                    EnapiBaseCommand.GET_DUE_DATE, 0
+                    EnapiBaseCommand.ENAPI_DUE_DATE, 0
                     ), out uint headerIndexOfPayload, 6
                 );
 
@@ -67,7 +67,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.SET_DUE_DATE, 6
+                EnapiBaseCommand.ENAPI_SET_DUE_DATE, 6
                 ));
 
             requestMemoryStream.WriteByte(base.Index);

@@ -23,14 +23,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ModemConfigUptime, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_MODEM_CONFIG_UPTIME, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ModemConfigUptime), out dataOffset, 2);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_MODEM_CONFIG_UPTIME), out dataOffset, 2);
 
             this.ConfigUptime = ByteHelper.BytesToUnsignedShort(dataBytes, dataOffset, true);
 
@@ -59,7 +59,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetModemConfigUptime, 2));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MODEM_CONFIG_UPTIME, 2));
 
             memoryStream.Write(ByteHelper.UnsignedShortToBytes(this.ConfigUptime, true), 0, 2);
 
@@ -89,7 +89,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ModemSettings, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_SETTINGS, 0)).ToArray();
         }
 
         /// <inheritdoc />
@@ -97,7 +97,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             uint dataOffset;
             uint numberOfBytes;
-            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ModemSettings), out dataOffset, out numberOfBytes, 1);
+            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_SETTINGS), out dataOffset, out numberOfBytes, 1);
 
             this.GprsEnabled = Convert.ToBoolean(dataBytes[dataOffset]);
             this.GprsActive = null;
@@ -132,7 +132,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetModemSettings, 1));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MODEM_SETTINGS, 1));
 
             memoryStream.WriteByte(Convert.ToByte(this.GprsEnabled));
 
@@ -157,14 +157,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ModemTransportType, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_MODEM_TRANSPORT_TYPE, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ModemTransportType), out dataOffset, 1);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_MODEM_TRANSPORT_TYPE), out dataOffset, 1);
 
             byte b = dataBytes[dataOffset];
 
@@ -200,7 +200,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SetModemTransportType, 1));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_MODEM_TRANSPORT_TYPE, 1));
 
             memoryStream.WriteByte((byte)this.ModemTransportType);
 
@@ -225,7 +225,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ModemUploadTime, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_UPLOAD_TIME, 0)).ToArray();
         }
 
         /// <inheritdoc />
@@ -233,7 +233,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             uint dataOffset;
             uint numberOfBytes;
-            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ModemUploadTime), out dataOffset, out numberOfBytes);
+            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_UPLOAD_TIME), out dataOffset, out numberOfBytes);
 
             this.ModemUploadTime = EnapiModemUploadTime.CreateFromBytes(version, dataBytes, dataOffset, numberOfBytes);
 
@@ -264,7 +264,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             byte[] dataBytes = this.ModemUploadTime.ToBytes(version);
             int dataBytesLength = dataBytes.Length;
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetModemUploadTime, Convert.ToUInt32(dataBytesLength)));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MODEM_UPLOAD_TIME, Convert.ToUInt32(dataBytesLength)));
 
             memoryStream.Write(dataBytes, 0, dataBytesLength);
 
@@ -289,14 +289,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.RandomModemUploadTime, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_RANDOM_UPLOAD_VALUE, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.RandomModemUploadTime), out dataOffset, 2);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_RANDOM_UPLOAD_VALUE), out dataOffset, 2);
 
             this.RandomModemUploadTime = ByteHelper.BytesToUnsignedShort(dataBytes, dataOffset, true);
 
@@ -325,7 +325,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetRandomModemUploadTime, 2));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_RANDOM_UPLOAD_VALUE, 2));
 
             memoryStream.Write(ByteHelper.UnsignedShortToBytes(this.RandomModemUploadTime, true), 0, 2);
 
@@ -350,7 +350,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.GetModemVersion, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_MODEM_VERSION, 0)).ToArray();
         }
 
         /// <inheritdoc />
@@ -358,7 +358,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             uint dataOffset;
             uint numberOfBytes;
-            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.GetModemVersion), out dataOffset, out numberOfBytes);
+            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_MODEM_VERSION), out dataOffset, out numberOfBytes);
             string s = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(dataOffset), Convert.ToInt32(numberOfBytes));
 
             this.Version = s.Trim();
@@ -394,14 +394,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.MonthlyReading, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_ONCE_START_TIME, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.MonthlyReading), out dataOffset, 5);
+            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_ONCE_START_TIME), out dataOffset, 5);
             this.StartDayOfMonth = dataBytes[dataOffset];
             this.StartTime = ByteHelper.BytesToUnsignedShort(dataBytes, dataOffset + 1, true);
             this.ListenTime = ByteHelper.BytesToUnsignedShort(dataBytes, dataOffset + 3, true);
@@ -435,7 +435,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetMonthlyReading, 5));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_ONCE_START_TIME, 5));
 
             memoryStream.WriteByte(this.StartDayOfMonth);
             memoryStream.Write(ByteHelper.UnsignedShortToBytes(this.StartTime, true), 0, 2);
@@ -462,14 +462,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.NetworkInterfacePolicy, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_NETIF_POLICY, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.NetworkInterfacePolicy), out dataOffset, 1);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_NETIF_POLICY), out dataOffset, 1);
 
             byte b = dataBytes[dataOffset];
 
@@ -505,7 +505,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SetNetworkInterfacePolicy, 1));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_NETIF_POLICY, 1));
 
             memoryStream.WriteByte((byte)this.NetworkInterfacePolicy);
 
@@ -530,14 +530,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.NetworkInterfaceType, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_NETIF_TYPE, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.NetworkInterfaceType), out dataOffset, 1);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_NETIF_TYPE), out dataOffset, 1);
 
             byte b = dataBytes[dataOffset];
 
@@ -569,14 +569,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.UsedNetworkInterfaceType, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_NETIF_USED, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.UsedNetworkInterfaceType), out dataOffset, 1);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_NETIF_USED), out dataOffset, 1);
 
             byte b = dataBytes[dataOffset];
 
@@ -610,14 +610,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.NetworkMask, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_GET_NW_MASK, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable2Command.NetworkMask), out dataOffset, 4);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_GET_NW_MASK), out dataOffset, 4);
 
             this.Mask = ByteHelper.BytesToIpAddress(dataBytes, dataOffset);
 
@@ -646,7 +646,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.SetNetworkMask, 4));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_SET_NW_MASK, 4));
 
             byte[] maskBytes = ByteHelper.IpAddressToBytes(this.Mask);
 
@@ -673,14 +673,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.Status, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_GET_NW_STATUS, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable2Command.Status), out dataOffset, 1);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_GET_NW_STATUS), out dataOffset, 1);
 
             this.Status = new EnapiNetworkStatus(dataBytes[dataOffset]);
 
@@ -705,14 +705,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.NextHopRepeater, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_NEXT_HOP_REPEATER, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.NextHopRepeater), out dataOffset, 1 + 4);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_NEXT_HOP_REPEATER), out dataOffset, 1 + 4);
 
             byte id1 = dataBytes[dataOffset];
             this.NextHopRepeaterId = MbusHelper.BytesToIdentificationNumber(dataBytes, dataOffset + 1, 4);
@@ -742,7 +742,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetNextHopRepeater, 1 + 4));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_NEXT_HOP_REPEATER, 1 + 4));
 
             memoryStream.WriteByte(0);
 
@@ -771,14 +771,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.NodeType, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_NODE_TYPE, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.NodeType), out dataOffset, 1);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_NODE_TYPE), out dataOffset, 1);
 
             this.NodeType = (MbusDeviceType)dataBytes[dataOffset];
 
@@ -807,7 +807,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetNodeType, 1));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_NODE_TYPE, 1));
 
             memoryStream.WriteByte((byte)this.NodeType);
 
@@ -832,14 +832,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.OnlyRouteLongPackets, 0)).ToArray();
+            return this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_ONLY_ROUTE_LONGEST_PACKETS, 0)).ToArray();
         }
 
         /// <inheritdoc />
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.OnlyRouteLongPackets), out dataOffset, 1);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_ONLY_ROUTE_LONGEST_PACKETS), out dataOffset, 1);
 
             this.OnlyRouteLongestPackets = Convert.ToBoolean(dataBytes[dataOffset]);
 
@@ -868,7 +868,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetOnlyRouteLongPackets, 1));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_ONLY_ROUTE_LONGEST_PACKETS, 1));
 
             memoryStream.WriteByte(Convert.ToByte(this.OnlyRouteLongestPackets));
 
@@ -905,7 +905,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.GetPulse, 1));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_PULSE, 1));
 
             memoryStream.WriteByte(this.Index);
 
@@ -916,7 +916,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.GetPulse), out dataOffset, 9);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_PULSE), out dataOffset, 9);
 
             this.Pulse = ByteHelper.BytesToUnsignedLong(dataBytes, dataOffset + 1, true);
 
@@ -946,7 +946,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetPulse, 11));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_PULSE, 11));
 
             memoryStream.WriteByte(this.Index);
 
@@ -987,7 +987,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.GetPulseFactor, 1));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_PULSE_FACTOR, 1));
 
             memoryStream.WriteByte(this.Index);
 
@@ -998,7 +998,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.GetPulseFactor), out dataOffset, 5);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_PULSE_FACTOR), out dataOffset, 5);
 
             this.PulseFactor = new EnapiPulseFactor
             {
@@ -1032,7 +1032,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetPulseFactor, 5));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_PULSE_FACTOR, 5));
 
             memoryStream.WriteByte(this.Index);
             memoryStream.Write(ByteHelper.UnsignedShortToBytes(this.PulseFactor.Numerator, true), 0, 2);
@@ -1069,7 +1069,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.GetPulseDuration, 1));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_PULSE_LENGTH, 1));
 
             memoryStream.WriteByte(this.Index);
 
@@ -1080,7 +1080,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.GetPulseDuration), out dataOffset, 2);
+            uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_PULSE_LENGTH), out dataOffset, 2);
 
             this.PulseLength = dataBytes[dataOffset + 1];
 
@@ -1110,7 +1110,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetPulseDuration, 2));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_PULSE_LENGTH, 2));
 
             memoryStream.WriteByte(this.Index);
             memoryStream.WriteByte(this.PulseLength);

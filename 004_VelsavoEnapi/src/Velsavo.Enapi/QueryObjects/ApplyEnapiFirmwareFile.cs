@@ -13,7 +13,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.EnapiApplyFirmware));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_FW_APPLY));
 
             return request.ToArray();
         }
@@ -21,7 +21,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.EnapiApplyFirmware), out dataIndex, 1);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_FW_APPLY), out dataIndex, 1);
 
             return dataTotalLength;
         }

@@ -67,7 +67,7 @@ namespace Velsavo.Enapi.QueryObjects
             int payloadBytesLength = payloadBytes.Length;
 
             var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.CHANGE_ENAPI_ACCESS_PASSWORD, Convert.ToUInt32(payloadBytesLength)
+                EnapiBaseCommand.ENAPI_SET_CHANGE_PASSWORD, Convert.ToUInt32(payloadBytesLength)
                 ));
 
             requestMemoryStream.Write(payloadBytes, 0, payloadBytesLength);
@@ -79,7 +79,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                     dataBytes, dataBytesOffset,
-                    EnapiCommand.Create(EnapiBaseCommand.CHANGE_ENAPI_ACCESS_PASSWORD_RESPONSE), out uint headerIndexOfPayload, 6);
+                    EnapiCommand.Create(EnapiBaseCommand.ENAPI_CHANGE_PASSWORD), out uint headerIndexOfPayload, 6);
 
             if (!(dataBytes[headerIndexOfPayload] == 1))
             {

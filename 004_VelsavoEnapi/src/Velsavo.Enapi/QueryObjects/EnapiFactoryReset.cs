@@ -6,7 +6,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.EnapiFactoryReset));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_FACTORY_RESET));
 
             return request.ToArray();
         }
@@ -14,7 +14,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.EnapiFactoryResetResponse), out dataIndex, 1);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_FACTORY_RESET), out dataIndex, 1);
 
             var successfullyReset = dataBytes[dataIndex];
 

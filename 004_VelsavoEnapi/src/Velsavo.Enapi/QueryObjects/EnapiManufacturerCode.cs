@@ -38,7 +38,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.MbusConversion, 1));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MANUFACTURES_TO_ROUTE, 1));
             request.WriteByte(this.Index);
 
             return request.ToArray();
@@ -54,7 +54,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             UInt32 payloadOffset;
             UInt32 payloadLength;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.MbusConversion, 0), out payloadOffset, out payloadLength, null);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MANUFACTURES_TO_ROUTE, 0), out payloadOffset, out payloadLength, null);
 
             this.ManufacturerToRoute = EnapiManufacturerToRoute.CreateFromBytes(version, dataBytes, payloadOffset, payloadLength);
 
@@ -90,7 +90,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             byte[] manufacturerToRouteBytes = this.ManufacturerToRoute.ToBytes(version);
 
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.WriteMbusConversion, Convert.ToUInt32(manufacturerToRouteBytes.Length)));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MANUFACTURES_TO_ROUTE, Convert.ToUInt32(manufacturerToRouteBytes.Length)));
             request.Write(manufacturerToRouteBytes, 0, manufacturerToRouteBytes.Length);
 
             return request.ToArray();

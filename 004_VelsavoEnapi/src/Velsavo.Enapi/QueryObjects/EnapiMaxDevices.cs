@@ -27,7 +27,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.MaxDevices, 0)).ToArray();
+            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_MAX_DEVICES, 0)).ToArray();
 
             return request;
         }
@@ -41,7 +41,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
             UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.MaxDevices, 0), out payloadOffset, 2);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_MAX_DEVICES, 0), out payloadOffset, 2);
 
             this.MaxDevices = ByteHelper.BytesToUnsignedShort(dataBytes, payloadOffset, true);
 
@@ -75,7 +75,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.WriteMaxDevices, 2));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_SET_MAX_DEVICES, 2));
             request.Write(ByteHelper.UnsignedShortToBytes(this.MaxDevices, true), 0, 2);
 
             return request.ToArray();
@@ -105,7 +105,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.MaxHops, 0)).ToArray();
+            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MAX_HOPS, 0)).ToArray();
 
             return request;
         }
@@ -123,11 +123,11 @@ namespace Velsavo.Enapi.QueryObjects
 
             try
             {
-                result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.MaxHops, 0), out payloadOffset, 1);
+                result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MAX_HOPS, 0), out payloadOffset, 1);
             }
             catch (Exception)
             {
-                result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.MaxHopsDoubleSpeed, 0), out payloadOffset, 1);
+                result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MAX_HOPS_DUMMY, 0), out payloadOffset, 1);
             }
 
             this.MaxHops = dataBytes[payloadOffset];
@@ -162,7 +162,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.WriteMaxHops, 1));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MAX_HOPS, 1));
             request.WriteByte(this.MaxHops);
 
             return request.ToArray();

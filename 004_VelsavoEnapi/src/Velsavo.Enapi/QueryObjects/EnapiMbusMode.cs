@@ -36,7 +36,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.MbusMode, 0)).ToArray();
+            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MBUS_MODE, 0)).ToArray();
 
             return request;
         }
@@ -50,7 +50,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
             UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.MbusMode, 0), out payloadOffset, 3);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MBUS_MODE, 0), out payloadOffset, 3);
 
             this.InputMode = dataBytes[payloadOffset];
             this.OutputMode = dataBytes[payloadOffset + 1];
@@ -87,7 +87,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.WriteMbusMode, 3));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MBUS_MODE, 3));
             request.WriteByte(this.InputMode);
             request.WriteByte(this.OutputMode);
             request.WriteByte(this.OutputModeFormat);

@@ -27,7 +27,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.MeasurementValue, 0)).ToArray();
+            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_MEASUREMENT, 0)).ToArray();
 
             return request;
         }
@@ -41,7 +41,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
             UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.MeasurementValue, 0), out payloadOffset, 4);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_MEASUREMENT, 0), out payloadOffset, 4);
 
             this.Measurement = ByteHelper.BytesToUnsignedInt(dataBytes, payloadOffset, true);
 
@@ -73,7 +73,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.WriteMeasurementValue, 0)).ToArray();
+            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MEASUREMENT, 0)).ToArray();
 
             return request;
         }

@@ -29,7 +29,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.MeterId, 0)).ToArray();
+            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_METER_ID, 0)).ToArray();
 
             return request;
         }
@@ -43,7 +43,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
             UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.MeterId, 0), out payloadOffset, 4);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_METER_ID, 0), out payloadOffset, 4);
 
             this.MeterId = MbusHelper.BytesToIdentificationNumber(dataBytes, payloadOffset, 4);
 
@@ -77,7 +77,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.WriteMeterId, 4));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_METER_ID, 4));
             byte[] bytes = MbusHelper.IdentificationNumberToBytes(this.MeterId);
             request.Write(bytes, 0, bytes.Length);
 

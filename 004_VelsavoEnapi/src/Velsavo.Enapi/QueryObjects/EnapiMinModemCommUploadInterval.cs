@@ -26,7 +26,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.MinModemCommUploadInterval, 0)).ToArray();
+            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MIN_MODEM_COMM_UPLOAD_INTERVAL, 0)).ToArray();
 
             return request;
         }
@@ -40,7 +40,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
             UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.MinModemCommUploadInterval, 0), out payloadOffset, 1);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MIN_MODEM_COMM_UPLOAD_INTERVAL, 0), out payloadOffset, 1);
 
             this.MinInterval = dataBytes[payloadOffset];
 
@@ -74,7 +74,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.WriteMinModemCommUploadInterval, 1));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MIN_MODEM_COMM_UPLOAD_INTERVAL, 1));
             request.WriteByte(this.MinInterval);
 
             return request.ToArray();

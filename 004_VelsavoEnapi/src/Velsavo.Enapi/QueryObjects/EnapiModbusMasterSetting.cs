@@ -45,7 +45,7 @@ namespace Velsavo.Enapi.QueryObjects
             {
                 throw new Exception("Invalid Modbus master setting index");
             }
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ModbusMasterSetting, 1));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODBUS_MASTER_SETTING, 1));
             request.WriteByte(this.Index);
 
             return request.ToArray();
@@ -60,13 +60,13 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
             UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ModbusMasterSetting, 0), out payloadOffset, 6);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODBUS_MASTER_SETTING, 0), out payloadOffset, 6);
             int startOffset = (int)payloadOffset;
 
             byte repeatMinutes = dataBytes[startOffset + 1];
-            EnapiModbusMasterSettingBaudrate baudrate = EnumHelper.ParseEnum<EnapiModbusMasterSettingBaudrate>(dataBytes[startOffset + 2], EnapiModbusMasterSettingBaudrate.BAUDRATE_UNKNOWN);
-            EnapiModbusMasterSettingStopbits stopbits = EnumHelper.ParseEnum<EnapiModbusMasterSettingStopbits>(dataBytes[startOffset + 3], EnapiModbusMasterSettingStopbits.STOPBITS_UNKNOWN);
-            EnapiModbusMasterSettingParity parity = EnumHelper.ParseEnum<EnapiModbusMasterSettingParity>(dataBytes[startOffset + 4], EnapiModbusMasterSettingParity.PARITY_UNKNOWN);
+            EnapiModbusMasterSettingBaudrate baudrate = EnumHelper.ParseEnum<EnapiModbusMasterSettingBaudrate>(dataBytes[startOffset + 2], EnapiModbusMasterSettingBaudrate.Unknown);
+            EnapiModbusMasterSettingStopbits stopbits = EnumHelper.ParseEnum<EnapiModbusMasterSettingStopbits>(dataBytes[startOffset + 3], EnapiModbusMasterSettingStopbits.Unknown);
+            EnapiModbusMasterSettingParity parity = EnumHelper.ParseEnum<EnapiModbusMasterSettingParity>(dataBytes[startOffset + 4], EnapiModbusMasterSettingParity.Unknown);
             EnapiModbusMasterSettingResponseType responseType = EnumHelper.ParseEnum<EnapiModbusMasterSettingResponseType>(dataBytes[startOffset + 5], EnapiModbusMasterSettingResponseType.Unknown);
 
             ModbusRequest modbusRequest = null;
@@ -133,7 +133,7 @@ namespace Velsavo.Enapi.QueryObjects
                 payloadLength += Convert.ToUInt32(requestBytes.Length);
             }
 
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.WriteModbusMasterSetting, payloadLength));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MODBUS_MASTER_SETTING, payloadLength));
 
             request.WriteByte(this.Setting.Index);
             request.WriteByte(this.Setting.RepeatMinutes);
@@ -173,7 +173,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ModbusMasterUsedSettingIndexes, 0));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODBUS_MASTER_USED_SETTING_INDEXES, 0));
             return request.ToArray();
         }
         /// <summary>
@@ -186,7 +186,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
             UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ModbusMasterUsedSettingIndexes, 0), out payloadOffset, 8);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODBUS_MASTER_USED_SETTING_INDEXES, 0), out payloadOffset, 8);
 
             UInt64 indexesUnsignedLong = ByteHelper.BytesToUnsignedLong(dataBytes, payloadOffset, true);
             List<Int32> resultList = new List<Int32>();

@@ -27,7 +27,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ModemCommParam, 0)).ToArray();
+            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_PARAM, 0)).ToArray();
 
             return request;
         }
@@ -41,7 +41,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
             UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ModemCommParam, 0), out payloadOffset);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_PARAM, 0), out payloadOffset);
 
             String[] stringElements = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(payloadOffset), Convert.ToInt32((dataBytesOffset + result) - payloadOffset)).Split(new char[] { '\0' }, 1);
             if ((stringElements != null) && (stringElements.Length == 1))
@@ -87,7 +87,7 @@ namespace Velsavo.Enapi.QueryObjects
 
             byte[] paramBytes = Encoding.UTF8.GetBytes(trimmedParam);
 
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.WriteModemCommParam, Convert.ToUInt32(paramBytes.Length)));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MODEM_COMM_PARAM, Convert.ToUInt32(paramBytes.Length)));
             request.Write(paramBytes, 0, paramBytes.Length);
 
             return request.ToArray();
@@ -129,7 +129,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ModemCommSettings, 0)).ToArray();
+            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_SETTINGS, 0)).ToArray();
 
             return request;
         }
@@ -143,7 +143,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
             UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ModemCommSettings, 0), out payloadOffset);
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_SETTINGS, 0), out payloadOffset);
 
             String[] stringElements = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(payloadOffset), Convert.ToInt32((dataBytesOffset + result) - payloadOffset)).Split(new char[] { '\0' }, 4);
             if ((stringElements != null) && (stringElements.Length == 4))
@@ -219,7 +219,7 @@ namespace Velsavo.Enapi.QueryObjects
 
             byte[] settingsBytes = Encoding.UTF8.GetBytes(combinedSettings);
 
-            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.WriteModemCommSettings, Convert.ToUInt32(settingsBytes.Length)));
+            MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MODEM_COMM_SETTINGS, Convert.ToUInt32(settingsBytes.Length)));
             request.Write(settingsBytes, 0, settingsBytes.Length);
 
             return request.ToArray();

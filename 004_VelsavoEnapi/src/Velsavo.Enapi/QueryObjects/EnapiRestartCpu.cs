@@ -24,7 +24,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_RESTART)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_RESTART_CPU)).ToArray();
 		}
 
 		/// <summary>
@@ -37,7 +37,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>how many bytes was processed from input</returns>
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
-			return this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_RESTART), 2);
+			return this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_RESTART_CPU), 2);
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>enapi-datagram to send to Enapi-device</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_SEND_MIOTY_TEST_PACKET)).ToArray();
+            return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_SET_SEND_MIOTY_TEST_PACKET)).ToArray();
         }
         
         /// <summary>
@@ -43,7 +43,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint beginOfPayloadOffset;
-            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_SEND_MIOTY_TEST_PACKET_RESPONSE), out beginOfPayloadOffset, 1);
+            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_MIOTY_TEST_PACKET), out beginOfPayloadOffset, 1);
             byte success = dataBytes[beginOfPayloadOffset];
             this.Successful = success == 1 ? true : false;
 

@@ -18,7 +18,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             return GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.GET_CURRENT_CLOCK
+                EnapiBaseCommand.ENAPI_CLOCK
                 )).ToArray();
         }
 
@@ -26,7 +26,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, EnapiCommand.Create(
-                    EnapiBaseCommand.GET_CURRENT_CLOCK, 0
+                    EnapiBaseCommand.ENAPI_CLOCK, 0
                     ), out uint headerIndexOfPayload, 4
                 );
 
@@ -54,7 +54,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var memoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(
-                EnapiBaseCommand.SET_CURRENT_CLOCK, 4
+                EnapiBaseCommand.ENAPI_SET_CLOCK, 4
                 ));
 
             memoryStream.Write(ByteHelper.DateTimeToBytesRemoveOffset(CurrentClock), 0, 4);

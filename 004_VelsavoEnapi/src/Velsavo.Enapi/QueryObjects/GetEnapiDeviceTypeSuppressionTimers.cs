@@ -29,7 +29,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>enapi-datagram to send to Enapi-device</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_USED_DTST_SLOTS)).ToArray();
+            return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_USED_DEVICE_TYPE_SUPPRESSION_TIMER_SLOTS)).ToArray();
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint beginOfPayloadOffset;
-            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_USED_DTST_SLOTS), out beginOfPayloadOffset, 1);
+            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_USED_DEVICE_TYPE_SUPPRESSION_TIMER_SLOTS), out beginOfPayloadOffset, 1);
 
             this.NbrOfUsedSlots = Convert.ToUInt32(dataBytes[beginOfPayloadOffset]);
             return responseLength;
@@ -100,7 +100,7 @@ namespace Velsavo.Enapi.QueryObjects
                 payloadLength += (uint)deviceTypeSuppressionTimerBytes.Length;
             }
 
-            var stream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_CLR_GDTST, payloadLength));
+            var stream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_DEVICE_TYPE_SUPPRESSION_TIMER, payloadLength));
             stream.WriteByte((byte)this.Subcommand);
 
             if (deviceTypeSuppressionTimerBytes != null)
@@ -122,7 +122,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint beginOfPayloadOffset, payloadLength;
-            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_CLR_GDTST), out beginOfPayloadOffset, out payloadLength, 3);
+            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_DEVICE_TYPE_SUPPRESSION_TIMER), out beginOfPayloadOffset, out payloadLength, 3);
 
             this.DeviceTypeSuppressionTimer = EnapiDeviceTypeSuppressionTimer.CreateFromBytes(dataBytes, beginOfPayloadOffset, payloadLength);
             return responseLength;

@@ -6,7 +6,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.EnapiEncryptionMode));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_ENCRYPTION));
 
             return request.ToArray();
         }
@@ -14,7 +14,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.EnapiEncryptionMode), out dataIndex, 1);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_ENCRYPTION), out dataIndex, 1);
 
             Mode = (EnapiEncryptionMode)(dataBytes[dataIndex] & 0x03);
 

@@ -7,7 +7,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.EnapiEraseFlash));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_ERASE_FLASH));
 
             return request.ToArray();
         }
@@ -15,7 +15,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.EnapiEraseFlash), out dataIndex, 1);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_ERASE_FLASH), out dataIndex, 1);
 
             var eraseFlash = dataBytes[dataIndex];
 

@@ -10,7 +10,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.EnapiExtentionCardReadInterval));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_GET_EXTENSIONCARD_READ_INTERVAL));
 
             return request.ToArray();
         }
@@ -18,7 +18,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.EnapiExtentionCardReadInterval), out dataIndex, 4);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_GET_EXTENSIONCARD_READ_INTERVAL), out dataIndex, 4);
 
             Interval = ByteHelper.BytesToUnsignedInt(dataBytes, dataIndex);
 

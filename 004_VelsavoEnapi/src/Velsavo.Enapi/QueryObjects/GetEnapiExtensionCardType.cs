@@ -8,7 +8,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.EnapiExtentionCardType));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_GET_EXTENSIONCARD_TYPE));
 
             return request.ToArray();
         }
@@ -16,7 +16,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.EnapiExtentionCardType), out dataIndex, 1);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_GET_EXTENSIONCARD_TYPE), out dataIndex, 1);
 
             var value = dataBytes[dataIndex];
 

@@ -38,7 +38,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SUPPRESSION_TIMER_GET)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MESSAGE_SUPRESSION_TIMER)).ToArray();
 		}
 
 		/// <summary>
@@ -52,7 +52,7 @@ namespace Velsavo.Enapi.QueryObjects
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			uint beginOfPayloadOffset;
-			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_SUPPRESSION_TIMER_GET), out beginOfPayloadOffset, 1);
+			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MESSAGE_SUPRESSION_TIMER), out beginOfPayloadOffset, 1);
 			this.SuppressionTimer = new EnapiGlobalSuppressionTimer(dataBytes[beginOfPayloadOffset]);
 			return responseLength;
 		}
@@ -88,7 +88,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SUPPRESSION_TIMER_SET, 1));
+			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MESSAGE_SUPRESSION_TIMER, 1));
 			stream.WriteByte(this.SuppressionTimer.RawValue);
 			return stream.ToArray();
 		}

@@ -8,7 +8,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.EnapiTlsSettings));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_INTERNET_SECURITY));
 
             return request.ToArray();
         }
@@ -23,7 +23,7 @@ namespace Velsavo.Enapi.QueryObjects
             uint dataIndex;
             uint dataTotalLength;
             var header = ValidateResponseData(dataBytes, dataBytesOffset,
-                                                           EnapiCommand.Create(EnapiBaseCommand.EnapiTlsSettings),
+                                                           EnapiCommand.Create(EnapiBaseCommand.ENAPI_INTERNET_SECURITY),
                                                            out dataIndex, out dataTotalLength, 1);
 
             var value = dataBytes[dataIndex];

@@ -8,7 +8,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.EnapiInternetSettings));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_INTERNET_SETTINGS));
 
             return request.ToArray();
         }
@@ -16,7 +16,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.EnapiInternetSettings), out dataIndex);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_INTERNET_SETTINGS), out dataIndex);
 
             var splits = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(dataIndex), Convert.ToInt32(dataBytesOffset + dataTotalLength - dataIndex)).Split(new char[] { (char)0 }, 2);
             if (splits != null && splits.Length == 2)

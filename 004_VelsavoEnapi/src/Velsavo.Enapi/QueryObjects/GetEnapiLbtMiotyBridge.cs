@@ -6,7 +6,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.EnapiLbtMiotyBridge));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_LBT_MIOTY_BRIDGE));
 
             return request.ToArray();
         }
@@ -14,7 +14,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.EnapiLbtMiotyBridge), out dataIndex, 1);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_LBT_MIOTY_BRIDGE), out dataIndex, 1);
 
             LbtMiotyBridge = (EnapiLbtMiotyBridge)(dataBytes[dataIndex] & 0x03);
 

@@ -7,7 +7,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.EnapiListenTimer));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_LISTEN_TIMER));
 
             return request.ToArray();
         }
@@ -15,7 +15,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.EnapiListenTimer), out dataIndex, 4);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_LISTEN_TIMER), out dataIndex, 4);
 
             ListenTimer = ByteHelper.BytesToUnsignedShort(dataBytes, dataIndex);
             PauseTimer = ByteHelper.BytesToUnsignedShort(dataBytes, dataIndex + 2);

@@ -31,7 +31,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_REQ_PULSE_PULLUP, 1));
+			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_PULSE_PULLUP, 1));
 			stream.WriteByte(base.Index);
 			return stream.ToArray();
 		}
@@ -47,7 +47,7 @@ namespace Velsavo.Enapi.QueryObjects
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			uint beginOfPayloadOffset;
-			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_REQ_PULSE_PULLUP, 0), out beginOfPayloadOffset, 2);
+			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_PULSE_PULLUP, 0), out beginOfPayloadOffset, 2);
 			this.PulsePullup = (EnapiPulsePullup)dataBytes[beginOfPayloadOffset + 1];
 			return responseLength;
 		}

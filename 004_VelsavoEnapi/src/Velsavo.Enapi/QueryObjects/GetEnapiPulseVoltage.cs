@@ -30,7 +30,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_REQ_PULSE_VOLTAGE)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_PULSE_VOLTAGE)).ToArray();
 		}
 
 		/// <summary>
@@ -44,7 +44,7 @@ namespace Velsavo.Enapi.QueryObjects
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			uint beginOfPayloadOffset;
-			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_REQ_PULSE_VOLTAGE), out beginOfPayloadOffset, 3);
+			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_PULSE_VOLTAGE), out beginOfPayloadOffset, 3);
 			this.PulseVoltage = new EnapiPulseVoltage()
 			{
 				Enabled = (dataBytes[beginOfPayloadOffset] == 0x01) ? true : false,

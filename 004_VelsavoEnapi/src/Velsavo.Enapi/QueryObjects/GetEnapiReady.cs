@@ -21,7 +21,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>enapi-datagram to send to Enapi-device</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.CMD_ISREADY)).ToArray();
+            return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_READY)).ToArray();
         }
 
         /// <summary>
@@ -46,8 +46,8 @@ namespace Velsavo.Enapi.QueryObjects
             }
             switch (responseCommandByte)
             {
-                case EnapiBaseCommand.ENAPI_RESPONSE_ACK:
-                case EnapiBaseCommand.ENAPI_ERROR_RESPONSE:
+                case EnapiBaseCommand.ENAPI_ACK:
+                case EnapiBaseCommand.ENAPI_NACK:
                     Available = responseCommandByte == EnapiBaseCommand.ENAPI_ACK;
                     return responseLength;
                 default:

@@ -64,7 +64,7 @@ namespace Velsavo.Enapi.QueryObjects
             }
 
 
-            var stream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SENSOR_ROUTING_TABLE_REQUEST, payloadLength));
+            var stream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SENSOR_ROUTING_TABLE, payloadLength));
             stream.WriteByte((byte)this.Subcommand);
 
             if (meterBytes != null)
@@ -296,7 +296,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint beginOfPayloadOffset;
-            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_REQ_SENSOR_ROUTING_TABLE_USED_SLOTS), out beginOfPayloadOffset, 2);
+            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_USED_SENSOR_ROUTING_SLOTS), out beginOfPayloadOffset, 2);
 
             var slotsBeforeDeletion = ByteHelper.BytesToUnsignedShort(dataBytes, beginOfPayloadOffset, true);
             if (slotsBeforeDeletion != 0)

@@ -28,7 +28,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_REQ_SENSOR_ROUTING_TABLE_USED_SLOTS)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_USED_SENSOR_ROUTING_SLOTS)).ToArray();
 		}
 
 		/// <summary>
@@ -42,7 +42,7 @@ namespace Velsavo.Enapi.QueryObjects
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			uint beginOfPayloadOffset;
-			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_REQ_SENSOR_ROUTING_TABLE_USED_SLOTS), out beginOfPayloadOffset, 2);
+			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_USED_SENSOR_ROUTING_SLOTS), out beginOfPayloadOffset, 2);
 
 			this.NbrOfUsedSlots = (uint)ByteHelper.BytesToUnsignedShort(dataBytes, beginOfPayloadOffset, true);
 			return responseLength;

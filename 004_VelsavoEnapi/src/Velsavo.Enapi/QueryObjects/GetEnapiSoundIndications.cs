@@ -19,13 +19,13 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SOUND_INDICATION)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_SOUND_INDICATIONS)).ToArray();
         }
 
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint beginOfPayloadOffset;
-            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_SOUND_INDICATION), out beginOfPayloadOffset, 1);
+            uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_SOUND_INDICATIONS), out beginOfPayloadOffset, 1);
             this.SoundIndications = (EnapiSoundIndications)dataBytes[beginOfPayloadOffset];
             return responseLength;
         }
@@ -54,7 +54,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_SOUND_INDICATION, 1));
+            MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_SOUND_INDICATIONS, 1));
             stream.WriteByte((byte)this.SoundIndications);
             return stream.ToArray();
         }

@@ -37,7 +37,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_GET_STDGW_ADDRESS)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_GET_STD_GATEWAY_ADDRESS)).ToArray();
 		}
 
 		/// <summary>
@@ -51,7 +51,7 @@ namespace Velsavo.Enapi.QueryObjects
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			uint beginOfPayloadOffset;
-			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_GET_STDGW_ADDRESS), out beginOfPayloadOffset, 4);
+			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_GET_STD_GATEWAY_ADDRESS), out beginOfPayloadOffset, 4);
 			this.Address = ByteHelper.BytesToIpAddress(dataBytes, beginOfPayloadOffset);
 			return responseLength;
 		}
@@ -87,7 +87,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_SET_STDGW_ADDRESS, 4));
+			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_SET_STD_GATEWAY_ADDRESS, 4));
 			byte[] addressBytes = ByteHelper.IpAddressToBytes(this.Address);
 			stream.Write(addressBytes, 0, 4);
 			return stream.ToArray();

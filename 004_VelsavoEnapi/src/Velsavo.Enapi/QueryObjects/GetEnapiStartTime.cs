@@ -40,7 +40,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_START_TIME_GET)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_START_TIME)).ToArray();
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace Velsavo.Enapi.QueryObjects
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			// Workaround for dry-contact loggers with SVN 100-145 that report a wrong length for the start date bytes
-			if (version?.DeviceType == MbusDeviceType.DRY_CONTACT_LOGGER && version?.Version == 11 && version?.Svn <= 145 && version?.Svn >= 100)
+			if (version?.DeviceType == MbusDeviceType.DOOR_WINDOW && version?.Version == 11 && version?.Svn <= 145 && version?.Svn >= 100)
 			{
 				dataBytes[dataBytesOffset + 1] = Convert.ToByte(dataBytes.Length - dataBytesOffset);
 			}
@@ -62,7 +62,7 @@ namespace Velsavo.Enapi.QueryObjects
 			// /Workaround
 
 			uint beginOfPayloadOffset, payloadLength;
-			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_START_TIME_GET), out beginOfPayloadOffset, out payloadLength, 1);
+			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_START_TIME), out beginOfPayloadOffset, out payloadLength, 1);
 			this.StartTime = EnapiStartTime.CreateFromBytes(version, dataBytes, beginOfPayloadOffset, payloadLength);
 			return responseLength;
 		}
@@ -100,7 +100,7 @@ namespace Velsavo.Enapi.QueryObjects
 		{
 			byte[] startTimeBytes = this.StartTime.ToBytes(version);
 			int startTimeBytesLength = startTimeBytes.Length;
-			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_START_TIME_REQUEST, Convert.ToUInt32(startTimeBytesLength)));
+			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_START_TIME, Convert.ToUInt32(startTimeBytesLength)));
 			stream.Write(startTimeBytes, 0, startTimeBytesLength);
 			return stream.ToArray();
 		}

@@ -30,7 +30,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_START_REED_TIMER_GET)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_STARTUP_REED_TIMER)).ToArray();
 		}
 
 		/// <summary>
@@ -44,7 +44,7 @@ namespace Velsavo.Enapi.QueryObjects
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			uint beginOfPayloadOffset;
-			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_START_REED_TIMER_GET), out beginOfPayloadOffset, 2);
+			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_STARTUP_REED_TIMER), out beginOfPayloadOffset, 2);
 			this.StartupReedTimer = ByteHelper.BytesToUnsignedShort(dataBytes, beginOfPayloadOffset, true);
 			return responseLength;
 		}
@@ -80,7 +80,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>ByteArray to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_START_REED_TIMER_SET, 2));
+			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_STARTUP_REED_TIMER, 2));
 			stream.Write(ByteHelper.UnsignedShortToBytes(this.StartupReedTimer, true), 0, 2);
 			return stream.ToArray();
 		}

@@ -31,7 +31,7 @@ namespace Velsavo.Enapi.QueryObjects
             var dataBytes = data.ToArray();
             var totalDataLength = dataBytes.Length;
 
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SetEnapiFirmwareFileData, Convert.ToUInt32(totalDataLength)));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_FW_BODY, Convert.ToUInt32(totalDataLength)));
             request.Write(dataBytes, 0, totalDataLength);
 
             return request.ToArray();
@@ -40,7 +40,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.EnapiFirmwareFileDataResponse), out dataIndex, 1);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_FW_BODY), out dataIndex, 1);
 
             var successfullySetFileBody = dataBytes[dataIndex];
 

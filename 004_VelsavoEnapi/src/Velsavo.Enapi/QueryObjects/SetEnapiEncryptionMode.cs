@@ -11,7 +11,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetEnapiEncryptionMode, 1));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_ENCRYPTION, 1));
             request.WriteByte((byte)Mode);
 
             return request.ToArray();

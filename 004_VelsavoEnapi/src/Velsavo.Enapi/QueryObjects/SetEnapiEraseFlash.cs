@@ -11,7 +11,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SetEnapiEraseFlash, 1));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_ERASE_FLASH, 1));
             request.WriteByte((byte)EraseFlash);
 
             return request.ToArray();

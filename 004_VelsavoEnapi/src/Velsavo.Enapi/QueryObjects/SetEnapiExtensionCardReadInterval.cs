@@ -12,7 +12,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.SetEnapiExtentionCardReadInterval, 4));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_SET_EXTENSIONCARD_READ_INTERVAL, 4));
 
             var dataBytes = ByteHelper.UnsignedIntToBytes(Interval);
             request.Write(dataBytes, 0, dataBytes.Length);

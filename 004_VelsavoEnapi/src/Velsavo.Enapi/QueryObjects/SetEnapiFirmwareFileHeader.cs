@@ -13,7 +13,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SetEnapiFirmwareFileHeader, 4));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_FW_HEADER, 4));
             request.WriteByte(FirmwareFileHeader.HardwareModel);
             request.WriteByte(FirmwareFileHeader.HardwareVersion);
             var firmwareVersionBytes = ByteHelper.UnsignedShortToBytes(FirmwareFileHeader.FirmwareVersion);
@@ -25,7 +25,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.EnapiFirmwareFileHeaderResponse), out dataIndex, 1);
+            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_FW_HEADER), out dataIndex, 1);
 
             var successfullySetleFileHeader = dataBytes[dataIndex];
 

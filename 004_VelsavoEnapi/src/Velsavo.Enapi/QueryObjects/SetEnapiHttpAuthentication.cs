@@ -13,7 +13,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SetEnapiHttpAuthentication, 1));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_HTTP_AUTHENTICATION, 1));
             request.WriteByte(Convert.ToByte(Enabled));
 
             return request.ToArray();

@@ -12,7 +12,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SetEnapiHttpPostContentType, 1));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_HTTP_POST_CONTENT_TYPE, 1));
             request.WriteByte((byte)Type);
 
             return request.ToArray();

@@ -13,7 +13,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.SetEnapiIgnoreDutyCycle, 1));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_SET_IGNORE_DUTY_CYCLE, 1));
             request.WriteByte(Convert.ToByte(Ignored));
 
             return request.ToArray();

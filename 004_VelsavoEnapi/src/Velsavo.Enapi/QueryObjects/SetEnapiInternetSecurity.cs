@@ -31,7 +31,7 @@ namespace Velsavo.Enapi.QueryObjects
             var dataBytes = data.ToArray();
             int totalDataLength = dataBytes.Length;
 
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetEnapiTlsSettings, Convert.ToUInt32(totalDataLength)));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_INTERNET_SECURITY, Convert.ToUInt32(totalDataLength)));
             request.Write(dataBytes, 0, totalDataLength);
 
             return request.ToArray();

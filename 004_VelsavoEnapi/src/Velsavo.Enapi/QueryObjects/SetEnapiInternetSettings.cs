@@ -18,7 +18,7 @@ namespace Velsavo.Enapi.QueryObjects
             var data = APN.Trim() + '\0' + NTP.Trim() + '\0';
             var dataBytes = Encoding.UTF8.GetBytes(data);
 
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetEnapiInternetSettings, Convert.ToUInt32(dataBytes.Length)));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_INTERNET_SETTINGS, Convert.ToUInt32(dataBytes.Length)));
             request.Write(dataBytes, 0, dataBytes.Length);
 
             return request.ToArray();

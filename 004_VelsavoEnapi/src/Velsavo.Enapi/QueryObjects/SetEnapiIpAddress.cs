@@ -13,7 +13,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.SetEnapiIpAddress, 4));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_SET_IP_ADDRESS, 4));
             var addressBytes = ByteHelper.IpAddressToBytes(Address);
             request.Write(addressBytes, 0, 4);
 

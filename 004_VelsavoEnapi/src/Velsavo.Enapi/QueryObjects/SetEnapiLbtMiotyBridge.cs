@@ -11,7 +11,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.SetEnapiLbtMiotyBridge, 1));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_SET_LBT_MIOTY_BRIDGE, 1));
             request.WriteByte((byte)LbtMiotyBridge);
 
             return request.ToArray();

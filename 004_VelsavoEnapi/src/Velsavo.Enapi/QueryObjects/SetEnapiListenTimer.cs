@@ -14,7 +14,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetEnapiListenTimer, 4));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_LISTEN_TIMER, 4));
             request.Write(ByteHelper.UnsignedShortToBytes(ListenTimer), 0, 2);
             request.Write(ByteHelper.UnsignedShortToBytes(PauseTimer), 0, 2);
 

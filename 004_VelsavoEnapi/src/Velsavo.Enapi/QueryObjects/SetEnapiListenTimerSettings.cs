@@ -12,7 +12,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SetEnapiListenTimerSettings, 2));
+            var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_MIN_LISTEN_INTERVAL, 2));
             request.WriteByte(Settings.MinInterval);
             request.WriteByte(Settings.MaxValue);
 

@@ -36,7 +36,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_REQ_ROUTE_MSG)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_ROUTE_ALL_MESSAGES)).ToArray();
 		}
 
 		/// <summary>
@@ -50,7 +50,7 @@ namespace Velsavo.Enapi.QueryObjects
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			uint beginOfPayloadOffset;
-			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_REQ_ROUTE_MSG), out beginOfPayloadOffset, 1);
+			uint responseLength = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_ROUTE_ALL_MESSAGES), out beginOfPayloadOffset, 1);
 			this.Mode = (EnapiRouteMessagesMode)dataBytes[beginOfPayloadOffset];
 			return responseLength;
 		}
@@ -86,7 +86,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns>enapi-datagram to send to Enapi-device</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_ROUTE_MSG, 1));
+			MemoryStream stream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_ROUTE_ALL_MESSAGES, 1));
 			stream.WriteByte((byte)this.Mode);
 			return stream.ToArray();
 		}

@@ -125,7 +125,7 @@ namespace Velsavo.Enapi.QueryObjects
                         if (expectedBaseCommand == null || expectedBaseCommand.Value != EnapiBaseCommand.ENAPI_ENCRYPTION) throw new EnapiCommandEncryptionKeyRequiredException(RequestedCommand);
                         break;
                     case EnapiBaseCommand.ENAPI_AUTOLOCK:
-                        if (expectedBaseCommand == null || expectedBaseCommand.Value != EnapiBaseCommand.ENAPI_AUTOLOCK) throw new EnapiCommandEncryptionKeyRequiredException(RequestedCommand);
+                        if (expectedBaseCommand == null || expectedBaseCommand.Value != EnapiBaseCommand.ENAPI_AUTOLOCK) throw new EnapiCommandAutolockDetectedException(RequestedCommand);
                         break;
                     case EnapiBaseCommand.ENAPI_PASSWORD_REQUIRED:
                         byte? passwordRequiredAccessGroup = null;
@@ -144,6 +144,8 @@ namespace Velsavo.Enapi.QueryObjects
                         throw new EnapiPasswordRequiredForAccessGroupException(RequestedCommand, passwordRequiredAccessGroup);
                     case EnapiBaseCommand.ENAPI_DO_FACTORY_RESET:
                         throw new EnapiCommandDoFactoryResetException(RequestedCommand);
+                    case EnapiBaseCommand.ENAPI_MESSAGE_NOT_SUPPORTED:
+                        throw new EnapiCommandNotSupportedException(RequestedCommand);
                     default: break;
                 }
             }

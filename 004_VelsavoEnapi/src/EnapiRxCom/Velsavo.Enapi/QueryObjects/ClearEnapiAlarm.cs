@@ -26,7 +26,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns cref="byte[]">Array of bytes containing enAPI command ready to be sent to enAPI module</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_ALARM_CLEARED, 2));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_CLEAR_ALARM, 2));
             // append flags to clear
             memoryStreamRequest.Write(ByteHelper.UnsignedShortToBytes(Flags, true), 0, 2);
             return memoryStreamRequest.ToArray();
@@ -34,7 +34,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
-            return ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_ALARM_CLEARED, 0));
+            return ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_CLEAR_ALARM, 0));
 
         }
     }

@@ -11,13 +11,13 @@ namespace Velsavo.Enapi.QueryObjects
     {
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.EXT_APPLY_ETHERNET_SETTINGS, 0));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_APPLY_ETH_SETTINGS, 0));
             return memoryStreamRequest.ToArray();
         }
 
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
-            return ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable2Command.EXT_APPLY_ETHERNET_SETTINGS_REPLY, 0));
+            return ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable2Command.ENAPI_ETH_SETTINGS_APPLIED, 0));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
-            return ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_APPLY_MODEM_COMM_SETTINGS_REPLY, 0));
+            return ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_SETTINGS_APPLIED, 0));
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns cref="byte[]">Array of bytes containing enAPI command ready to be sent to enAPI module</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_ACCEPTED_REPEATER, 1));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_STATUS, 1));
             memoryStreamRequest.WriteByte(Index);
             return memoryStreamRequest.ToArray();
         }
@@ -37,7 +37,7 @@ namespace Velsavo.Enapi.QueryObjects
 		internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
 			UInt32 payloadOffset;
-			var bytesProcessed = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_ACCEPTED_REPEATER, 0), out payloadOffset, minPayloadLength: 5);
+			var bytesProcessed = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_STATUS, 0), out payloadOffset, minPayloadLength: 5);
 			RepeaterId = MbusHelper.BytesToIdentificationNumber(dataBytes, payloadOffset+1, 4);
             return bytesProcessed;
         }

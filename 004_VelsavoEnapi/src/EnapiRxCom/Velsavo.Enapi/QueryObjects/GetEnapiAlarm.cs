@@ -27,7 +27,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns cref="byte[]">Array of bytes containing enAPI command ready to be sent to enAPI module</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_ALARM, 2));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_ALARM, 2));
             // append requested flags
             memoryStreamRequest.Write(ByteHelper.UnsignedShortToBytes(Request, true), 0, 2);
             return memoryStreamRequest.ToArray();
@@ -36,7 +36,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
 			UInt32 payloadOffset;
-			var bytesProcessed = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_ALARM, 0), out payloadOffset, minPayloadLength: 2);
+			var bytesProcessed = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_ALARM, 0), out payloadOffset, minPayloadLength: 2);
 			Flags = ByteHelper.BytesToUnsignedShort(dataBytes, payloadOffset, true);
             return bytesProcessed;
         }

@@ -18,14 +18,14 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.EXT_ASYNC_SYNC_SPRD, 0));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_ASYNC_SYNC_SUPRESSION, 0));
             return memoryStreamRequest.ToArray();
         }
 
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
 			UInt32 payloadOffset;
-			var bytesProcessed = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.EXT_ASYNC_SYNC_SPRD, 0), out payloadOffset, minPayloadLength: 1);
+			var bytesProcessed = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_ASYNC_SYNC_SUPRESSION, 0), out payloadOffset, minPayloadLength: 1);
 
 			Enabled = Convert.ToBoolean(dataBytes[payloadOffset]);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Velsavo.Enapi.Models;
 using Velsavo.Helpers;
-using Velsavo.Mbus.Extensions;
 
 namespace Velsavo.Enapi.QueryObjects
 {
@@ -27,14 +26,14 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns cref="byte[]">Array of bytes containing enAPI command ready to be sent to enAPI module</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_AUTOLOCK_STATUS, 0));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_AUTOLOCK, 0));
             return memoryStreamRequest.ToArray();
         }
 
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
 			UInt32 payloadOffset, payloadLength;
-			var bytesProcessed = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_AUTOLOCK_STATUS, 0), out payloadOffset, out payloadLength, minPayloadLength: 1);
+			var bytesProcessed = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_AUTOLOCK, 0), out payloadOffset, out payloadLength, minPayloadLength: 1);
 			AutoLockStatus = new EnapiAutoLockStatus 
             {
                 AutoLock = (EnapiAutoLock)(dataBytes[payloadOffset] & 0x3)

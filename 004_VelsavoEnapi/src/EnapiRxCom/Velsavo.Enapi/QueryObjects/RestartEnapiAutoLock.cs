@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Velsavo.Enapi.Models;
-using Velsavo.Mbus.Extensions;
 
 namespace Velsavo.Enapi.QueryObjects
 {
@@ -30,7 +29,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var keyLength = Key != null ? Key.Length : 0;
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_AUTOLOCK_RESTART, Convert.ToUInt32(keyLength)));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_RESTART_AUTOLOCK, Convert.ToUInt32(keyLength)));
             if(keyLength > 0)
             {
                 memoryStreamRequest.Write(Key, 0, keyLength);

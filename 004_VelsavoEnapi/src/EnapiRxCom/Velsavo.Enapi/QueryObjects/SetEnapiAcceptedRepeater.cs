@@ -23,7 +23,7 @@ namespace Velsavo.Enapi.QueryObjects
 		/// <returns cref="byte[]">Array of bytes containing enAPI command ready to be sent to enAPI module</returns>
 		internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_ACCEPTED_REPEATER_CHANGED, 5));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_ACCEPT, 5));
             memoryStreamRequest.WriteByte(Index);
             // insert Id
             var bytes = MbusHelper.IdentificationNumberToBytes(RepeaterId);

@@ -26,7 +26,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns cref="byte[]">Array of bytes containing enAPI command ready to be sent to enAPI module</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_ANTENNA_GAIN_CHANGED, 1));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_ANTENNA_GAIN, 1));
             memoryStreamRequest.WriteByte(AntennaGain); 
             return memoryStreamRequest.ToArray();
         }

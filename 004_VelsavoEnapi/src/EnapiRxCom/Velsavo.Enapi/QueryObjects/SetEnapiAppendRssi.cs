@@ -24,7 +24,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns cref="byte[]">Array of bytes containing enAPI command ready to be sent to enAPI module</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_APPEND_RSSI_CHANGED, 1));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_APPEND_RSSI, 1));
             memoryStreamRequest.WriteByte(Convert.ToByte(Append)); 
             return memoryStreamRequest.ToArray();
         }

@@ -25,7 +25,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns cref="byte[]">Array of bytes containing enAPI command ready to be sent to enAPI module</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.EXT_ASYNC_SYNC_SPRD_CHANGED, 1));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_SET_ASYNC_SYNC_SUPRESSION, 1));
             memoryStreamRequest.WriteByte(Convert.ToByte(Enabled)); 
             return memoryStreamRequest.ToArray();
         }

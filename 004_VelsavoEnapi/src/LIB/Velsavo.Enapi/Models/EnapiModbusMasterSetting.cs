@@ -100,7 +100,7 @@ namespace Velsavo.Enapi.Models
         /// modem configuration interval (MODTRCONF field, see the config.pdf documenation from the supplier). Send the request once by using
         /// 0x00, stop 0xFF (transparent slot only).</param>
         public EnapiModbusMasterSetting(byte index, ModbusRequest request, byte repeatMinutes)
-            : this(index, request, repeatMinutes, EnapiModbusMasterSettingResponseType.Raw)
+            : this(index, request, repeatMinutes, EnapiModbusMasterSettingResponseType.ResponseWithCrc)
         {
         }
 
@@ -134,7 +134,7 @@ namespace Velsavo.Enapi.Models
         public EnapiModbusMasterSetting(byte index, ModbusRequest request, byte repeatMinutes,
             EnapiModbusMasterSettingBaudrate baudrate, EnapiModbusMasterSettingStopbits stopbits,
             EnapiModbusMasterSettingParity parity)
-            : this(index, request, repeatMinutes, baudrate, stopbits, parity, EnapiModbusMasterSettingResponseType.Raw)
+            : this(index, request, repeatMinutes, baudrate, stopbits, parity, EnapiModbusMasterSettingResponseType.ResponseWithCrc)
         {
         }
 

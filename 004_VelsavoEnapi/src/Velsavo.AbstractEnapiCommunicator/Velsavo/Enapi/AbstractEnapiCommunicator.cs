@@ -9,7 +9,6 @@ using Velsavo.Enapi.Models;
 using Velsavo.Enapi.QueryObjects;
 using Velsavo.Helpers;
 using Velsavo.Mbus.Models;
-using Velsavo.Modbus.Packets;
 
 namespace Velsavo.Enapi
 {

@@ -16,7 +16,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var responseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.DEVICE_TYPE_SUPPRESSION_TIMER, 0);
+      var responseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_DEVICE_TYPE_SUPPRESSION_TIMER, 0);
 
       uint commandBytesIndex;
       var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, responseCommand, out commandBytesIndex, 1);

@@ -28,7 +28,7 @@ namespace Velsavo.Enapi.QueryObjects
       CustomMeterSuppressionTimer.SuppressionTimerIndex = null;
 
       var commandDataBytes = CustomMeterSuppressionTimer.ToBytes(version);
-      var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.CUSTOM_METER_SUPPRESSION_TIMER, Convert.ToUInt32(commandDataBytes.Length)));
+      var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_CUSTOM_METER_SUPPRESSION_TIMER, Convert.ToUInt32(commandDataBytes.Length)));
       request.Write(commandDataBytes, 0, commandDataBytes.Length);
       return request.ToArray();
     }
@@ -38,7 +38,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.CUSTOM_METER_SUPPRESSION_TIMER, 0);
+      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_CUSTOM_METER_SUPPRESSION_TIMER, 0);
       uint commandBytesIndex, commandDataBytesTotalLength;
       var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, out commandDataBytesTotalLength, 9);
       CustomMeterSuppressionTimer = EnapiCustomMeterSuppressionTimer.CreateFromBytes(version, dataBytes, commandBytesIndex, commandDataBytesTotalLength);

@@ -15,7 +15,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override byte[] GenerateRequest(EnapiVersion version)
     {
-      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.INTERNAL_SUPPRESSION_TIMER, 0)).ToArray();
+      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_INTERNAL_SUPPRESSION_TIMER, 0)).ToArray();
     }
 
     /***********************************************************************************************************************************************************************
@@ -23,7 +23,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.INTERNAL_SUPPRESSION_TIMER, 0);
+      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_INTERNAL_SUPPRESSION_TIMER, 0);
       uint commandBytesIndex;
       var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 1);
       SuppressionTimer = (EnapiInternalSuppressionTimer)dataBytes[commandBytesIndex];

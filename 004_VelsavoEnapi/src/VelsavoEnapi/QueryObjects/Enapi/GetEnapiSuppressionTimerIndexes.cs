@@ -25,7 +25,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override byte[] GenerateRequest(EnapiVersion version)
     {
-      var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SUPPRESSION_TIMER_GET_INDEXES, 1));
+      var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SUPPRESSION_TIMER_INDEXES, 1));
       request.WriteByte(RequestedIndex);
       return request.ToArray();
     }
@@ -35,7 +35,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.SUPPRESSION_TIMER_GET_INDEXES, 0);
+      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SUPPRESSION_TIMER_INDEXES, 0);
       uint commandBytesIndex;
       uint commandDataBytesTotalLength;
       var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, out commandDataBytesTotalLength);

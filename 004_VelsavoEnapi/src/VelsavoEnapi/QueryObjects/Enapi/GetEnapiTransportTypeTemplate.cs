@@ -15,7 +15,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override byte[] GenerateRequest(EnapiVersion version)
     {
-      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENABLE_TRANSPORTTYPE_TEMPLATE, 0)).ToArray();
+      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_TRANSPORT_TYPE_TEMPLATE, 0)).ToArray();
     }
 
     /***********************************************************************************************************************************************************************
@@ -23,7 +23,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENABLE_TRANSPORTTYPE_TEMPLATE, 0);
+      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_TRANSPORT_TYPE_TEMPLATE, 0);
       uint commandBytesIndex;
       var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 3);
 
@@ -53,7 +53,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override byte[] GenerateRequest(EnapiVersion version)
     {
-      var memoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SET_TRANSPORTTYPE_TEMPLATE, 3));
+      var memoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_TRANSPORT_TYPE_TEMPLATE, 3));
       memoryStream.WriteByte((byte)TransportTypeTemplates.MqttTransportTypeTemplate);
       memoryStream.WriteByte((byte)TransportTypeTemplates.FtpTransportTypeTemplate);
       memoryStream.WriteByte((byte)TransportTypeTemplates.HttpTransportTypeTemplate);

@@ -18,7 +18,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override byte[] GenerateRequest(EnapiVersion version)
     {
-      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.READ_RADIO_TX_INTERVAL, 0)).ToArray();
+      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_TX_INTERVAL, 0)).ToArray();
     }
 
     /***********************************************************************************************************************************************************************
@@ -26,7 +26,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var expectedResponseCommand = EnapiCommand.Create(EnapiBaseCommand.READ_RADIO_TX_INTERVAL, 0);
+      var expectedResponseCommand = EnapiCommand.Create(EnapiBaseCommand.ENAPI_TX_INTERVAL, 0);
       uint commandBytesIndex;
       var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 2);
       TxInterval = ByteHelper.BytesToUnsignedShort(dataBytes, commandBytesIndex);
@@ -49,7 +49,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override byte[] GenerateRequest(EnapiVersion version)
     {
-      var memoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.SET_RADIO_TX_INTERVAL, 2));
+      var memoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_TX_INTERVAL, 2));
       memoryStream.Write(ByteHelper.UnsignedShortToBytes(TxInterval), 0, 2);
       return memoryStream.ToArray();
     }

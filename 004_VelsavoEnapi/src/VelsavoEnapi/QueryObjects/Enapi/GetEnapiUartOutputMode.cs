@@ -15,7 +15,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override byte[] GenerateRequest(EnapiVersion version)
     {
-      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_UART_OUTPUT_MODE, 0)).ToArray();
+      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_UART_OUTPUT_MODE, 0)).ToArray();
     }
 
     /***********************************************************************************************************************************************************************
@@ -23,7 +23,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var expectedResponseCommand = EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_UART_OUTPUT_MODE, 0);
+      var expectedResponseCommand = EnapiCommand.Create(EnapiBaseCommand.ENAPI_UART_OUTPUT_MODE, 0);
       uint commandBytesIndex;
       var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 1);
       UartOutputMode = (EnapiUartOutputMode)dataBytes[commandBytesIndex];

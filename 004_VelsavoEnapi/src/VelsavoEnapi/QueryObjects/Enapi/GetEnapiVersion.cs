@@ -26,11 +26,11 @@ namespace Velsavo.Enapi.QueryObjects
       MemoryStream request = null;
       if (!CpuIndex.HasValue)
       {
-        request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GETVERSION, 0));
+        request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_VERSION, 0));
       }
       else
       {
-        request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GETVERSION, 9));
+        request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_VERSION, 9));
         request.WriteByte(0xFF);
         request.WriteByte(0xFF);
         request.WriteByte(0xFF);

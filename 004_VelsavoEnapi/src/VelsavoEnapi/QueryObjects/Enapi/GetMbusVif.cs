@@ -37,7 +37,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override byte[] GenerateRequest(EnapiVersion version)
     {
-      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_VIF, 0)).ToArray();
+      return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_VIF, 0)).ToArray();
     }
 
     /***********************************************************************************************************************************************************************
@@ -46,7 +46,7 @@ namespace Velsavo.Enapi.QueryObjects
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
 
-      var expectedResponseCommand = EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_VIF, 0);
+      var expectedResponseCommand = EnapiCommand.Create(EnapiBaseCommand.ENAPI_VIF, 0);
       uint commandBytesIndex;
       var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 2);
 

@@ -27,7 +27,7 @@ namespace Velsavo.Enapi.QueryObjects
       if(!CustomMeterSuppressionTimer.SuppressionTimerIndex.HasValue) { throw new Exception(Resources.Enapi.MissingSuppressionTimerIndex); }
 
       var valueBytes = CustomMeterSuppressionTimer.ToBytes(version);
-      var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ADD_CUSTOM_METER_SUPPRESSION_TIMER, Convert.ToUInt32(valueBytes.Length)));
+      var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_CUSTOM_METER_SUPPRESSION_TIMER, Convert.ToUInt32(valueBytes.Length)));
       request.Write(valueBytes, 0, valueBytes.Length);
       return request.ToArray();
     }
@@ -37,7 +37,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ADD_CUSTOM_METER_SUPPRESSION_TIMER, 0);
+      var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_CUSTOM_METER_SUPPRESSION_TIMER, 0);
       uint commandBytesIndex;
       var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 2);
       NbrOfAffectedSlots = Convert.ToUInt32(dataBytes[commandBytesIndex]);

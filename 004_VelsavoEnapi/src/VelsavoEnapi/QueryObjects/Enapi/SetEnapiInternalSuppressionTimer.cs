@@ -12,7 +12,7 @@ namespace Velsavo.Enapi.QueryObjects
 
     internal override byte[] GenerateRequest(EnapiVersion version)
     {
-      var memoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SET_INTERNAL_SUPPRESSION_TIMER, 1));
+      var memoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_INTERNAL_SUPPRESSION_TIMER, 1));
       memoryStream.WriteByte((byte)SuppressionTimer);
       return memoryStream.ToArray();
     }

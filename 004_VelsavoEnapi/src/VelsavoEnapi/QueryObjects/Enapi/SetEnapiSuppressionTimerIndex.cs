@@ -18,7 +18,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
       if (SuppressionTimerIndexes.Length != 1) { throw new Exception(Resources.Enapi.MissingSuppressionTimerIndex); }
 
-      var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.SUPPRESSION_TIMER_SET_INDEX, 5));
+      var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_SUPPRESSION_TIMER_INDEXES, 5));
       var item = SuppressionTimerIndexes[0];
       request.WriteByte(Convert.ToByte(item.Index));
       var minutesInBytes = ByteHelper.UnsignedIntToBytes(item.SuppressionTimerMinutes);

@@ -24,7 +24,7 @@ namespace Velsavo.Enapi.Models
         {
             get
             {
-                return AutoLock == EnapiAutoLock.ENAPI_AUTO_LOCK_UNLOCKED && NbrOfAccessGroups > 0;
+                return AutoLock == EnapiAutoLock.Unlocked && NbrOfAccessGroups > 0;
             }
 
         }

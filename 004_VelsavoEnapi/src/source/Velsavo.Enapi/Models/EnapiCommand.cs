@@ -6,10 +6,10 @@ namespace Velsavo.Enapi.Models
 {
 	public class EnapiCommand : IEquatable<EnapiCommand>
 	{
-		public static readonly byte[] ExtentionTable1Bytes = new byte[] { (byte)EnapiExtensionTable.ENAPI_EXTERN_EXT1 };
-		public static readonly byte[] ExtentionTable2Bytes = new byte[] { (byte)EnapiExtensionTable.ENAPI_EXTERN_EXT2 };
-		public static readonly byte[] ExtentionTable3Bytes = new byte[] { (byte)EnapiExtensionTable.ENAPI_EXTERN_EXT3 };
-		public static readonly byte[] ExtentionTable41Bytes = new byte[] { (byte)EnapiExtensionTable.ENAPI_INTERN_EXT41, (byte)EnapiExtensionTable.DLMS_COSEM };
+		public static readonly byte[] ExtentionTable1Bytes = new byte[] { (byte)EnapiExtensionTable.ENAPI_EXTENSION_TABLE_1 };
+		public static readonly byte[] ExtentionTable2Bytes = new byte[] { (byte)EnapiExtensionTable.ENAPI_EXTENSION_TABLE_2 };
+		public static readonly byte[] ExtentionTable3Bytes = new byte[] { (byte)EnapiExtensionTable.ENAPI_EXTENSION_TABLE_3 };
+		public static readonly byte[] ExtentionTable41Bytes = new byte[] { (byte)EnapiExtensionTable.ENAPI_EXTENSION_TABLE_4, (byte)EnapiExtensionTable.DLMS_COSEM };
 
 		public byte[] ExtensionBytes { get; private set; }
 		public byte CommandByte { get; private set; }
@@ -249,10 +249,10 @@ namespace Velsavo.Enapi.Models
 		}
 		private static string ToString(byte[] extensionBytes, byte commandByte)
 		{
-			var retval = commandByte.ToHexString();
+			var retval = ByteHelper.ByteToHexString(commandByte);
 			if (extensionBytes != null)
 			{
-				retval = $"{extensionBytes.ToHexString()} {retval}";
+				retval = $"{ByteHelper.BytesToHexString(extensionBytes)} {retval}";
 			}
 			return retval;
 		}
@@ -295,7 +295,7 @@ namespace Velsavo.Enapi.Models
 
 		private static EnapiLengthField GetLengthField(byte[] extensionBytes)
 		{
-			var isExt4 = extensionBytes?[0] == (byte)EnapiExtensionTable.ENAPI_INTERN_EXT41;
+			var isExt4 = extensionBytes?[0] == (byte)EnapiExtensionTable.ENAPI_EXTENSION_TABLE_4;
 			if (isExt4)
 			{
 				return EnapiLengthField.ENAPI_LENGTH_FIELD_16BIT;

@@ -12,13 +12,13 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_DATA_UART_GET)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_WIRED_DATA_UART)).ToArray();
 		}
 
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			const uint MinResponsePayloadLen = 1;
-			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_DATA_UART_GET), out var responseOffset, MinResponsePayloadLen);
+			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_WIRED_DATA_UART), out var responseOffset, MinResponsePayloadLen);
 
 			Enabled = Convert.ToBoolean(dataBytes[responseOffset + 0]);
 
@@ -35,7 +35,7 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_DATA_UART_SET, 1));
+			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_WIRED_DATA_UART, 1));
 			requestMemoryStream.WriteByte(Convert.ToByte(Enabled));
 
 			return requestMemoryStream.ToArray();
@@ -48,13 +48,13 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_RESPONSE_TIME_GET)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_WIRED_RESPONSE_TIME)).ToArray();
 		}
 
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			const uint MinResponsePayloadLen = 1;
-			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_RESPONSE_TIME_GET), out var responseOffset, MinResponsePayloadLen);
+			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_WIRED_RESPONSE_TIME), out var responseOffset, MinResponsePayloadLen);
 
 			Seconds = dataBytes[responseOffset + 0];
 
@@ -71,7 +71,7 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_RESPONSE_TIME_SET, 1));
+			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_WIRED_RESPONSE_TIME, 1));
 			requestMemoryStream.WriteByte(Seconds);
 
 			return requestMemoryStream.ToArray();
@@ -84,12 +84,12 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_TABLE_SIZE_GET)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_USED_WIRED_SENSOR_ROUTING_SLOTS)).ToArray();
 		}
 
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
-			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_TABLE_SIZE_GET), out var responseOffset, 2);
+			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_USED_WIRED_SENSOR_ROUTING_SLOTS), out var responseOffset, 2);
 
 			NbrOfUsedSlots = Convert.ToUInt32(ByteHelper.BytesToUnsignedShort(dataBytes, responseOffset));
 
@@ -121,7 +121,7 @@ namespace Velsavo.Enapi.QueryObjects
 				payloadLength += (uint)meterBytes.Length;
 			}
 
-			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_TABLE_GET, payloadLength));
+			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_TABLE, payloadLength));
 			requestMemoryStream.WriteByte((byte)Subcommand);
 			if (meterBytes != null)
 			{
@@ -234,7 +234,7 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
-			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_TABLE_SIZE_GET), out var responseOffset, 2);
+			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_USED_WIRED_SENSOR_ROUTING_SLOTS), out var responseOffset, 2);
 
 			if (ByteHelper.BytesToUnsignedShort(dataBytes, responseOffset) != 0) //The device returns the nbr of routing-table items after the operation (0 = OK...)...
 			{
@@ -251,13 +251,13 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_SEARCH_STATUS_GET)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_START_MBUS_SEARCH)).ToArray();
 		}
 
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			const uint MinResponsePayloadLen = 1;
-			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_SEARCH_STATUS_GET), out var responseOffset, MinResponsePayloadLen);
+			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_START_MBUS_SEARCH), out var responseOffset, MinResponsePayloadLen);
 
 			SearchStatus = (EnapiWiredMeterSearchStatus)dataBytes[responseOffset + 0];
 
@@ -274,7 +274,7 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_SEARCH_STATUS_SET, 1));
+			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_START_MBUS_SEARCH, 1));
 			requestMemoryStream.WriteByte((byte)SearchStatus);
 
 			return requestMemoryStream.ToArray();
@@ -287,14 +287,14 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_WMBUS_ANTENNA_GET)).ToArray();
+			return GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_WMBUS_ANTENNA)).ToArray();
 		}
 
 		internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
 		{
 			//VALIDATION
 			const uint minResponsePayloadLen = 1;
-			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_WMBUS_ANTENNA_GET), out var responseOffset, minResponsePayloadLen);
+			var retval = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_WMBUS_ANTENNA), out var responseOffset, minResponsePayloadLen);
 
 			WmbusAntenna = (EnapiWmbusAntenna)(dataBytes[responseOffset + 0] & 0x03);
 
@@ -311,7 +311,7 @@ namespace Velsavo.Enapi.QueryObjects
 
 		internal override byte[] GenerateRequest(EnapiVersion version)
 		{
-			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_WMBUS_ANTENNA_SET, 1));
+			var requestMemoryStream = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_WMBUS_ANTENNA, 1));
 			requestMemoryStream.WriteByte((byte)WmbusAntenna);
 
 			return requestMemoryStream.ToArray();
