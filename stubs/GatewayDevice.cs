@@ -1,12 +1,15 @@
 // Stand-in for an Enapi gateway device: what the device answers to the Enapi objects it is sent, whatever carries them.
 // It keeps its settings in memory (a Set stores, a Get returns what is stored), answers ready with ACK and version with
 // a version object, takes firmware and certificate files in chunks, and gives the error answers a device gives.
+// Acting as a USB dongle it ACKs a raw M-Bus packet, sends its wireless M-Bus frame to the meter in reach (another
+// GatewayDevice, answering the Enapi objects inside) and hands the meter's answer back as an Enapi data packet.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Velsavo.Enapi.Models;
 using Velsavo.Helpers;
+using Velsavo.Mbus;
 using Velsavo.Mbus.Models;
 
 namespace Velsavo.Stubs
@@ -37,6 +40,18 @@ namespace Velsavo.Stubs
         private MemoryStream firmware = new MemoryStream();
         private byte loggedInGroups;
 
+        /// <summary>The device's own M-Bus identification number, as a meter reached over radio.</summary>
+        public string IdentificationNumber { get; set; } = "00000000";
+        /// <summary>Meters in radio reach when acting as a dongle.</summary>
+        public List<GatewayDevice> Meters { get; } = new List<GatewayDevice>();
+        public sbyte Rssi { get; set; } = -67;
+        private readonly WmbusPacketizer radio = new WmbusPacketizer();
+
+        public GatewayDevice()
+        {
+            Settings(null, (byte)EnapiBaseCommand.ENAPI_UART_OUTPUT_MODE).Add(new[] { (byte)EnapiUartOutputMode.LegacyFormatNoRepeaterInfo });
+        }
+
         public string GetPassword(byte number) { lock (sync) { return passwords[number]; } }
 
         /// <summary>Answers a decoded frame whose last two bytes are its CRC; a frame with a wrong CRC is refused with NACK.</summary>
@@ -51,12 +66,15 @@ namespace Velsavo.Stubs
             {
                 answers = Answer(frame.Take(frame.Length - 2).ToArray());
             }
-            return answers.Select(a => a.Concat(ByteHelper.UnsignedShortToBytes(CrcHelper.Calc(CrcHelper.Algorithm.Crc16IBM, a))).ToArray()).ToList();
+            return answers.Select(AddCrc).ToList();
         }
+
+        public static byte[] AddCrc(byte[] packet) => packet.Concat(ByteHelper.UnsignedShortToBytes(CrcHelper.Calc(CrcHelper.Algorithm.Crc16IBM, packet))).ToArray();
 
         /// <summary>Answers the Enapi objects of one request: one answer packet holding an answer object per request object.</summary>
         public virtual List<byte[]> Answer(byte[] request)
         {
+            if (request.Length > 0 && request[0] == (byte)EnapiBaseCommand.ENAPI_RAW_MBUS_DATA) { return RadioAnswer(request); }
             var objects = new List<EnapiCommand>();
             var offsets = new List<uint>();
             for (uint offset = 0; offset < request.Length;)
@@ -239,6 +257,51 @@ namespace Velsavo.Stubs
                 for (var type = 0; type < 3; type++) { AppliedCertificateTimestamps[type] = ByteHelper.BytesToUnsignedInt(payload, (uint)type * 4); }
             }
             return Build(EnapiExtentionTable3Command.ENAPI_APPLY_CA_FILES_RESP, new[] { (byte)(applied ? 1 : 0) }.Concat(payload).ToArray());
+        }
+
+        /// <summary>ACK, then the addressed meter's answer: M-Bus identification number, sequence number, length and its answer objects.</summary>
+        private List<byte[]> RadioAnswer(byte[] request)
+        {
+            var frame = new WmbusPacketizer().ProcessPacket(request, 1);
+            if (frame?.TransportHeader == null) { return new List<byte[]> { Build(EnapiBaseCommand.ENAPI_NACK) }; }
+            var answers = new List<byte[]> { Build(EnapiBaseCommand.ENAPI_ACK) };
+            var payload = frame.PayloadBytes;
+            var longHeader = frame.TransportHeader as MbusLongTransportHeader;
+            var meter = Meters.FirstOrDefault(m => m.IdentificationNumber == (longHeader?.IdentificationNumber ?? MbusHelper.BytesToIdentificationNumber(payload, 4, 4)));
+            if (meter == null) { return answers; }
+            if (frame.TransportHeader.Mode == 5)
+            {
+                payload = MbusHelper.DecryptData(payload, ByteHelper.HexStringToBytes(meter.AesKey), frame.LinkHeader, frame.TransportHeader);
+            }
+            if (payload.Length < 11 || payload.Length < 11 + payload[10]) { return answers; }
+            var objects = meter.Answer(payload.Skip(11).Take(payload[10]).ToArray())[0];
+            var response = payload.Skip(4).Take(6).Concat(new[] { (byte)objects.Length }).Concat(objects).ToArray();
+            answers.Add(meter.MeterData(MbusDeviceType.WATER, response, RadioExtraBytes()));
+            return answers;
+        }
+
+        /// <summary>An Enapi data packet holding a wireless M-Bus frame this device sends as a meter, with the dongle's extra bytes.</summary>
+        public byte[] MeterData(MbusDeviceType deviceType, byte[] payload, byte[] extraBytes)
+        {
+            WmbusPacket packet;
+            lock (sync) { packet = radio.GenerateSendNoReplyPacket(IdentificationNumber, payload); }
+            packet.LinkHeader.IdentificationNumber = IdentificationNumber;
+            packet.LinkHeader.DeviceType = deviceType;
+            return new[] { (byte)EnapiBaseCommand.ENAPI_DATA }.Concat(packet.ToBytes()).Concat(extraBytes).ToArray();
+        }
+
+        /// <summary>The bytes after a received frame in the UART output mode set: RSSI, M-Bus mode, frame format and frequency error, or RSSI alone.</summary>
+        public byte[] RadioExtraBytes()
+        {
+            lock (sync)
+            {
+                var mode = (EnapiUartOutputMode)Settings(null, (byte)EnapiBaseCommand.ENAPI_UART_OUTPUT_MODE).Last()[0];
+                if (mode == EnapiUartOutputMode.DongleFormatRssiNotInLengthWithMbusInfo)
+                {
+                    return new[] { (byte)Rssi, (byte)EnapiMbusModeOutputType.T, (byte)EnapiMbusFrameOutputFormat.A, (byte)2 };
+                }
+                return new[] { (byte)Rssi };
+            }
         }
 
         public static byte[] Build(EnapiBaseCommand command, byte[] payload = null) => Build(null, (byte)command, payload);

@@ -1,11 +1,13 @@
-// Stand-in run: an Enapi gateway on a serial port of its own; the library's serial Enapi calls are made against it and
-// what comes back is printed.
+// Stand-in run: an Enapi gateway (or the same device acting as a USB dongle with a meter in radio reach) on a serial
+// port of its own; the library's serial Enapi (or dongle) calls are made against it and what comes back is printed.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Velsavo.Dongle;
 using Velsavo.Enapi;
 using Velsavo.Enapi.Models;
 using Velsavo.Helpers;
+using Velsavo.Mbus.Models;
 using Velsavo.Serial;
 
 namespace Velsavo.Stubs
@@ -47,6 +49,28 @@ namespace Velsavo.Stubs
             device.PasswordRequiredGroups = 1;
             try { await gateway.GetMinRssi(); } catch (Exception e) { Console.WriteLine($"locked device: {e.GetType().Name}: {e.Message}"); }
             await gateway.DisconnectAsync();
+            return 0;
+        }
+
+        public static async Task<int> RunDongle(string portName)
+        {
+            var meter = new GatewayDevice { IdentificationNumber = "31415926" };
+            var device = new GatewayDevice();
+            device.Meters.Add(meter);
+            var transport = new GatewaySerialTransport(device, portName);
+            var dongle = new EnapiDongleCommunicator(transport);
+            dongle.OnReceivedData += (s, e) => Console.WriteLine($"received from {e.LinkHeader.IdentificationNumber} ({e.LinkHeader.DeviceType}): payload {ByteHelper.BytesToHexString(e.PayloadBytes)}, RSSI {e.RSSI}, mode {e.MbusMode}, format {e.FrameFormat}");
+            await dongle.ConnectAsync(new SerialConfiguration(portName));
+            Console.WriteLine($"dongle {dongle}, UART output mode {dongle.UartOutputMode}, mode {dongle.Mode}");
+            dongle.IdentificationNumber = meter.IdentificationNumber;
+            Console.WriteLine($"remote meter: min RSSI set {await dongle.SetMinRssi(58)}, read {await dongle.GetMinRssi()}");
+            dongle.EncryptionKey = meter.AesKey;
+            Console.WriteLine($"remote meter, encrypted request: IP address set {await dongle.SetIpAddress("172.16.0.9")}, read {await dongle.GetIpAddress()}");
+            dongle.IdentificationNumber = "3141592X";
+            try { await dongle.GetMinRssi(); } catch (Exception e) { Console.WriteLine("wrong identification number: " + e.Message); }
+            transport.Emit(new GatewayDevice { IdentificationNumber = "27182818" }.MeterData(MbusDeviceType.ROOM_SENSOR, new byte[] { 0x02, 0x65, 0xD2, 0x08, 0x02, 0xFB, 0x1A, 0x9A, 0x01 }, device.RadioExtraBytes()));
+            await Task.Delay(300);
+            await dongle.DisconnectAsync();
             return 0;
         }
     }

@@ -77,6 +77,9 @@ namespace Velsavo.Stubs
             return Task.FromResult(true);
         }
 
+        /// <summary>Sends a packet the device sends of its own accord, such as a meter's data it received.</summary>
+        public void Emit(byte[] packet) => Send(new List<byte[]> { GatewayDevice.AddCrc(packet) });
+
         /// <summary>Sends the frames (each ending with its CRC) one after another, each after the answer delay.</summary>
         public void Send(List<byte[]> frames)
         {

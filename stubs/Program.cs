@@ -11,6 +11,8 @@ namespace Velsavo.Stubs
             {
                 case "gateway":
                     return GatewayRun.Run(args.Length > 1 ? args[1] : "ttyGW0").GetAwaiter().GetResult();
+                case "dongle":
+                    return GatewayRun.RunDongle(args.Length > 1 ? args[1] : "ttyACM0").GetAwaiter().GetResult();
                 case "mbus-meter":
                     return MbusMeterTransport.Run(args);
                 default:

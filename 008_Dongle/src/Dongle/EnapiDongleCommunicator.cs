@@ -111,16 +111,16 @@ namespace Velsavo.Dongle
       Logger.Info("Connecting... " + config?.ToString());
       Mode = ConnectionMode.Local; // NOTE: we set mode to local here so that the ConnectAsync() can (eventually) check for version too!
       if (await base.ConnectAsync(config, checkReady)) {
-        UartOutputMode = EnapiUartOutputMode.EARLY_02h_0Ah_crc;
+        UartOutputMode = EnapiUartOutputMode.LegacyFormatNoRepeaterInfo;
 
         try {
           // We will first try to get the current mode...
           UartOutputMode = await GetUartOutputMode(1000);
           Logger.Info("Successfully extracted UART output mode (" + UartOutputMode.ToString() + ")");
-          if (UartOutputMode != EnapiUartOutputMode.CURRENT_7Eh_22h_23h_09h_crc) {
+          if (UartOutputMode != EnapiUartOutputMode.DongleFormatRssiNotInLengthWithMbusInfo) {
             // The current format is NOT what we prefer -- we set it...
             Logger.Info("Try to set/change UART output mode!");
-            UartOutputMode = await SetUartOutputMode(EnapiUartOutputMode.CURRENT_7Eh_22h_23h_09h_crc, 1000);
+            UartOutputMode = await SetUartOutputMode(EnapiUartOutputMode.DongleFormatRssiNotInLengthWithMbusInfo, 1000);
           }
         } catch (Exception ex) {
           // We failed to set the uart output mode (but that could be due to that the dongle is of an older version that doesn't understand this query...)
@@ -167,7 +167,7 @@ namespace Velsavo.Dongle
       //       and we do this since it's to late in EnapiPacketizer_OnReceivedResponseVersionEvent etc...
       if (RemoteVersion?.DeviceType == 0) {
         // Best guess at this point...
-        if (linkHeader.DeviceType == MbusDeviceType.WATER_METER && linkHeader.Version == 0x0b) {
+        if (linkHeader.DeviceType == MbusDeviceType.WATER && linkHeader.Version == 0x0b) {
           RemoteVersion.DeviceType = linkHeader.DeviceType;
         }
       }
@@ -175,9 +175,9 @@ namespace Velsavo.Dongle
       // Calculate amount of extra bytes (prepended after packet) based on UART output mode
       uint nbrOfExtraBytes = 0;
       switch (UartOutputMode) {
-      case EnapiUartOutputMode.EARLY_7Eh_23h_09h_crc: // fallthrough
-      case EnapiUartOutputMode.EARLY_02h_0Ah_crc: nbrOfExtraBytes = linkHeader.PacketLength - 1; break; // Extract CRC length due to that it's not within LINK header (length)
-      case EnapiUartOutputMode.CURRENT_7Eh_22h_23h_09h_crc: nbrOfExtraBytes = linkHeader.PacketLength; break;
+      case EnapiUartOutputMode.FullRepeaterInfoVer9_: // fallthrough
+      case EnapiUartOutputMode.LegacyFormatNoRepeaterInfo: nbrOfExtraBytes = linkHeader.PacketLength - 1; break; // Extract CRC length due to that it's not within LINK header (length)
+      case EnapiUartOutputMode.DongleFormatRssiNotInLengthWithMbusInfo: nbrOfExtraBytes = linkHeader.PacketLength + 1; break; // Length field itself is not counted in the length
       default: Logger.Warn("UNEXPECTED UART OUTPUT FORMAT: " + UartOutputMode.ToString()); break;
       }
 
@@ -205,8 +205,8 @@ namespace Velsavo.Dongle
 
           // Fetch RSSI for those that are capable of it...
           switch (UartOutputMode) {
-          case EnapiUartOutputMode.EARLY_7Eh_23h_09h_crc: // fallthrough
-          case EnapiUartOutputMode.EARLY_02h_0Ah_crc:
+          case EnapiUartOutputMode.FullRepeaterInfoVer9_: // fallthrough
+          case EnapiUartOutputMode.LegacyFormatNoRepeaterInfo:
             if (extraBytes.Length >= 1) {
               rssi = Convert.ToInt32((sbyte)extraBytes[extraBytes.Length - 1 - (0)]);
               extraOffset = 1;
@@ -215,7 +215,7 @@ namespace Velsavo.Dongle
             }
             break;
 
-          case EnapiUartOutputMode.CURRENT_7Eh_22h_23h_09h_crc:
+          case EnapiUartOutputMode.DongleFormatRssiNotInLengthWithMbusInfo:
             if (extraBytes.Length >= 4) {
               // UART output mode is CURRENT -- let's display everything included in the normal UART mode
               rssi = Convert.ToInt32((sbyte)extraBytes[extraBytes.Length - 1 - (3)]);

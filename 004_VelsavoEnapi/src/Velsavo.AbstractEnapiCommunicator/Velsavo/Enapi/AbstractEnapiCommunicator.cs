@@ -199,14 +199,14 @@ namespace Velsavo.Enapi
         public async Task<EnapiUartOutputMode> GetUartOutputMode(int timeoutMillis = 1000)
         {
             var queryObject = new GetEnapiUartOutputMode();
-            await QueryDataObject(queryObject);
+            await QueryDataObject(queryObject, timeoutMillis);
             return queryObject.UartOutputMode;
         }
 
         public async Task<EnapiUartOutputMode> SetUartOutputMode(EnapiUartOutputMode mode, int timeoutMillis = 1000)
         {
             var queryObject = new SetEnapiUartOutputMode(mode);
-            await QueryDataObject(queryObject);
+            await QueryDataObject(queryObject, timeoutMillis);
             return queryObject.UartOutputMode;
         }
 
