@@ -10,10 +10,6 @@ namespace Velsavo.Stubs
         {
             switch (args.Length > 0 ? args[0] : null)
             {
-                case "gateway":
-                    return GatewayRun.Run(args.Length > 1 ? args[1] : "ttyGW0").GetAwaiter().GetResult();
-                case "dongle":
-                    return GatewayRun.RunDongle(args.Length > 1 ? args[1] : "ttyACM0").GetAwaiter().GetResult();
                 case "mbus-meter":
                     return MbusMeterTransport.Run(args);
                 case "online":
