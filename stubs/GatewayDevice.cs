@@ -46,6 +46,7 @@ namespace Velsavo.Stubs
         public List<GatewayDevice> Meters { get; } = new List<GatewayDevice>();
         public sbyte Rssi { get; set; } = -67;
         private readonly WmbusPacketizer radio = new WmbusPacketizer();
+        private byte telemetryAccessNumber;
 
         public GatewayDevice()
         {
@@ -287,6 +288,18 @@ namespace Velsavo.Stubs
             lock (sync) { packet = radio.GenerateSendNoReplyPacket(IdentificationNumber, payload); }
             packet.LinkHeader.IdentificationNumber = IdentificationNumber;
             packet.LinkHeader.DeviceType = deviceType;
+            return new[] { (byte)EnapiBaseCommand.ENAPI_DATA }.Concat(packet.ToBytes()).Concat(extraBytes).ToArray();
+        }
+
+        /// <summary>An Enapi data packet holding this device's telemetry as a meter sends it: short transport header, plain records.</summary>
+        public byte[] Telemetry(MbusDeviceType deviceType, byte version, byte[] records, byte[] extraBytes)
+        {
+            var packet = new WmbusPacket
+            {
+                LinkHeader = new MbusLinkHeader { PacketLength = Convert.ToUInt32(9 + 5 + records.Length), ControlField = 0x44, ManufacturerCode = "LAS", IdentificationNumber = IdentificationNumber, Version = version, DeviceType = deviceType },
+                TransportHeader = new MbusTransportHeader { NWK = (byte)MbusNWK.VariableLongFormat, AccessNumber = ++telemetryAccessNumber },
+                PayloadBytes = records
+            };
             return new[] { (byte)EnapiBaseCommand.ENAPI_DATA }.Concat(packet.ToBytes()).Concat(extraBytes).ToArray();
         }
 

@@ -63,14 +63,14 @@ namespace Velsavo.Tests
             communicator.OnReceivedData += (s, e) => received.TrySetResult(e);
             var sensor = new GatewayDevice { IdentificationNumber = "87654321" };
             var records = new byte[] { 0x02, 0x65, 0xD2, 0x08, 0x02, 0xFB, 0x1A, 0x9A, 0x01 };
-            transport.Emit(sensor.MeterData(MbusDeviceType.ROOM_SENSOR, records, transport.Device.RadioExtraBytes()));
+            transport.Emit(sensor.Telemetry(MbusDeviceType.ROOM_SENSOR, 0x1B, records, transport.Device.RadioExtraBytes()));
 
             Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(3000)));
             var data = received.Task.Result;
             Assert.Equal("87654321", data.LinkHeader.IdentificationNumber);
             Assert.Equal(MbusDeviceType.ROOM_SENSOR, data.LinkHeader.DeviceType);
             Assert.NotNull(data.TransportHeader);
-            Assert.Equal(records, data.PayloadBytes[^records.Length..]);
+            Assert.Equal(records, data.PayloadBytes);
             Assert.Equal(-67, data.RSSI);
             Assert.Equal(EnapiMbusModeOutputType.T, data.MbusMode);
             Assert.Equal(EnapiMbusFrameOutputFormat.A, data.FrameFormat);
