@@ -13,6 +13,8 @@ namespace Velsavo.Stubs
                     return GatewayRun.Run(args.Length > 1 ? args[1] : "ttyGW0").GetAwaiter().GetResult();
                 case "mbus-meter":
                     return MbusMeterTransport.Run(args);
+                case "mqtt-gateway":
+                    return GatewayMqttClient.Run(args).GetAwaiter().GetResult();
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project stubs -- <stand-in> [options]");
                     return 2;

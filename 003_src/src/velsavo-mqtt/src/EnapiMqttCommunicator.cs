@@ -1,4 +1,5 @@
 using System;
+using System.Buffers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Security;
@@ -20,7 +21,6 @@ using Velsavo.Mqtt.Resources;
 using log4net;
 
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Formatter;
 using MQTTnet.Protocol;
 using MQTTnet.Packets;
@@ -180,7 +180,7 @@ namespace Velsavo.Mqtt
 			/*
 			 * Setup client
 			 */
-			Client                                      = new MQTTnet.MqttFactory().CreateMqttClient();
+			Client                                      = new MQTTnet.MqttClientFactory().CreateMqttClient();
 			Client.DisconnectedAsync                    += Client_DisconnectedAsync;
 
 			await Client.ConnectAsync(mqttClientOptions, CancellationToken.None);
@@ -319,6 +319,7 @@ namespace Velsavo.Mqtt
 			 * Store topics
 			 */
 			Configuration                           = configuration;
+			IdentificationNumber                    = configuration.IdentificationNumber;
 			SubscribedTopics.AddRange(topics);
 
 			/*
@@ -372,7 +373,7 @@ namespace Velsavo.Mqtt
 		{
 			if (Configuration != null && Configuration.GetTopicType(arg.ApplicationMessage.Topic, out MqttConfigurationTopicType topicType))
 			{
-                var payload                             = arg.ApplicationMessage.PayloadSegment.ToArray();
+                var payload                             = arg.ApplicationMessage.Payload.ToArray();
 
 				switch (topicType)
 				{
@@ -530,7 +531,7 @@ namespace Velsavo.Mqtt
 			 * Skip packets that are NOT response-data-objects
 			 */
 			var command                             = packet.Command.TryGetCommandByteAsEnum<EnapiBaseCommand>();
-			if (command == null || command.Value != EnapiBaseCommand.RESPONSE)
+			if (command == null || command.Value != EnapiBaseCommand.ENAPI_DATA)
 				return;
 
 			/*
@@ -664,7 +665,7 @@ namespace Velsavo.Mqtt
                 /*
                  * Get src
                  */
-                packetSource                        = EnapiDataSource.KAMSTRUP_WLESS;
+                packetSource                        = EnapiDataSource.Wireless;
 
                 /*
                  * Get WMBUS container data
@@ -704,7 +705,7 @@ namespace Velsavo.Mqtt
             }
             else
             {
-                packetSource                        = EnapiDataSource.MBUS;
+                packetSource                        = EnapiDataSource.Wired;
 
                 if (transportHeader is MbusLongTransportHeader mbusLongTransportHeader)
                 {
