@@ -12,6 +12,8 @@ namespace Velsavo.Stubs
             {
                 case "mbus-meter":
                     return MbusMeterTransport.Run(args);
+                case "mqtt-gateway":
+                    return GatewayMqttClient.Run(args).GetAwaiter().GetResult();
                 case "online":
                     // online <port> [seed.json]
                     var server = new OnlineServer(int.Parse(args[1]), args.Length > 2 ? args[2] : OnlineServer.DefaultSeedPath).Start();
