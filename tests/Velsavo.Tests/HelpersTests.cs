@@ -114,14 +114,16 @@ namespace Velsavo.Tests
                 await stream.WriteAsync(response, 0, response.Length);
             });
 
-            var downloaded = await FileHelper.DownloadUrlToFileAsync($"http://127.0.0.1:{port}/firmware.bin", null, "tests");
+            var folder = "tests-" + Guid.NewGuid().ToString("N");
+            var downloaded = await FileHelper.DownloadUrlToFileAsync($"http://127.0.0.1:{port}/firmware.bin", null, folder);
             await served;
             listener.Stop();
-            var stored = await FileHelper.StoreBinaryFileAsync(new byte[] { 1, 2, 3 }, "stored.bin", "tests");
+            var stored = await FileHelper.StoreBinaryFileAsync(new byte[] { 1, 2, 3 }, "stored.bin", folder);
 
             Assert.EndsWith("firmware.bin", downloaded);
             Assert.Equal("hello", File.ReadAllText(downloaded));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(stored));
+            Directory.Delete(Path.GetDirectoryName(stored), true);
         }
 
         [Fact]
