@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Velsavo.Enapi.Models;
 using Velsavo.Helpers;
 using Velsavo.Mbus;
@@ -46,7 +47,7 @@ namespace Velsavo.Stubs
         public List<GatewayDevice> Meters { get; } = new List<GatewayDevice>();
         public sbyte Rssi { get; set; } = -67;
         private readonly WmbusPacketizer radio = new WmbusPacketizer();
-        private byte telemetryAccessNumber;
+        private static int telemetryAccessNumber;
 
         public GatewayDevice()
         {
@@ -291,16 +292,22 @@ namespace Velsavo.Stubs
             return new[] { (byte)EnapiBaseCommand.ENAPI_DATA }.Concat(packet.ToBytes()).Concat(extraBytes).ToArray();
         }
 
-        /// <summary>An Enapi data packet holding this device's telemetry as a meter sends it: short transport header, plain records.</summary>
-        public byte[] Telemetry(MbusDeviceType deviceType, byte version, byte[] records, byte[] extraBytes)
+        /// <summary>This device's telemetry as a meter sends it over radio: SND_NR, short transport header, plain records.</summary>
+        public byte[] TelemetryFrame(string manufacturerCode, MbusDeviceType deviceType, byte version, byte[] records)
         {
             var packet = new WmbusPacket
             {
-                LinkHeader = new MbusLinkHeader { PacketLength = Convert.ToUInt32(9 + 5 + records.Length), ControlField = 0x44, ManufacturerCode = "LAS", IdentificationNumber = IdentificationNumber, Version = version, DeviceType = deviceType },
-                TransportHeader = new MbusTransportHeader { NWK = (byte)MbusNWK.VariableLongFormat, AccessNumber = ++telemetryAccessNumber },
+                LinkHeader = new MbusLinkHeader { PacketLength = Convert.ToUInt32(9 + 5 + records.Length), ControlField = 0x44, ManufacturerCode = manufacturerCode, IdentificationNumber = IdentificationNumber, Version = version, DeviceType = deviceType },
+                TransportHeader = new MbusTransportHeader { NWK = (byte)MbusNWK.VariableLongFormat, AccessNumber = (byte)Interlocked.Increment(ref telemetryAccessNumber) },
                 PayloadBytes = records
             };
-            return new[] { (byte)EnapiBaseCommand.ENAPI_DATA }.Concat(packet.ToBytes()).Concat(extraBytes).ToArray();
+            return packet.ToBytes();
+        }
+
+        /// <summary>An Enapi data packet holding this device's telemetry, with the dongle's extra bytes.</summary>
+        public byte[] Telemetry(MbusDeviceType deviceType, byte version, byte[] records, byte[] extraBytes)
+        {
+            return new[] { (byte)EnapiBaseCommand.ENAPI_DATA }.Concat(TelemetryFrame("LAS", deviceType, version, records)).Concat(extraBytes).ToArray();
         }
 
         /// <summary>The bytes after a received frame in the UART output mode set: RSSI, M-Bus mode, frame format and frequency error, or RSSI alone.</summary>

@@ -17,7 +17,6 @@ namespace Velsavo.Stubs
     public class GatewayMqttClient : IDisposable
     {
         private const byte RSP_UD = 0x08;
-        private const byte SND_NR = 0x44;
         private const byte ACC_NR = 0x47;
 
         private readonly IMqttClient client = new MqttClientFactory().CreateMqttClient();
@@ -98,14 +97,7 @@ namespace Velsavo.Stubs
             var reading = mbus.ProcessPacket(WiredMeter.Answer(mbus.GenerateRequestClass2DataPacket(WiredMeter.Address).FrameBytes));
             var wired = Frame(reading.CField, (MbusLongTransportHeader)reading.TransportHeader, reading.PayloadBytes.Concat(GatewayRecords(received)).ToArray());
 
-            var meter = new WmbusPacket
-            {
-                LinkHeader = new MbusLinkHeader { ControlField = SND_NR, ManufacturerCode = "KAM", IdentificationNumber = wirelessMeterId, Version = 0x1B, DeviceType = MbusDeviceType.WATER },
-                TransportHeader = new MbusTransportHeader { NWK = 0x7A, AccessNumber = ++accessNumber },
-                PayloadBytes = new byte[] { 0x04, 0x13 }.Concat(ByteHelper.UnsignedIntToBytes(litres)).ToArray()
-            };
-            meter.LinkHeader.PacketLength = meter.LinkHeader.HeaderSize + meter.TransportHeader.HeaderSize + (uint)meter.PayloadBytes.Length - 1;
-            var meterFrame = meter.ToBytes();
+            var meterFrame = new GatewayDevice { IdentificationNumber = wirelessMeterId }.TelemetryFrame("KAM", MbusDeviceType.WATER, 0x1B, new byte[] { 0x04, 0x13 }.Concat(ByteHelper.UnsignedIntToBytes(litres)).ToArray());
             var records = Record(MbusRssiDatarecord.DIB_DATA_CODING, MbusRssiDatarecord.VIB_BYTES, (byte)(Rssi + 255))
                 .Concat(GatewayRecords(received))
                 .Concat(Record(MbusWmbusDataContainerDatarecord.DIB_DATA_CODING, MbusWmbusDataContainerDatarecord.VIB_BYTES, new[] { (byte)meterFrame.Length }.Concat(meterFrame).ToArray()));
