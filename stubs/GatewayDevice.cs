@@ -129,6 +129,7 @@ namespace Velsavo.Stubs
             switch (baseCommand)
             {
                 case EnapiBaseCommand.ENAPI_AES_KEY:
+                    return Build(EnapiBaseCommand.ENAPI_AES_KEY, ByteHelper.HexStringToBytes(AesKey));
                 case EnapiBaseCommand.ENAPI_SET_AES_KEY:
                     if (payload.Length != 16) { return Build(EnapiBaseCommand.ENAPI_NACK); }
                     AesKey = ByteHelper.BytesToHexString(payload);

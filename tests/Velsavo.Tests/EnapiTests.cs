@@ -61,6 +61,10 @@ namespace Velsavo.Tests
             await communicator.SetSuppressionTimerIndex(new EnapiSuppressionTimerIndex { Index = 3, SuppressionTimerMinutes = 60 });
             Assert.Equal(1440u, (await communicator.GetSuppressionTimerIndex(2)).SuppressionTimerMinutes);
             Assert.Equal(60u, (await communicator.GetSuppressionTimerIndex(3)).SuppressionTimerMinutes);
+            var timer = await communicator.GetSuppressionTimerIndex(2);
+            timer.SuppressionTimerMinutes = 30;
+            Assert.Equal(2u, (await communicator.SetSuppressionTimerIndex(timer)).Index);
+            Assert.Equal(30u, (await communicator.GetSuppressionTimerIndex(2)).SuppressionTimerMinutes);
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns cref="byte[]">Array of bytes containing enAPI command ready to be sent to enAPI module</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_AES_KEY, 16));
+            var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_AES_KEY, 16));
             var bytes = ByteHelper.HexStringToBytes(AesKey);
             if (bytes == null || bytes.Length != 16) throw new Exception(Resources.Enapi.InvalidEncryptionKeyLength);
             // insert AES key

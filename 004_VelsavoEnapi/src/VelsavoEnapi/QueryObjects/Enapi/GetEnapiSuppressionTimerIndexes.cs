@@ -53,7 +53,7 @@ namespace Velsavo.Enapi.QueryObjects
       var list = new List<EnapiSuppressionTimerIndex>();
 
       uint suppressionTimerMinutes;
-      uint indexNumber = 0;
+      uint indexNumber = (RequestedIndex == 0xFF) ? 0 : (uint)RequestedIndex;
       while (commandDataBytesTotalLength >= 4)
       {
         suppressionTimerMinutes = ByteHelper.BytesToUnsignedInt(dataBytes, commandBytesIndex);
