@@ -59,9 +59,9 @@ namespace Velsavo.Tests
             Assert.Equal("192.168.10.20", await communicator.GetIpAddress());
             await communicator.SetSuppressionTimerIndex(new EnapiSuppressionTimerIndex { Index = 2, SuppressionTimerMinutes = 1440 });
             await communicator.SetSuppressionTimerIndex(new EnapiSuppressionTimerIndex { Index = 3, SuppressionTimerMinutes = 60 });
-            Assert.Equal(1440u, (await communicator.GetSuppressionTimerIndex(2)).SuppressionTimerMinutes);
-            Assert.Equal(60u, (await communicator.GetSuppressionTimerIndex(3)).SuppressionTimerMinutes);
             var timer = await communicator.GetSuppressionTimerIndex(2);
+            Assert.Equal(1440u, timer.SuppressionTimerMinutes);
+            Assert.Equal(60u, (await communicator.GetSuppressionTimerIndex(3)).SuppressionTimerMinutes);
             timer.SuppressionTimerMinutes = 30;
             Assert.Equal(2u, (await communicator.SetSuppressionTimerIndex(timer)).Index);
             Assert.Equal(30u, (await communicator.GetSuppressionTimerIndex(2)).SuppressionTimerMinutes);
