@@ -1,10 +1,14 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Velsavo.Enapi;
 using Velsavo.Enapi.Exceptions;
 using Velsavo.Enapi.Models;
+using Velsavo.Mbus.Models;
+using Velsavo.Modbus;
+using Velsavo.Modbus.Models;
 using Velsavo.Serial;
 using Velsavo.Stubs;
 using Xunit;
@@ -65,16 +69,80 @@ namespace Velsavo.Tests
             timer.SuppressionTimerMinutes = 30;
             Assert.Equal(2u, (await communicator.SetSuppressionTimerIndex(timer)).Index);
             Assert.Equal(30u, (await communicator.GetSuppressionTimerIndex(2)).SuppressionTimerMinutes);
+
+            Assert.Equal(1234567890123ul, await communicator.SetPulse(1, 1234567890123));
+            Assert.Equal(1234567890123ul, await communicator.GetPulse(1));
+            await communicator.SetModemCommParam("apn.example");
+            Assert.Equal("apn.example", await communicator.GetModemCommParam());
+            await communicator.SetModemCommSettings(new EnapiModemCommSettings { Host = "broker.example", Port = "8883", Username = "gw", Password = "secret" });
+            Assert.Equal("secret", (await communicator.GetModemCommSettings()).Password);
+            await communicator.CustomQuery(null, null, new[] { (byte)EnapiBaseCommand.ENAPI_SET_MODEM_UPLOAD_TIME }, new byte[] { 0x10, 0x00, 0x7F });
+            var uploadTime = await communicator.GetModemUploadTime();
+            Assert.Equal(16, uploadTime.StartTime);
+            Assert.Equal(0, uploadTime.Interval);
+        }
+
+        [Fact]
+        public void ModelsKeepTheirFieldsAndIdentifiersAreChecked()
+        {
+            Assert.True(EnapiHelper.IsValidIdentifier("12345678"));
+            Assert.False(EnapiHelper.IsValidIdentifier("garbage"));
+            var timer = new EnapiCustomMeterSuppressionTimer { ManufacturerCode = "LAS", IdentificationNumber = "12345678", Version = 3, DeviceType = MbusDeviceType.WATER, SuppressionTimerIndex = 2 };
+            var parsed = EnapiCustomMeterSuppressionTimer.CreateFromBytes(null, timer.ToBytes(null), 0, 9);
+            Assert.Equal((byte?)3, parsed.Version);
+            Assert.Equal(MbusDeviceType.WATER, parsed.DeviceType);
+            Assert.ThrowsAny<Exception>(() => EnapiManufacturerToRoute.CreateFromBytes(null, new byte[] { 1, 0x2C, 0x30, 7 }, 0, 2));
+            Assert.True(new EnapiManufacturerToRoute(1, null).Equals(new EnapiManufacturerToRoute(1, null)));
+            var request = new ModbusRequest { SlaveAddress = 1, FunctionCode = ModbusFunctionCode.ReadHoldingRegisters, StartAddress = 0, Quantity = 10 };
+            var setting = new EnapiModbusMasterSetting(1, request, 10);
+            var expected = new byte[] { 1, 0, 10, (byte)setting.Baudrate, (byte)setting.Stopbits, (byte)setting.Parity, (byte)setting.ResponseType }.Concat(ModbusHelper.EncodeRequest(request, true));
+            Assert.Equal(expected, setting.ToBytes());
+        }
+
+        private class FailingTransport : GatewaySerialTransport
+        {
+            public bool FailWrites { get; set; }
+
+            public FailingTransport(GatewayDevice device) : base(device, "ttyGW0") { }
+
+            public override Task<bool> WriteTransportDataAsync(byte[] data) => FailWrites ? throw new IOException("port closed") : base.WriteTransportDataAsync(data);
+        }
+
+        [Fact]
+        public async Task LateAnswerOrFailedWriteLeavesTheNextQueryItsOwnAnswer()
+        {
+            var transport = new FailingTransport(new GatewayDevice());
+            var communicator = new EnapiWiredCommunicator(transport) { DefaultFinalTimeoutMillis = 1000 };
+            await communicator.ConnectAsync(new SerialConfiguration("ttyGW0"));
+            await communicator.SetMinRssi(70);
+            await communicator.SetIpAddress("192.168.10.20");
+            transport.AnswerDelayMillis = 300;
+            communicator.DefaultFinalTimeoutMillis = 100;
+            await Assert.ThrowsAsync<EnapiCommandTimeoutException>(() => communicator.GetMinRssi());
+            await Task.Delay(500);
+            transport.AnswerDelayMillis = 10;
+            communicator.DefaultFinalTimeoutMillis = 1000;
+            Assert.Equal("192.168.10.20", await communicator.GetIpAddress());
+
+            transport.FailWrites = true;
+            await Assert.ThrowsAsync<IOException>(() => communicator.GetIpAddress());
+            transport.FailWrites = false;
+            var next = Task.Run(() => communicator.GetIpAddress());
+            Assert.Same(next, await Task.WhenAny(next, Task.Delay(5000)));
+            Assert.Equal("192.168.10.20", next.Result);
         }
 
         [Fact]
         public async Task RawCommandIsAnsweredWithTheDevicesObject()
         {
-            var (communicator, _) = await ConnectAsync();
+            var (communicator, device) = await ConnectAsync();
             await communicator.SetMinRssi(82);
             var response = await communicator.CustomQuery(null, null, new byte[] { (byte)EnapiBaseCommand.ENAPI_MIN_RSSI });
             Assert.Equal(new byte[] { (byte)EnapiBaseCommand.ENAPI_MIN_RSSI }, response.ResponseCommand);
             Assert.Equal(new byte[] { 82 }, response.ResponsePayload);
+            device.PasswordRequiredGroups = 1;
+            await Assert.ThrowsAsync<EnapiPasswordRequiredForAccessGroupException>(() => communicator.CustomQuery("87654321", null, new byte[] { (byte)EnapiBaseCommand.ENAPI_MIN_RSSI }));
+            Assert.Null(communicator.IdentificationNumber);
         }
 
         [Fact]

@@ -24,10 +24,10 @@ namespace Velsavo.Enapi
         {
             if (Regex.IsMatch(identifier, RegExHelper.Numeric()) && identifier != "FFFFFFFF" && identifier != "FFFF")
             {
-                return false;
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         public static EnapiDataExtraRoutingHeader DecodeDataExtraRoutingHeader(byte[] bytes, uint bytesOffset)

@@ -441,7 +441,7 @@ namespace Velsavo.Enapi
         /// <param name="packetBytes">Entire received packet including all headers and encoding bytes.</param>
         public bool ProcessQueryObjectsPayloadResponse(EnapiVersion version, string identificationNumber, byte[] payloadBytes, byte[] packetBytes)
         {
-            if (LastQueriedSequenceNumber != null)
+            if (LastQueriedSequenceNumber != null && payloadBytes.Length >= 11)
             {
                 var responseIdentificationNumber = MbusHelper.BytesToIdentificationNumber(payloadBytes, 4, 4);
                 if (identificationNumber.Equals(responseIdentificationNumber) && ByteHelper.MatchesSubArray(payloadBytes, 8, LastQueriedSequenceNumber))

@@ -141,20 +141,25 @@ namespace Velsavo.Enapi
 
             QueryingData.WaitOne();
 
-            var encodedData = EnapiHelper.EncodePacket(dataBytes);
-
-            await Transport.WriteTransportDataAsync(encodedData);
-
             try
             {
-                OnSentDataEvent?.Invoke(this, new EnapiSerialProtocolSentDataEventArgs { DataBytes = dataBytes });
-            }
-            catch (Exception e)
-            {
-                Logger.Warn("Opps... something died when invoking event handler: " + e.Message);
-            }
+                var encodedData = EnapiHelper.EncodePacket(dataBytes);
 
-            QueryingData.Release();
+                await Transport.WriteTransportDataAsync(encodedData);
+
+                try
+                {
+                    OnSentDataEvent?.Invoke(this, new EnapiSerialProtocolSentDataEventArgs { DataBytes = dataBytes });
+                }
+                catch (Exception e)
+                {
+                    Logger.Warn("Opps... something died when invoking event handler: " + e.Message);
+                }
+            }
+            finally
+            {
+                QueryingData.Release();
+            }
         }
 
         private void Transport_ReceivedTransportData(object sender, byte[] data)

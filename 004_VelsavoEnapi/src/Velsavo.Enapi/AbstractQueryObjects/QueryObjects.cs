@@ -946,7 +946,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <inheritdoc />
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_PULSE, 11));
+            MemoryStream memoryStream = this.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_PULSE, 9));
 
             memoryStream.WriteByte(this.Index);
 

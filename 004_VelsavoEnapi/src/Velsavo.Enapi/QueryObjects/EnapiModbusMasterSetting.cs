@@ -59,8 +59,8 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Length in bytes of processed command response data.</returns>
         internal override UInt32 ProcessResponse(EnapiVersion version, byte[] dataBytes, UInt32 dataBytesOffset)
         {
-            UInt32 payloadOffset;
-            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODBUS_MASTER_SETTING, 0), out payloadOffset, 6);
+            UInt32 payloadOffset, payloadLength;
+            UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODBUS_MASTER_SETTING, 0), out payloadOffset, out payloadLength, 6);
             int startOffset = (int)payloadOffset;
 
             byte repeatMinutes = dataBytes[startOffset + 1];
@@ -71,7 +71,7 @@ namespace Velsavo.Enapi.QueryObjects
 
             ModbusRequest modbusRequest = null;
 
-            if (dataBytes.Length > (startOffset + 6))
+            if (payloadLength > 6)
             {
                 Boolean hasCrc = false;
                 if (responseType == EnapiModbusMasterSettingResponseType.ResponseWithCrc)

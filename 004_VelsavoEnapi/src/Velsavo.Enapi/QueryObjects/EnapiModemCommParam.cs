@@ -43,8 +43,8 @@ namespace Velsavo.Enapi.QueryObjects
             UInt32 payloadOffset;
             UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_PARAM, 0), out payloadOffset);
 
-            String[] stringElements = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(payloadOffset), Convert.ToInt32((dataBytesOffset + result) - payloadOffset)).Split(new char[] { '\0' }, 1);
-            if ((stringElements != null) && (stringElements.Length == 1))
+            String[] stringElements = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(payloadOffset), Convert.ToInt32((dataBytesOffset + result) - payloadOffset)).Split(new char[] { '\0' }, 2);
+            if ((stringElements != null) && (stringElements.Length == 2))
             {
                 this.Param = stringElements[0];
             }
@@ -145,8 +145,8 @@ namespace Velsavo.Enapi.QueryObjects
             UInt32 payloadOffset;
             UInt32 result = base.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_SETTINGS, 0), out payloadOffset);
 
-            String[] stringElements = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(payloadOffset), Convert.ToInt32((dataBytesOffset + result) - payloadOffset)).Split(new char[] { '\0' }, 4);
-            if ((stringElements != null) && (stringElements.Length == 4))
+            String[] stringElements = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(payloadOffset), Convert.ToInt32((dataBytesOffset + result) - payloadOffset)).Split(new char[] { '\0' }, 5);
+            if ((stringElements != null) && (stringElements.Length == 5))
             {
                 this.Host = stringElements[0];
                 this.Port = stringElements[1];
@@ -212,7 +212,7 @@ namespace Velsavo.Enapi.QueryObjects
             }
 
             String combinedSettings = this.Host.Trim() + '\0' + this.Port.Trim() + '\0' + this.User.Trim() + '\0' + this.Password.Trim() + '\0';
-            if (combinedSettings.Length > 99)
+            if (Encoding.UTF8.GetByteCount(combinedSettings) > 99)
             {
                 throw new Exception("Combined settings exceed 99 bytes!");
             }

@@ -64,8 +64,8 @@ namespace Velsavo.Enapi.Models
                 {
                     ManufacturerCode = MbusHelper.BytesToManufacturerCode(dataBytes, dataBytesOffset + 0), // 0..1
                     IdentificationNumber = MbusHelper.BytesToIdentificationNumber(dataBytes, dataBytesOffset + 2, 4), // 2..5
-                    DeviceType = (MbusDeviceType)dataBytes[dataBytesOffset + 6], // 6
-                    Version = dataBytes[dataBytesOffset + 7], // 7
+                    Version = dataBytes[dataBytesOffset + 6], // 6
+                    DeviceType = (MbusDeviceType)dataBytes[dataBytesOffset + 7], // 7
                 };
             }
 

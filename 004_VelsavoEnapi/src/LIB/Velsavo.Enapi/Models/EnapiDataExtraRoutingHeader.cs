@@ -84,7 +84,7 @@ namespace Velsavo.Enapi.Models
 
             if (Version == 9)
             {
-                ret += ", ListenDaysOfWeek: " + ListenDaysOfWeek?.ToString() +
+                ret += ", ListenDaysOfWeek: " + (ListenDaysOfWeek == null ? "" : String.Join(",", ListenDaysOfWeek)) +
                     ", DataFromMicroRepeater: " + DataFromMicroRepeater.ToString() + ", MainsConnected:" + MainsConnected.ToString() +
                     ", ListenActiveReason: " + ListenActiveReason.ToString() + ", CurrentTime: " + CurrentTime.ToString() +
                     ", StartTime: " + StartTime.ToString();

@@ -85,7 +85,7 @@ namespace Velsavo.Enapi.Models
                 throw new Exception(Resources.Enapi.MissingDataPacket);
             }
 
-            if (dataBytes.Length - dataBytesOffset < payloadLength && payloadLength < 3)
+            if (dataBytes.Length - dataBytesOffset < payloadLength || payloadLength < 3)
             {
                 throw new Exception(Resources.Enapi.DataPacketTooShort);
             }
@@ -167,7 +167,7 @@ namespace Velsavo.Enapi.Models
                 return false;
             }
 
-            if (!ManufacturerCode.Equals(other.ManufacturerCode))
+            if (!String.Equals(ManufacturerCode, other.ManufacturerCode))
             {
                 return false;
             }

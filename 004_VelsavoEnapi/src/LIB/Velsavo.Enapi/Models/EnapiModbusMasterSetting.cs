@@ -197,6 +197,17 @@ namespace Velsavo.Enapi.Models
             MemoryStream ms = new MemoryStream();
 
             ms.Write(Velsavo.Helpers.ByteHelper.UnsignedShortToBytes(Index, true), 0, 2);
+            ms.WriteByte(RepeatMinutes);
+            ms.WriteByte((byte)Baudrate);
+            ms.WriteByte((byte)Stopbits);
+            ms.WriteByte((byte)Parity);
+            ms.WriteByte((byte)ResponseType);
+
+            if (Request != null)
+            {
+                byte[] requestBytes = Velsavo.Modbus.ModbusHelper.EncodeRequest(Request, ResponseType == EnapiModbusMasterSettingResponseType.ResponseWithCrc);
+                ms.Write(requestBytes, 0, requestBytes.Length);
+            }
 
             return ms.ToArray();
         }

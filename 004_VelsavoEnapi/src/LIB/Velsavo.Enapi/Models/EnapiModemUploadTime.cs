@@ -64,7 +64,7 @@ namespace Velsavo.Enapi.Models
             }
             else
             {
-                if ((payloadLength >= (2 + 1)) && (payloadOffset + 5) <= dataBytes?.Length)
+                if ((payloadLength >= (2 + 1)) && (payloadOffset + 3) <= dataBytes?.Length)
                 {
                     versionAvailable = true;
                 }
@@ -95,7 +95,10 @@ namespace Velsavo.Enapi.Models
                 ret.DaysOfWeek = days.ToArray();
             }
 
-            ret.Interval = ByteHelper.BytesToUnsignedShort(dataBytes, payloadOffset + 3, true);
+            if (payloadLength >= (2 + 1 + 2))
+            {
+                ret.Interval = ByteHelper.BytesToUnsignedShort(dataBytes, payloadOffset + 3, true);
+            }
 
             ret.RepeatWeeklyDays = null;
             if (payloadLength >= (2 + 1 + 2 + 4))

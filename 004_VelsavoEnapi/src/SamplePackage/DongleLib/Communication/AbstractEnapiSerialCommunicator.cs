@@ -55,6 +55,7 @@ namespace Velsavo.Dongle
 
 		public override void Dispose()
 		{
+			Protocol.OnReceivedDataEvent -= Protocol_OnReceivedDataEvent;
 			base.Dispose();
 
 			OnConnected = null;
@@ -235,12 +236,11 @@ namespace Velsavo.Dongle
 
 		public async Task<bool> AwaitAck(uint timeoutMillis = 1000)
 		{
+			AckNackResponseReceived.Reset();
 			AwaitingAckNack = true;
 			bool receivedAck = false;
 
 			await Task.Yield();
-
-			AckNackResponseReceived.Reset();
 
 			if (AckNackResponseReceived.WaitOne(TimeSpan.FromMilliseconds(timeoutMillis)))
 			{

@@ -32,8 +32,6 @@ namespace Velsavo.Enapi
         public AbstractEnapiCommunicator() : base()
         {
             EnapiPacketizer = new EnapiPacketizer();
-
-            EnapiPacketizer = new EnapiPacketizer();
             EnapiPacketizer.OnReceivedResponsePacketEvent += EnapiPacketizer_OnReceivedResponsePacketEvent;
         }
 
@@ -112,6 +110,8 @@ namespace Velsavo.Enapi
         protected virtual async Task QueryDataObjects(AbstractEnapiQueryObject[] queryObjects, int? timeoutMillis = null)
         {
             byte[] packetBytes = GenerateQueryDataObjectsPacket(queryObjects);
+            QueryDataObjectsResponse = null;
+            QueryDataObjectsResponseReceived.Reset();
             bool successful = false;
             var nbfOfAttemptsLeft = 1 + NbrOfRetries; // NbrOfRetries + 1 attempt
             do
@@ -169,9 +169,15 @@ namespace Velsavo.Enapi
             EncryptionKey = encryptionKey;
             IdentificationNumber = identificationNumber;
             var queryObject = new EnapiCustomQuery(command, payload);
-            await QueryDataObject(queryObject);
-            EncryptionKey = previousEncryptionKey;
-            IdentificationNumber = previousIdentificationNumber;
+            try
+            {
+                await QueryDataObject(queryObject);
+            }
+            finally
+            {
+                EncryptionKey = previousEncryptionKey;
+                IdentificationNumber = previousIdentificationNumber;
+            }
             // Return response
             return new EnapiCustomQueryResponse
             {

@@ -140,7 +140,7 @@ namespace Velsavo.Enapi.QueryObjects
 			while (dataBytes.Length - dataBytesOffset > 2) //The meter-list is terminated by a 2-byte terminator
 			{
 				var enapiCommand = EnapiCommand.Create(dataBytes, dataBytesOffset);
-				var enapiSubcommand = enapiCommand.GetCommandByteAsEnum<EnapiExtentionTable3Command>();
+				var enapiSubcommand = enapiCommand.TryGetCommandByteAsEnum<EnapiExtentionTable3Command>();
 				//For EnapiWiredMeterRoutingSubcommand.GET the response-list contain 0 or 1 meters
 				//For EnapiWiredMeterRoutingSubcommand.FIND/FIND_NEXT the response-list contains multple meters
 
