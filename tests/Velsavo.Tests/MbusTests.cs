@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
@@ -57,6 +58,13 @@ namespace Velsavo.Tests
             Assert.Equal(0x08, packet.CField);
             Assert.Equal("12345678", ((MbusLongTransportHeader)packet.TransportHeader).IdentificationNumber);
             AssertRecords(MbusHelper.ExtractAllDataRecords(packet.PayloadBytes));
+
+            // A reconnect on the same transport is read as the first connect
+            await communicator.DisconnectAsync();
+            received = new TaskCompletionSource<MbusPacket>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Assert.True(await communicator.ConnectAsync(new SerialConfiguration("mbus-meter-1", 2400)));
+            await communicator.RequestClass2Data(1);
+            Assert.Equal(0x08, (await received.Task.WaitAsync(TimeSpan.FromSeconds(5))).CField);
         }
 
         [Fact]
@@ -68,6 +76,7 @@ namespace Velsavo.Tests
             var plain = packetizer.ProcessPacket(ByteHelper.HexStringToBytes("1C" + link + "7A 2A 00 0000" + Records));
             Assert.False(MbusHelper.IsPayloadEncrypted(plain.LinkHeader, plain.TransportHeader));
             AssertRecords(MbusHelper.ExtractAllDataRecords(plain.PayloadBytes));
+            Assert.Equal(MbusDeviceType.CO_HEAT_COOLING, packetizer.ProcessPacket(ByteHelper.HexStringToBytes("1C 44 3330 78563412 01 0D 7A 2C 00 0000" + Records)).LinkHeader.DeviceType);
 
             // Mode 5: AES-128-CBC, IV = M, A, version, type, 8 x access number; 2F 2F leads the plain text
             var iv = ByteHelper.HexStringToBytes("3330 78563412 01 1B" + string.Concat(Enumerable.Repeat("2B", 8)));
@@ -132,6 +141,21 @@ namespace Velsavo.Tests
             Assert.Equal(new byte[] { 0xC2, 0x34, 0x12 }, Assert.IsType<UnknownMbusBaseDatarecord>(records[1]).UnknownData);
             AssertRecords(records);
             Assert.Throws<Exception>(() => records.FindRecord<MbusBusCurrentDatarecord>());
+        }
+
+        [Fact]
+        public void RecordsWithUnsetClockOrNonDecimalDigitsAreRead()
+        {
+            // Date and time (type F, then type I) of a meter whose clock was never set; a 12-digit BCD counter with its sign nibble
+            var records = MbusHelper.ExtractAllDataRecords(ByteHelper.HexStringToBytes("046D00000000 066D000000000000 0EFD3A2301000000F0" + Records));
+
+            Assert.Equal(DateTime.MinValue, records.FindRecord<MbusDateTimeFormatFDatarecord>().DateTime);
+            Assert.Equal(DateTime.MinValue, records.FindRecord<MbusDateTimeFormatIDatarecord>().DateTime);
+            Assert.NotNull(records.FindRecord<MbusDimensionless12DigitBcdDatarecord>());
+            AssertRecords(records);
+
+            MbusVif.GetTypeValues(MbusVifType.PRESSURE, out ArrayList values, out string unit);
+            Assert.Equal("0.001", values[0]);
         }
 
         [Fact]

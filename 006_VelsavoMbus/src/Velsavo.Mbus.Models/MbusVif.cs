@@ -84,7 +84,7 @@ namespace Velsavo.Mbus.Models
                     break;
                 case MbusVifType.TEMPERATURE_DIFF:
                 case MbusVifType.PRESSURE:
-                    values = new ArrayList {"1", "10", "100", "1000"};
+                    values = new ArrayList {"0.001", "0.01", "0.1", "1"};
                     break;
                 default:
                     values = null;

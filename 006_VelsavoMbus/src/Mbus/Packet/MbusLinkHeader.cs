@@ -41,14 +41,14 @@ namespace Velsavo.Mbus.Models
 
 		public int CompareTo( MbusLinkHeader other )
 		{
-			if (ManufacturerCode != null && ManufacturerCode.CompareTo( other.ManufacturerCode ) != 0 )
+			if( String.Compare( ManufacturerCode, other.ManufacturerCode ) != 0 )
 			{
-				return ManufacturerCode.CompareTo( other.ManufacturerCode );
+				return String.Compare( ManufacturerCode, other.ManufacturerCode );
 			}
 
-			if( IdentificationNumber != null && IdentificationNumber.CompareTo( other.IdentificationNumber ) != 0 )
+			if( String.Compare( IdentificationNumber, other.IdentificationNumber ) != 0 )
 			{
-				return IdentificationNumber.CompareTo( other.IdentificationNumber );
+				return String.Compare( IdentificationNumber, other.IdentificationNumber );
 			}
 
 			return 0;

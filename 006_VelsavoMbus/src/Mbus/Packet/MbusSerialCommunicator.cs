@@ -35,6 +35,7 @@ namespace Velsavo.Mbus
 		public async Task<bool> ConnectAsync( SerialConfiguration config )
 		{
 			Logger.Info( "Connecting... " + config?.ToString() );
+			Connected = false;
 			if( !config.PortName.Equals( SerialConfiguration.AUTO_DETECT ) )
 			{
 				Logger.Info( "Attempt to connect to specified config... " );
@@ -42,6 +43,9 @@ namespace Velsavo.Mbus
 				{
 					if( await Transport.SetupTransportAsync( config ) )
 					{
+						// The transport's cleanup drops its receivers, so a reconnect subscribes again
+						Transport.OnReceivedTransportData -= Transport_OnReceivedTransportData;
+						Transport.OnReceivedTransportData += Transport_OnReceivedTransportData;
 						Connected = true;
 					}
 				}
@@ -87,6 +91,7 @@ namespace Velsavo.Mbus
 
 		public void Dispose()
 		{
+			Transport.OnReceivedTransportData -= Transport_OnReceivedTransportData;
 			OnConnectedEvent = null;
 		}
 

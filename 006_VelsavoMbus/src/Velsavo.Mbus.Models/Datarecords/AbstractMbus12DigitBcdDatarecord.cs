@@ -14,7 +14,9 @@ namespace Velsavo.Mbus.Models.Datarecords
 			VerifyDataCoding(Dib.DataCodingType.Bcd12digit);
 
 			BcdString = ConvertBcdBytesToString(dataBytes, offset, 6);
-			Value = Convert.ToUInt64(BcdString);
+			ulong value;
+			UInt64.TryParse(BcdString, out value);
+			Value = value;
 
 			return 6;
 		}

@@ -24,6 +24,12 @@ namespace Velsavo.Mbus.Models.Datarecords
             int month = (Bytes[3] & 0x0F);
             int year = 2000 + ((Bytes[2] & 0xE0) >> 5 | (Bytes[3] & 0xF0) >> 1);
 
+            if ((Bytes[0] & 0x80) != 0 || month == 0 || days == 0)
+            {
+                DateTime = DateTime.MinValue;
+                return len;
+            }
+
             DateTime = new DateTime(year, month, days, hours, minutes, seconds);
 
             return len;

@@ -29,6 +29,12 @@ namespace Velsavo.Mbus.Models.Datarecords
 			int month = (Value[4] & 0x0F);
 			int year = 2000 + ((Value[3] & 0xE0) >> 5 | (Value[4] & 0xF0) >> 1);
 
+			if (month == 0 || days == 0)
+			{
+				DateTime = DateTime.MinValue;
+				return len;
+			}
+
 			DateTime = new DateTime(year, month, days, hours, minutes, seconds);
 
 			return len;

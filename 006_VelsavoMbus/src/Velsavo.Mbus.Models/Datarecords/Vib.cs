@@ -56,6 +56,7 @@ namespace Velsavo.Mbus.Models.Datarecords
 						byte[] asciiBytes = new byte[lvar];
 
 						Array.Copy(Bytes, i+2, asciiBytes, 0, lvar);
+						Array.Reverse(asciiBytes);
 
 						string ascii = Encoding.UTF8.GetString(asciiBytes);
 

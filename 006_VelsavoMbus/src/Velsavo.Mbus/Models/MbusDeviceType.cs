@@ -44,13 +44,13 @@ namespace Velsavo.Mbus.Models
         HEAT_INLET = 0x0C,
 
         [Description("Co-heat cooling")]
-        CO_HEAT_COOLING = 0x0C,
+        CO_HEAT_COOLING = 0x0D,
 
         [Description("System comp")]
-        SYSTEM_COMPONENT = 0x0D,
+        SYSTEM_COMPONENT = 0x0E,
 
         [Description("Unknown medium")]
-        UNKNOWN_MEDIUM = 0x0E,
+        UNKNOWN_MEDIUM = 0x0F,
 
         [Description("Calorific")]
         CALORIFIC = 0x14,
