@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Velsavo.Online.Dtos;
 using Velsavo.Online;
 using Velsavo.Online.Connections;
 using Velsavo.Online.ExternalConnectors;
@@ -65,13 +67,14 @@ namespace Velsavo.Tests
         {
             var (article, device, connector) = await Programmed(CedaloArticle);
 
-            await connector.ProcessAsync("gw-" + device.MbusId, "first", device, article.ConfigurationTemplate);
-            await connector.ProcessAsync("gw-" + device.MbusId, "second", device, article.ConfigurationTemplate);
+            await connector.ProcessAsync("gw+" + device.MbusId, "first", device, article.ConfigurationTemplate);
+            await connector.ProcessAsync("gw+" + device.MbusId, "second", device, article.ConfigurationTemplate);
 
             var client = Assert.Single(server.CedaloClients["brk-3"]);
-            Assert.Equal(("gw-" + device.MbusId, "second"), (client.Username, client.Password));
+            Assert.Equal(("gw+" + device.MbusId, "second"), (client.Username, client.Password));
             Assert.Equal(new[] { "meter", "telemetry" }, client.Roles.Select(r => r.Rolename));
-            Assert.Equal("VLS/W/#", client.Roles[0].Acls[0].Topic);
+            Assert.Equal(("VLS/W/#", 5), (client.Roles[0].Acls[0].Topic, client.Roles[0].Acls[0].Priority));
+            Assert.Contains("\"password\":\"second\"", JsonConvert.SerializeObject(new CedaloClientDto { Password = "second" }));
         }
 
         [Fact]

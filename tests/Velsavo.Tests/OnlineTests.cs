@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -121,6 +122,8 @@ namespace Velsavo.Tests
             Assert.False(article.ConfigurationTemplate.Settings[2].IsLittleEndian);
             Assert.Equal(UserCredentialsPasswordType.Generated, article.UserCredentials.PasswordType);
             Assert.Equal("5120xxxx", article.AddressTemplate.FindAddressByType(AddressType.MbusId).Mask);
+            var copy = (ConfigurationTemplate)new ConfigurationTemplate { Settings = new ConfigurationTemplateSetting[0] }.Clone();
+            Assert.Null(copy.FindSettingByName("report interval"));
             Assert.StartsWith("-----BEGIN CERTIFICATE-----", Encoding.ASCII.GetString(certificate));
         }
 
@@ -178,6 +181,7 @@ namespace Velsavo.Tests
             var client = await LoggedIn();
             var device = await Provision(client, GatewayArticle);
             device.Status = DeviceStatus.Passed;
+            device.ManufacturingDate = new DateTime(2026, 12, 2, 9, 0, 0);
             await client.SubmitDevice(device);
 
             var bySerialNumber = await client.GetDevice(device.SerialNumber);
@@ -186,6 +190,7 @@ namespace Velsavo.Tests
             var history = await client.GetDeviceHistory(device.SerialNumber);
 
             Assert.Equal(device.MbusId, bySerialNumber.MbusId);
+            Assert.Equal(device.ManufacturingDate.Value.ToUniversalTime(), bySerialNumber.ManufacturingDate.Value.ToUniversalTime());
             Assert.Equal(device.SerialNumber, byId.SerialNumber);
             Assert.Equal(device.Id, Assert.Single(found).Id);
             Assert.Equal(new DeviceStatus?[] { DeviceStatus.Provisioned, DeviceStatus.Passed }, history.Select(d => d.Status));
@@ -216,7 +221,11 @@ namespace Velsavo.Tests
             Assert.Equal(AllocatedAddressStatus.Proposed, manual.AllocatedAddresses[0].Status);
             Assert.Equal(DeviceStatus.Passed, stored.Status);
             Assert.Equal(manual.ManufacturingDate, stored.ManufacturingDate.Value.ToUniversalTime());
-            Assert.Equal("Supply current 4.2 mA", Assert.Single(stored.TestResults).ToString());
+            var result = Assert.Single(stored.TestResults);
+            Assert.Equal("Supply current 4.2 mA", result.ToString());
+            Assert.Single(new HashSet<DeviceTestResult> { result, new DeviceTestResult { Comment = "Supply current", Value = "4.4", Unit = "mA" } });
+            result.Value = "4.3";
+            Assert.Equal("Supply current 4.3 mA", result.ToString());
             Assert.Equal("900", stored.ConfigSettings[1].Value);
             Assert.Equal("51207777", stored.MbusId);
         }

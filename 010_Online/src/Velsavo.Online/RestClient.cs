@@ -148,7 +148,7 @@ namespace Velsavo.Online
                 for (int paramIndex = 0; paramIndex < parameters.Count; paramIndex++)
                 {
                     KeyValuePair<string, string> parameter = parameters[paramIndex];
-                    queryString += parameter.Key + "=" + parameter.Value;
+                    queryString += Uri.EscapeDataString(parameter.Key) + "=" + Uri.EscapeDataString(parameter.Value ?? string.Empty);
 
                     if (paramIndex + 1 < parameters.Count)
                     {

@@ -23,6 +23,10 @@ namespace Velsavo.Online.Models
                     {
                         this.Category = category;
                     }
+                    else
+                    {
+                        this.Category = ArticleCategory.Unknown;
+                    }
                 }
             }
         }

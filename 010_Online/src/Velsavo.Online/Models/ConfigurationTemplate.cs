@@ -75,7 +75,7 @@ namespace Velsavo.Online.Models
                 Lockbits = this.Lockbits,
                 EepromSizeInBytes = this.EepromSizeInBytes,
                 // Settings
-                Settings = (settingsList.Count > 0) ? settingsList.ToArray() : null
+                Settings = settingsList.ToArray()
             };
             return ct;
         }

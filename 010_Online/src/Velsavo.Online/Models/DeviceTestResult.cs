@@ -36,19 +36,18 @@ namespace Velsavo.Online.Models
 
         public override string ToString()
         {
-            if (string.IsNullOrEmpty(this._cachedString))
-            {
-                string s = this.Value ?? "";
-                if (!string.IsNullOrEmpty(this.Comment)) s = this.Comment + " " + s;
-                if (!string.IsNullOrEmpty(this.Unit)) s = s + " " + this.Unit;
-                this._cachedString = s;
-            }
+            // Built each time, so a changed value shows
+            string s = this.Value ?? "";
+            if (!string.IsNullOrEmpty(this.Comment)) s = this.Comment + " " + s;
+            if (!string.IsNullOrEmpty(this.Unit)) s = s + " " + this.Unit;
+            this._cachedString = s;
             return this._cachedString;
         }
 
         public override int GetHashCode()
         {
-            return this.ToString().GetHashCode();
+            // The fields Equals compares: a result of the same name and unit is the same result
+            return (this.Comment, this.Unit).GetHashCode();
         }
     }
 }

@@ -1515,7 +1515,7 @@ namespace Velsavo.Online
         {
             var result = string.Empty;
 
-            if (dateTime?.Kind == DateTimeKind.Local)
+            if (dateTime?.Kind == DateTimeKind.Local || dateTime?.Kind == DateTimeKind.Unspecified)
                 result = dateTime?.ToUniversalTime().ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'");
             else if (dateTime?.Kind == DateTimeKind.Utc)
                 result = dateTime?.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'");

@@ -23,7 +23,7 @@ namespace Velsavo.Online.Dtos
         [JsonProperty("created_at")]
         public string CreatedAt { get; set; }
 
-        [JsonProperty("udpated_at")]
+        [JsonProperty("updated_at")]
         public string UpdatedAt { get; set; }
 
         [JsonProperty("url")]

@@ -8,7 +8,7 @@ namespace Velsavo.Online.Dtos
         [JsonProperty("username")]
         public string Username { get; set; }
 
-        [JsonProperty("pasword")]
+        [JsonProperty("password")]
         public string Password { get; set; }
 
         [JsonProperty("textname")]

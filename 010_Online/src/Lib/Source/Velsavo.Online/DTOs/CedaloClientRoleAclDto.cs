@@ -10,7 +10,7 @@ namespace Velsavo.Online.Dtos
         [JsonProperty("topic")]
         public string Topic { get; set; }
 
-        [JsonProperty("priotiry")]
+        [JsonProperty("priority")]
         public int Priority { get; set; }
 
         [JsonProperty("allow")]
