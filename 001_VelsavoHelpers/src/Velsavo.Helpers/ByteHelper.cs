@@ -207,7 +207,7 @@ namespace Velsavo.Helpers
 
         public static string BytesToBcdString(byte[] dataBytes, uint maxLength, uint dataOffset = 0)
         {
-            long length = Math.Min(maxLength, dataBytes.Length - dataOffset);
+            long length = dataBytes == null ? 0 : Math.Min(maxLength, dataBytes.Length - dataOffset);
 
             StringBuilder bcdString = new StringBuilder(Convert.ToInt32(length * 2));
             for (uint i = 0; dataBytes != null && i < length; i++)

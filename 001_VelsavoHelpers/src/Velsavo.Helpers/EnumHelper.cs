@@ -23,7 +23,7 @@ namespace Velsavo.Helpers
                         select new
                         {
                             value = item.value,
-                            description = (((DescriptionAttribute)Attribute.GetCustomAttribute(item.member, typeof(DescriptionAttribute)))).Description
+                            description = (((DescriptionAttribute)Attribute.GetCustomAttribute(item.member, typeof(DescriptionAttribute))))?.Description ?? item.value.ToString()
                         } into item
                         orderby item.value
                         select new { item.description, item.value }).ToList();

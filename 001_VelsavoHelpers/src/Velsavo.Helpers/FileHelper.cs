@@ -47,7 +47,7 @@ namespace Velsavo.Helpers
             Logger.Info("Downloading URL: " + url);
 
             var client = new HttpClient();
-            var response = client.GetAsync(url).Result;
+            var response = await client.GetAsync(url);
 
             Logger.Info("HTTP status: " + response.StatusCode);
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
@@ -70,8 +70,8 @@ namespace Velsavo.Helpers
                 File.Delete(localFile);
             }
 
-            var sourceStream = await response.Content.ReadAsStreamAsync();
-            var targetStream = File.OpenWrite(localFile);
+            using var sourceStream = await response.Content.ReadAsStreamAsync();
+            using var targetStream = File.OpenWrite(localFile);
 
             await sourceStream.CopyToAsync(targetStream);
             await targetStream.FlushAsync();
@@ -95,7 +95,7 @@ namespace Velsavo.Helpers
                 File.Delete(localFile);
             }
 
-            var targetStream = File.OpenWrite(localFile);
+            using var targetStream = File.OpenWrite(localFile);
 
             await targetStream.WriteAsync(data, 0, data.Length);
             await targetStream.FlushAsync();

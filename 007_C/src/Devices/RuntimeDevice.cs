@@ -120,7 +120,7 @@ namespace Velsavo.Devices
 
         public DeviceTestResult AddCurrentTestResult(double currentMillis)
         {
-            return AddCurrentTestResult("Voltage", currentMillis);
+            return AddCurrentTestResult("Current", currentMillis);
         }
 
         public DeviceTestResult AddCurrentTestResult(string name, double currentMillis)

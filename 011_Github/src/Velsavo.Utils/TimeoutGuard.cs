@@ -11,7 +11,7 @@ namespace Velsavo.Utils
         public TimeoutGuard(TimeSpan timespan)
         {
             RemainingSeconds = timespan.TotalSeconds;
-            LastReportStamp = DateTime.Now;
+            LastReportStamp = DateTime.UtcNow;
             Timedout = false;
         }
 
@@ -20,7 +20,7 @@ namespace Velsavo.Utils
             if (!Timedout)
             {
                 //Update time passed
-                DateTime now = DateTime.Now;
+                DateTime now = DateTime.UtcNow;
                 TimeSpan delta = now.Subtract(LastReportStamp);
                 RemainingSeconds -= delta.TotalSeconds;
 
@@ -31,7 +31,7 @@ namespace Velsavo.Utils
                 }
 
                 //Update stamp
-                LastReportStamp = DateTime.Now;
+                LastReportStamp = now;
             }
 
             //Return timeout
