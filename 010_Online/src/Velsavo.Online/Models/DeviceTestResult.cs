@@ -4,8 +4,6 @@ namespace Velsavo.Online.Models
 {
     public class DeviceTestResult : ICloneable, IEquatable<DeviceTestResult>
     {
-        private string _cachedString = null;
-
         public string Value { get; set; }
         public string Unit { get; set; }
         public string Comment { get; set; }
@@ -40,8 +38,7 @@ namespace Velsavo.Online.Models
             string s = this.Value ?? "";
             if (!string.IsNullOrEmpty(this.Comment)) s = this.Comment + " " + s;
             if (!string.IsNullOrEmpty(this.Unit)) s = s + " " + this.Unit;
-            this._cachedString = s;
-            return this._cachedString;
+            return s;
         }
 
         public override int GetHashCode()
