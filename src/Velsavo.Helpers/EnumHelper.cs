@@ -17,7 +17,7 @@ namespace Velsavo.Helpers
                 return (from System.Enum value in System.Enum.GetValues(enumType)
                         select new
                         {
-                            value = (System.Enum)value,
+                            value = value,
                             member = enumType.GetField(value.ToString())
                         } into item
                         select new

@@ -35,8 +35,7 @@ namespace Velsavo.Helpers
                 Directory.CreateDirectory(appFolder);
             }
 
-            var localFile = Path.Combine(appFolder, filename);
-            return localFile;
+            return Path.Combine(appFolder, filename);
         }
 
         /// <summary>
