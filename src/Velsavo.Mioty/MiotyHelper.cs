@@ -77,18 +77,15 @@ namespace Velsavo.Mioty {
 
                 switch (pf.Type) {
                     case MiotyBlueprintPayloadFieldType.Bool:
-                        var @bool = bits.ReadAsBool(pf.SizeBits);
-                        miotyPayloadField.RawValue = @bool;
+                        miotyPayloadField.RawValue = bits.ReadAsBool(pf.SizeBits);
                         break;
 
                     case MiotyBlueprintPayloadFieldType.Uint:
-                        var uint1 = bits.ReadAsUint(pf.SizeBits, pf.LittleEndian);
-                        miotyPayloadField.RawValue = uint1;
+                        miotyPayloadField.RawValue = bits.ReadAsUint(pf.SizeBits, pf.LittleEndian);
                         break;
 
                     case MiotyBlueprintPayloadFieldType.Ulong:
-                        var ulong1 = bits.ReadAsUlong(pf.SizeBits, pf.LittleEndian);
-                        miotyPayloadField.RawValue = ulong1;
+                        miotyPayloadField.RawValue = bits.ReadAsUlong(pf.SizeBits, pf.LittleEndian);
                         break;
 
                     default:
@@ -132,15 +129,15 @@ namespace Velsavo.Mioty {
                     };
 
                     foreach (var payloadField in uplinkDto.Payload) {
-                        if (blueprintDto.Components.TryGetValue(payloadField.Component, out var c)) {
+                        if (blueprintDto.Components.TryGetValue(payloadField.Component, out var componentDto)) {
                             miotyBlueprintPayload.Add(new MiotyBlueprintPayloadField {
                                 Name = payloadField.Name,
                                 ComponentName = payloadField.Component,
-                                SizeBits = c.Size,
-                                Type = MiotyBlueprintPayloadField.ConvertType(c.Type),
-                                Unit = c.Unit,
-                                Function = c.Function,
-                                LittleEndian = c.LittleEndian
+                                SizeBits = componentDto.Size,
+                                Type = MiotyBlueprintPayloadField.ConvertType(componentDto.Type),
+                                Unit = componentDto.Unit,
+                                Function = componentDto.Function,
+                                LittleEndian = componentDto.LittleEndian
                             });
                         } else {
                             Logger.Warn($"Failed to find matching component for payload field '{payloadField.Name}' in uplink '{uplinkDto.Id}' of blueprint '{blueprintDto.Meta.Name}'!");
