@@ -251,8 +251,8 @@ namespace Velsavo.Serial {
         public async Task<bool> Connect(SerialConfiguration configuration) {
             Logger.Info("Trying to connect");
 
-            if (await (Transport as AbstractSerialTransport).SetupTransportAsync(configuration)) {
-                (Transport as AbstractSerialTransport).OnReceivedTransportData += Transport_ReceivedTransportData;
+            if (await Transport.SetupTransportAsync(configuration)) {
+                Transport.OnReceivedTransportData += Transport_ReceivedTransportData;
                 Connected = true;
             }
             return Connected;
@@ -261,8 +261,8 @@ namespace Velsavo.Serial {
         public async Task<bool> Disconnect() {
             Logger.Info("Disconnecting");
 
-            if (await (Transport as AbstractSerialTransport).CleanupTransportAsync()) {
-                (Transport as AbstractSerialTransport).OnReceivedTransportData -= Transport_ReceivedTransportData;
+            if (await Transport.CleanupTransportAsync()) {
+                Transport.OnReceivedTransportData -= Transport_ReceivedTransportData;
                 Connected = false;
             }
 
