@@ -36,11 +36,6 @@ namespace Velsavo.Mqtt
 		/// </summary>
 		private static readonly ILog            Logger                                  = LogManager.GetLogger(typeof(EnapiMqttCommunicator));
 
-		/// <summary>
-		/// TLS 1.3 (not named by SslProtocols on this platform)
-		/// </summary>
-		private const SslProtocols              SslProtocolsTls13                       = (SslProtocols)12288;
-
 		#endregion
 
 		#region Public events
@@ -226,7 +221,7 @@ namespace Velsavo.Mqtt
 					return SslProtocols.Tls12;
 
 				case MqttConfigurationTls.TLS1_3:
-					return SslProtocolsTls13;
+					return SslProtocols.Tls13;
 			}
 
 			return SslProtocols.None;
