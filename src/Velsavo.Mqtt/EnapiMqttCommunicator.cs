@@ -562,7 +562,7 @@ namespace Velsavo.Mqtt
             /*
              * Extract data records
              */
-            MbusDatarecordCollection dataRecord     = MbusHelper.ExtractAllDataRecords(packet.PayloadBytes, 0);
+            MbusDatarecordCollection dataRecords    = MbusHelper.ExtractAllDataRecords(packet.PayloadBytes, 0);
 
 
             int? bridgeRssi                         = null;
@@ -578,7 +578,7 @@ namespace Velsavo.Mqtt
             /*
 			 * Handle bridge RSSI
 			 */
-            MbusRssiDatarecord bridgeRssiDataRecord  = dataRecord.TryFindRecord<MbusRssiDatarecord>(0, 0);
+            MbusRssiDatarecord bridgeRssiDataRecord  = dataRecords.TryFindRecord<MbusRssiDatarecord>(0, 0);
             if (bridgeRssiDataRecord != null)
             {
                 int bridgeRssiDbm                     = bridgeRssiDataRecord.Rssi;
@@ -591,7 +591,7 @@ namespace Velsavo.Mqtt
             /*
              * Handle bridge Date/Time
              */
-            MbusDateTimeFormatIDatarecord bridgeRecievedDatetimeDatarecord  = dataRecord.TryFindRecord<MbusDateTimeFormatIDatarecord>(0, 0);
+            MbusDateTimeFormatIDatarecord bridgeRecievedDatetimeDatarecord  = dataRecords.TryFindRecord<MbusDateTimeFormatIDatarecord>(0, 0);
             if (bridgeRecievedDatetimeDatarecord != null)
             {
                 DateTime bridgeReceivedAt           = bridgeRecievedDatetimeDatarecord.DateTime;
@@ -604,7 +604,7 @@ namespace Velsavo.Mqtt
             /*
              * Handle bridge device identification
              */
-            MbusFabricationNumberDatarecord bridgeIdentityDatarecord    = dataRecord.TryFindRecord<MbusFabricationNumberDatarecord>(0, 0);
+            MbusFabricationNumberDatarecord bridgeIdentityDatarecord    = dataRecords.TryFindRecord<MbusFabricationNumberDatarecord>(0, 0);
             if (bridgeIdentityDatarecord != null)
             {
                 string bridgerIdNo                  = bridgeIdentityDatarecord.FabricationNumber;
@@ -617,7 +617,7 @@ namespace Velsavo.Mqtt
             /*
              * Handle repeater relative RSSI
              */
-            MbusRelativeRssiDatarecord relativeRepeaterRssiDataRecord   = dataRecord.TryFindRecord<MbusRelativeRssiDatarecord>(0, 1);
+            MbusRelativeRssiDatarecord relativeRepeaterRssiDataRecord   = dataRecords.TryFindRecord<MbusRelativeRssiDatarecord>(0, 1);
             if (relativeRepeaterRssiDataRecord != null)
             {
                 byte relativeRepeaterRssi           = relativeRepeaterRssiDataRecord.Rssi;
@@ -634,7 +634,7 @@ namespace Velsavo.Mqtt
             /*
              * Handle repeater device identification
              */
-            MbusFabricationNumberDatarecord repeaterIdDataRecord    = dataRecord.TryFindRecord<MbusFabricationNumberDatarecord>(0, 1);
+            MbusFabricationNumberDatarecord repeaterIdDataRecord    = dataRecords.TryFindRecord<MbusFabricationNumberDatarecord>(0, 1);
             if (repeaterIdDataRecord != null)
             {
                 string repeaterIdno                 = repeaterIdDataRecord.FabricationNumber;
@@ -654,7 +654,7 @@ namespace Velsavo.Mqtt
              *
              * Adjust by decrementing length by one (should be OK for both TEST and PROD...)
              */
-            MbusWmbusDataContainerDatarecord wmbusDataContainerRecord   = dataRecord.TryFindRecord<MbusWmbusDataContainerDatarecord>(0, 0);
+            MbusWmbusDataContainerDatarecord wmbusDataContainerRecord   = dataRecords.TryFindRecord<MbusWmbusDataContainerDatarecord>(0, 0);
             if (wmbusDataContainerRecord != null)
             {
                 /*
@@ -761,9 +761,7 @@ namespace Velsavo.Mqtt
 			 * Wrap as WMBUS-packet and produce packet bytes
 			 * NOTE : Wrapping requires we use TPL SEC encryption key (and FORCE SND-UD)
 			 */
-            var bytes                               = WmbusPacketizer.GenerateSendUserDataPacket(IdentificationNumber, queryWmbusPayload, EncryptionKeyBytes).ToBytes();
-
-			return bytes;
+			return WmbusPacketizer.GenerateSendUserDataPacket(IdentificationNumber, queryWmbusPayload, EncryptionKeyBytes).ToBytes();
 		}
 
 		protected override async Task<bool> SendQueryDataObjectsPacket(byte[] packetBytes)
