@@ -219,8 +219,8 @@ namespace Velsavo.Dongle
             if (extraBytes.Length >= 4) {
               // UART output mode is CURRENT -- let's display everything included in the normal UART mode
               rssi = Convert.ToInt32((sbyte)extraBytes[extraBytes.Length - 1 - (3)]);
-              enapiModeOutputType = (EnapiMbusModeOutputType)(int)extraBytes[extraBytes.Length - 1 - (2)];
-              enapiFrameOutputFormat = (EnapiMbusFrameOutputFormat)(int)extraBytes[extraBytes.Length - 1 - (1)];
+              enapiModeOutputType = (EnapiMbusModeOutputType)extraBytes[extraBytes.Length - 1 - (2)];
+              enapiFrameOutputFormat = (EnapiMbusFrameOutputFormat)extraBytes[extraBytes.Length - 1 - (1)];
               frequencyError = Convert.ToInt32((sbyte)extraBytes[extraBytes.Length - 1 - (0)]);
               frequencyError = Convert.ToInt32(frequencyError * 1586.9140625);
               extraOffset = 4;
