@@ -202,8 +202,8 @@ namespace Velsavo.Enapi
 
             var sequenceNumberBytes = new byte[2];
             new Random().NextBytes(sequenceNumberBytes);
-            if (sequenceNumberBytes[0] == 0x7d || sequenceNumberBytes[0] == 0x7e) { sequenceNumberBytes[0] += 0x05; }
-            if (sequenceNumberBytes[1] == 0x7d || sequenceNumberBytes[1] == 0x7e) { sequenceNumberBytes[1] += 0x05; }
+            if (sequenceNumberBytes[0] == EnapiHelper.ENCODED_BYTE || sequenceNumberBytes[0] == EnapiHelper.PACKET_START_STOP_BYTE) { sequenceNumberBytes[0] += 0x05; }
+            if (sequenceNumberBytes[1] == EnapiHelper.ENCODED_BYTE || sequenceNumberBytes[1] == EnapiHelper.PACKET_START_STOP_BYTE) { sequenceNumberBytes[1] += 0x05; }
             payload.Write(sequenceNumberBytes, 0, sequenceNumberBytes.Length);
 
             var objectBytes = new MemoryStream();
@@ -284,14 +284,14 @@ namespace Velsavo.Enapi
 
                 command.RevalidatePayloadLength(packetBytes, offset, GetReceivedLengthField(command));
 
-                var standardCmdTotalPacketLength = offset + command.HeaderLength;
-                if (standardCmdTotalPacketLength > packetBytes.Length || command.PayloadLength > packetBytes.Length - standardCmdTotalPacketLength)
+                var payloadOffset = offset + command.HeaderLength;
+                if (payloadOffset > packetBytes.Length || command.PayloadLength > packetBytes.Length - payloadOffset)
                 {
                     return null;
                 }
 
                 var payloadBytes = new byte[command.PayloadLength];
-                Array.Copy(packetBytes, standardCmdTotalPacketLength, payloadBytes, 0, command.PayloadLength);
+                Array.Copy(packetBytes, payloadOffset, payloadBytes, 0, command.PayloadLength);
 
                 var totalPacketBytes = new byte[totalPacketLength];
                 Array.Copy(packetBytes, offset, totalPacketBytes, 0, totalPacketLength);
