@@ -34,7 +34,7 @@ namespace Velsavo.Enapi
         {
             var extraRoutingDataHeader = new EnapiDataExtraRoutingHeader();
 
-            extraRoutingDataHeader.Version = Convert.ToByte(bytes[bytesOffset]);
+            extraRoutingDataHeader.Version = bytes[bytesOffset];
             extraRoutingDataHeader.FromAddress = MbusHelper.BytesToIdentificationNumber(bytes, bytesOffset + 1, 4);
             extraRoutingDataHeader.InfoData = bytes[bytesOffset + 5];
             var relativeRssi = (extraRoutingDataHeader.InfoData & 0x70) >> 4;
@@ -55,15 +55,15 @@ namespace Velsavo.Enapi
             {
                 bytesOffset = bytesOffset + 8;
 
-                var extensionLength = Convert.ToByte(bytes[bytesOffset]);
+                var extensionLength = bytes[bytesOffset];
 
                 if (extensionLength >= 2)
                 {
-                    var x = ByteHelper.BytesToUnsignedShort(bytes, bytesOffset + 1, true);
-                    var deviceDaysOfWeek = Convert.ToByte((x & 0xFE) >> 1);
-                    extraRoutingDataHeader.DataFromMicroRepeater = Convert.ToBoolean((x & 0x100) >> 8);
-                    extraRoutingDataHeader.MainsConnected = Convert.ToBoolean((x & 0x200) >> 9);
-                    extraRoutingDataHeader.ListenActiveReason = Convert.ToByte((x & 0xFC00) >> 10);
+                    var extensionFlags = ByteHelper.BytesToUnsignedShort(bytes, bytesOffset + 1, true);
+                    var deviceDaysOfWeek = Convert.ToByte((extensionFlags & 0xFE) >> 1);
+                    extraRoutingDataHeader.DataFromMicroRepeater = Convert.ToBoolean((extensionFlags & 0x100) >> 8);
+                    extraRoutingDataHeader.MainsConnected = Convert.ToBoolean((extensionFlags & 0x200) >> 9);
+                    extraRoutingDataHeader.ListenActiveReason = Convert.ToByte((extensionFlags & 0xFC00) >> 10);
                     var daysOfWeekList = new List<DayOfWeek>();
                     for (int i = 0; i < 7; i++)
                     {
