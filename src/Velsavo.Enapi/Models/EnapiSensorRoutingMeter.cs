@@ -94,11 +94,11 @@ namespace Velsavo.Enapi.Models
 		{
 			var stream = new MemoryStream();
 			stream.Write(ByteHelper.UnsignedShortToBytes(Index), 0, 2);
-			byte[] packetBytes;
+			byte[] fieldBytes;
 			if (!string.IsNullOrEmpty(ManufacturerCode))
 			{
-				packetBytes = MbusHelper.ManufacturerCodeToBytes(ManufacturerCode);
-				stream.Write(packetBytes, 0, packetBytes.Length);
+				fieldBytes = MbusHelper.ManufacturerCodeToBytes(ManufacturerCode);
+				stream.Write(fieldBytes, 0, fieldBytes.Length);
 			}
 			else
 			{
@@ -106,8 +106,8 @@ namespace Velsavo.Enapi.Models
 			}
 			if (!string.IsNullOrEmpty(IdentificationNumber))
 			{
-				packetBytes = MbusHelper.IdentificationNumberToBytes(IdentificationNumber);
-				stream.Write(packetBytes, 0, packetBytes.Length);
+				fieldBytes = MbusHelper.IdentificationNumberToBytes(IdentificationNumber);
+				stream.Write(fieldBytes, 0, fieldBytes.Length);
 			}
 			else
 			{

@@ -95,8 +95,8 @@ namespace Velsavo.Enapi.Models
 			stream.Write(ByteHelper.UnsignedShortToBytes(Index), 0, 2);
 			if (!string.IsNullOrEmpty(ManufacturerCode))
 			{
-				var packetBytes = MbusHelper.ManufacturerCodeToBytes(ManufacturerCode);
-				stream.Write(packetBytes, 0, packetBytes.Length);
+				var manufacturerCodeBytes = MbusHelper.ManufacturerCodeToBytes(ManufacturerCode);
+				stream.Write(manufacturerCodeBytes, 0, manufacturerCodeBytes.Length);
 			}
 			else
 			{
@@ -104,8 +104,8 @@ namespace Velsavo.Enapi.Models
 			}
 			if (!string.IsNullOrEmpty(IdentificationNumber))
 			{
-				var packetBytes = MbusHelper.IdentificationNumberToBytes(IdentificationNumber);
-				stream.Write(packetBytes, 0, packetBytes.Length);
+				var identificationNumberBytes = MbusHelper.IdentificationNumberToBytes(IdentificationNumber);
+				stream.Write(identificationNumberBytes, 0, identificationNumberBytes.Length);
 			}
 			else
 			{
