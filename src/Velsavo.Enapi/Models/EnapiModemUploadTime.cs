@@ -144,14 +144,14 @@ namespace Velsavo.Enapi.Models
 
             ms.Write(ByteHelper.UnsignedShortToBytes(Interval, true), 0, 2);
 
-            int? fw_ver = version?.Version;
-            if (fw_ver >= 30)
+            int? firmwareVersion = version?.Version;
+            if (firmwareVersion >= 30)
             {
-                int? fw_hwModel = version?.HwModel;
-                if (fw_hwModel == 1)
+                int? hardwareModel = version?.HwModel;
+                if (hardwareModel == 1)
                 {
-                    int? fw_svn = version?.Svn;
-                    if (fw_svn >= 1012)
+                    int? svn = version?.Svn;
+                    if (svn >= 1012)
                     {
                         // Write 4 bytes for RepeatWeeklyDays
                         if (RepeatWeeklyDays.HasValue)

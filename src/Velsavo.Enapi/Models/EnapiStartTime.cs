@@ -37,13 +37,13 @@ namespace Velsavo.Enapi.Models
 			startTime.DaysOfWeek = null;
 			if (payloadLength >= 3)
 			{
-				var dayOfWeek = dataBytes[payloadOffset + 2];
-				if (dayOfWeek != 0)
+				var daysOfWeekBits = dataBytes[payloadOffset + 2];
+				if (daysOfWeekBits != 0)
 				{
 					var weekDays = new List<DayOfWeek>();
 					for (var d = 0; d < 7; d++)
 					{
-						if ((dayOfWeek & (1 << d)) > 0)
+						if ((daysOfWeekBits & (1 << d)) > 0)
 						{
 							weekDays.Add((DayOfWeek)d);
 						}
@@ -72,7 +72,7 @@ namespace Velsavo.Enapi.Models
 			{
 				if (DaysOfWeek != null)
 				{
-					byte dayValue = (byte)0;
+					byte dayValue = 0;
 					foreach (DayOfWeek day in DaysOfWeek)
 					{
 						dayValue |= (byte)(1 << (int)day);
