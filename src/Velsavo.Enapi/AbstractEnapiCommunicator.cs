@@ -279,9 +279,9 @@ namespace Velsavo.Enapi
             };
         }
 
-        public async Task<EnapiMonthlyReading> SetMonthlyReading(EnapiMonthlyReading startTime)
+        public async Task<EnapiMonthlyReading> SetMonthlyReading(EnapiMonthlyReading monthlyReading)
         {
-            var queryObject = new SetEnapiMonthlyReading(startTime.StartDayOfMonth, startTime.StartTime, startTime.ListenTime);
+            var queryObject = new SetEnapiMonthlyReading(monthlyReading.StartDayOfMonth, monthlyReading.StartTime, monthlyReading.ListenTime);
             await QueryDataObject(queryObject);
             return new EnapiMonthlyReading
             {
@@ -714,7 +714,7 @@ namespace Velsavo.Enapi
 
         public async Task<EnapiDeviceTypeSuppressionTimer> DeleteDeviceTypeSuppressionTimer(EnapiDeviceTypeSuppressionTimer deviceTypeSuppressionTimer)
         {
-            return await DeleteDeviceTypeSuppressionTimer((UInt32)deviceTypeSuppressionTimer.SlotIndex);
+            return await DeleteDeviceTypeSuppressionTimer(deviceTypeSuppressionTimer.SlotIndex);
         }
 
         public async Task<EnapiDeviceTypeSuppressionTimer> DeleteDeviceTypeSuppressionTimer(UInt32 slotIndex)

@@ -98,7 +98,7 @@ namespace Velsavo.Enapi.Models
 
         public void Replace(EnapiModbusMasterSetting newSetting)
         {
-            this.Remove((int)newSetting.Index);
+            this.Remove(newSetting.Index);
             this.Add(newSetting);
         }
 
