@@ -291,8 +291,7 @@ namespace Velsavo.Dongle
 							if (dataPacket != null)
 							{
 								//all data goes...
-								var dataSource = EnapiDataSource.Wireless;
-								ProcessDataPacket(dataPacket, dataSource);
+								ProcessDataPacket(dataPacket, EnapiDataSource.Wireless);
 							}
 							didProcessDataCmd = true;
 						}
@@ -303,8 +302,7 @@ namespace Velsavo.Dongle
 							if (wiredDataPacket != null)
 							{
 								//all data goes...
-								var dataSource = EnapiDataSource.Wired;
-								ProcessDataPacket(wiredDataPacket, dataSource);
+								ProcessDataPacket(wiredDataPacket, EnapiDataSource.Wired);
 							}
 							didProcessDataCmd = true;
 						}
@@ -321,11 +319,9 @@ namespace Velsavo.Dongle
 
 		private WmbusPacket ProcessReceivedDataPacket(EnapiPacket packet)
 		{
-			var mbusDataPacket = WmbusPacketizer.ProcessPacket(
+			return WmbusPacketizer.ProcessPacket(
 				packet.PacketBytes,
 				packet.Command.HeaderLength - packet.Command.LengthFieldLength);
-
-			return mbusDataPacket;
 		}
 
 		private WmbusPacket ProcessReceivedWiredDataPacket(EnapiPacket packet)
@@ -345,15 +341,13 @@ namespace Velsavo.Dongle
 			}
 
 			MbusLinkHeader mbusLinkHeader = MbusHelper.DecodeLinkHeader(mbusTransportHeader, Convert.ToUInt32(mbusPacket.PacketBytes.Length), mbusPacket.CField);
-			WmbusPacket mbusWiredDataPacket = new WmbusPacket()
+			return new WmbusPacket()
 			{
 				LinkHeader = mbusLinkHeader,
 				TransportHeader = mbusPacket.TransportHeader,
 				PayloadBytes = mbusPacket.PayloadBytes,
 				PacketBytes = mbusPacket.PacketBytes
 			};
-
-			return mbusWiredDataPacket;
 		}
 
 		private bool AwaitingAckNack = false;
