@@ -105,9 +105,9 @@ namespace Velsavo.Devices
                 }
                 if (idx != 0)
                 {
-                    byte[] dataBytes2 = new byte[dataBytes.Length - idx];
-                    Array.Copy(dataBytes, idx, dataBytes2, 0, dataBytes2.Length);
-                    dataBytes = dataBytes2;
+                    byte[] trimmedDataBytes = new byte[dataBytes.Length - idx];
+                    Array.Copy(dataBytes, idx, trimmedDataBytes, 0, trimmedDataBytes.Length);
+                    dataBytes = trimmedDataBytes;
                 }
 
                 MbusDeviceType deviceType = linkHeader.DeviceType;
@@ -183,8 +183,7 @@ namespace Velsavo.Devices
                             allDataRecords?.TryFindRecord<MbusSpecialSupplierInformation8BitIntegerDatarecord>();
                         if (specialSupplierInformation8BitIntegerDatarecord != null)
                         {
-                            byte antenna = specialSupplierInformation8BitIntegerDatarecord.Value;
-                            deviceEventData.Antenna = antenna;
+                            deviceEventData.Antenna = specialSupplierInformation8BitIntegerDatarecord.Value;
                         }
                     }
 
@@ -313,17 +312,15 @@ namespace Velsavo.Devices
             if (linkHeader.Version == 0x01)
             {
                 // Extract
-                ushort voltage1 = allDataRecords?.FindRecord<MbusVoltageDatarecord>()?.Value ?? 0;
-                MbusVoltageDatarecord voltage2 = allDataRecords?.FindRecord<MbusVoltageDatarecord>(FunctionFieldType.MaximumValue);
-                ushort highestVoltageLast24h = voltage2?.Value ?? 0;
+                ushort currentVoltage = allDataRecords?.FindRecord<MbusVoltageDatarecord>()?.Value ?? 0;
+                ushort highestVoltageLast24h = allDataRecords?.FindRecord<MbusVoltageDatarecord>(FunctionFieldType.MaximumValue)?.Value ?? 0;
                 byte hoursSinceHighestVoltage = allDataRecords?.FindRecord<MbusDurationDatarecord>(1, 0)?.Value ?? 0;
-                MbusVoltageDatarecord voltage3 = allDataRecords?.FindRecord<MbusVoltageDatarecord>(FunctionFieldType.MinimumValue);
-                ushort lowestVoltageLast24h = voltage3?.Value ?? 0;
+                ushort lowestVoltageLast24h = allDataRecords?.FindRecord<MbusVoltageDatarecord>(FunctionFieldType.MinimumValue)?.Value ?? 0;
                 byte hoursSinceLowestVoltage = allDataRecords?.FindRecord<MbusDurationDatarecord>(2, 0)?.Value ?? 0;
 
                 return new MbusAdConverter(linkHeader, transportHeader)
                 {
-                    CurrentVoltage = voltage1,
+                    CurrentVoltage = currentVoltage,
                     HighestVoltageLast24h = highestVoltageLast24h,
                     HoursSinceHighestVoltage = hoursSinceHighestVoltage,
                     LowestVoltageLast24h = lowestVoltageLast24h,
@@ -336,7 +333,6 @@ namespace Velsavo.Devices
         private static MbusDeviceBase ProcessDecodedSmokeDetectorEventData(MbusLinkHeader linkHeader,
             MbusTransportHeader transportHeader, MbusDatarecordCollection allDataRecords)
         {
-            string manufacturerCode = linkHeader.ManufacturerCode;
             byte version = linkHeader.Version;
 
             Logger.Info($"Processing smoke-detector data (version: {version})");
@@ -371,12 +367,12 @@ namespace Velsavo.Devices
                 // NOTE: there's some added (optional) device specific data...
                 ushort? adcBatteryRadio = null;
                 ushort? adcMicrophone = null;
-                MbusVoltageDatarecord adc1 = allDataRecords?.TryFindRecord<MbusVoltageDatarecord>(0, 2);
-                MbusVoltageDatarecord adc2 = allDataRecords?.TryFindRecord<MbusVoltageDatarecord>(0, 3);
-                if (adc1 != null && adc2 != null)
+                MbusVoltageDatarecord adcBatteryRadioRecord = allDataRecords?.TryFindRecord<MbusVoltageDatarecord>(0, 2);
+                MbusVoltageDatarecord adcMicrophoneRecord = allDataRecords?.TryFindRecord<MbusVoltageDatarecord>(0, 3);
+                if (adcBatteryRadioRecord != null && adcMicrophoneRecord != null)
                 {
-                    adcBatteryRadio = adc1.Voltage;
-                    adcMicrophone = adc2.Voltage;
+                    adcBatteryRadio = adcBatteryRadioRecord.Voltage;
+                    adcMicrophone = adcMicrophoneRecord.Voltage;
                 }
 
                 return new MbusSmokeDetectorSMK2(linkHeader, transportHeader)
@@ -401,31 +397,28 @@ namespace Velsavo.Devices
         {
             Logger.Info($"Processing room-sensor data");
 
-            string manufacturerCode = linkHeader.ManufacturerCode;
-            byte version = linkHeader.Version;
-
             double? temperature = null;
-            MbusExternalTemperatureDatarecord record1 = allDataRecords?.TryFindRecord<MbusExternalTemperatureDatarecord>(0, 0);
-            if (record1 != null)
+            MbusExternalTemperatureDatarecord temperatureRecord = allDataRecords?.TryFindRecord<MbusExternalTemperatureDatarecord>(0, 0);
+            if (temperatureRecord != null)
             {
-                temperature = record1.Temperature;
+                temperature = temperatureRecord.Temperature;
                 Logger.Info($"Extracted temp: {temperature}");
             }
 
             double? humidity = null;
-            MbusRelativeHumidity16BitIntegerDatarecord record2 = allDataRecords?.TryFindRecord<MbusRelativeHumidity16BitIntegerDatarecord>(0);
-            if (record2 != null)
+            MbusRelativeHumidity16BitIntegerDatarecord humidity16BitRecord = allDataRecords?.TryFindRecord<MbusRelativeHumidity16BitIntegerDatarecord>(0);
+            if (humidity16BitRecord != null)
             {
-                humidity = record2.RelativeHumidity;
+                humidity = humidity16BitRecord.RelativeHumidity;
                 Logger.Info($"Extracted 16-bit humidity: {humidity}");
             }
 
             if (!humidity.HasValue)
             {
-                MbusRelativeHumidity8BitIntegerDatarecord record3 = allDataRecords?.TryFindRecord<MbusRelativeHumidity8BitIntegerDatarecord>(0);
-                if (record3 != null)
+                MbusRelativeHumidity8BitIntegerDatarecord humidity8BitRecord = allDataRecords?.TryFindRecord<MbusRelativeHumidity8BitIntegerDatarecord>(0);
+                if (humidity8BitRecord != null)
                 {
-                    humidity = record3.RelativeHumidity;
+                    humidity = humidity8BitRecord.RelativeHumidity;
                     Logger.Info($"Extracted 8-bit humidity: {humidity}");
                 }
             }
@@ -434,26 +427,26 @@ namespace Velsavo.Devices
             ushort? sabotageAdcMeasured = null;
             ushort? sabotageAdcCalculated = null;
 
-            MbusVoltageDatarecord record4 = allDataRecords?.TryFindRecord<MbusVoltageDatarecord>(0);
-            if (record4 != null)
+            MbusVoltageDatarecord voltageRecord = allDataRecords?.TryFindRecord<MbusVoltageDatarecord>(0);
+            if (voltageRecord != null)
             {
-                voltage = record4.Voltage;
+                voltage = voltageRecord.Voltage;
                 Logger.Info($"Extracted Voltage: {voltage}");
             }
 
-            MbusSpecialSupplierInformation16BitIntegerDatarecord record5 = allDataRecords?
+            MbusSpecialSupplierInformation16BitIntegerDatarecord sabotageAdcMeasuredRecord = allDataRecords?
                                         .TryFindRecord<MbusSpecialSupplierInformation16BitIntegerDatarecord>(0, 1);
-            if (record5 != null)
+            if (sabotageAdcMeasuredRecord != null)
             {
-                sabotageAdcMeasured = record5.Value;
+                sabotageAdcMeasured = sabotageAdcMeasuredRecord.Value;
                 Logger.Info($"Extracted sabotage ADC measured: {sabotageAdcMeasured}");
             }
 
-            MbusSpecialSupplierInformation16BitIntegerDatarecord record6 = allDataRecords?
+            MbusSpecialSupplierInformation16BitIntegerDatarecord sabotageAdcCalculatedRecord = allDataRecords?
                                         .TryFindRecord<MbusSpecialSupplierInformation16BitIntegerDatarecord>(0, 2);
-            if (record6 != null)
+            if (sabotageAdcCalculatedRecord != null)
             {
-                sabotageAdcCalculated = record6.Value;
+                sabotageAdcCalculated = sabotageAdcCalculatedRecord.Value;
                 Logger.Info($"Extracted sabotage ADC calculated: {sabotageAdcCalculated}");
             }
 
@@ -485,16 +478,16 @@ namespace Velsavo.Devices
                 case 0x07:
                     {
                         // According to the "162168_en.pdf" do/win manual...
-                        MbusDigitalInputDatarecord record2 = allDataRecords?.FindRecord<MbusDigitalInputDatarecord>(0, 0);
-                        MbusErrorMessage16BitIntegerDatarecord record1 = allDataRecords?.FindRecord<MbusErrorMessage16BitIntegerDatarecord>(0);
-                        MbusDimensionless12DigitBcdDatarecord record3 = allDataRecords?.FindRecord<MbusDimensionless12DigitBcdDatarecord>(0, 0);
-                        MbusDimensionless12DigitBcdDatarecord record4 = allDataRecords?.FindRecord<MbusDimensionless12DigitBcdDatarecord>(0, 1);
+                        MbusDigitalInputDatarecord digitalInputRecord = allDataRecords?.FindRecord<MbusDigitalInputDatarecord>(0, 0);
+                        MbusErrorMessage16BitIntegerDatarecord errorMessageRecord = allDataRecords?.FindRecord<MbusErrorMessage16BitIntegerDatarecord>(0);
+                        MbusDimensionless12DigitBcdDatarecord internalMagnetOpeningsRecord = allDataRecords?.FindRecord<MbusDimensionless12DigitBcdDatarecord>(0, 0);
+                        MbusDimensionless12DigitBcdDatarecord externalCableOpeningsRecord = allDataRecords?.FindRecord<MbusDimensionless12DigitBcdDatarecord>(0, 1);
                         return new MbusDoorWindowMonitoringDevice(linkHeader, transportHeader)
                         {
-                            DigitalInputValue = record2.Value,
-                            ErrorFlags = record1.Value,
-                            TotalNbrOfOpeningsWithInternalMagnet = record3.Value,
-                            TotalNbrOfOpeningsWithExternalCable = record4.Value
+                            DigitalInputValue = digitalInputRecord.Value,
+                            ErrorFlags = errorMessageRecord.Value,
+                            TotalNbrOfOpeningsWithInternalMagnet = internalMagnetOpeningsRecord.Value,
+                            TotalNbrOfOpeningsWithExternalCable = externalCableOpeningsRecord.Value
                         };   
                     }
 
@@ -503,12 +496,12 @@ namespace Velsavo.Devices
                 case 0x15:
                     {
                         // According to the "162168_en.pdf" do/win manual...
-                        MbusDigitalInputDatarecord record2 = allDataRecords?.FindRecord<MbusDigitalInputDatarecord>(0, 0);
-                        MbusErrorMessage16BitIntegerDatarecord record1 = allDataRecords?.FindRecord<MbusErrorMessage16BitIntegerDatarecord>(0);
+                        MbusDigitalInputDatarecord digitalInputRecord = allDataRecords?.FindRecord<MbusDigitalInputDatarecord>(0, 0);
+                        MbusErrorMessage16BitIntegerDatarecord errorMessageRecord = allDataRecords?.FindRecord<MbusErrorMessage16BitIntegerDatarecord>(0);
                         return new MbusDryContactSensor(linkHeader, transportHeader)
                         {
-                            DigitalInputValue = record2.Value,
-                            ErrorFlags = record1.Value
+                            DigitalInputValue = digitalInputRecord.Value,
+                            ErrorFlags = errorMessageRecord.Value
                         };
                     }
             }
@@ -522,12 +515,12 @@ namespace Velsavo.Devices
             Logger.Info($"Processing leakage-sensor data");
 
             // According to the "3048423_en.pdf" leakage-sensor-probe manual...
-            MbusDigitalInputDatarecord record2 = allDataRecords?.FindRecord<MbusDigitalInputDatarecord>(0, 0);
-            MbusErrorMessage16BitIntegerDatarecord record1 = allDataRecords?.FindRecord<MbusErrorMessage16BitIntegerDatarecord>(0);
+            MbusDigitalInputDatarecord digitalInputRecord = allDataRecords?.FindRecord<MbusDigitalInputDatarecord>(0, 0);
+            MbusErrorMessage16BitIntegerDatarecord errorMessageRecord = allDataRecords?.FindRecord<MbusErrorMessage16BitIntegerDatarecord>(0);
             return new MbusLeakageSensor(linkHeader, transportHeader)
             {
-                DigitalInputMask = record2.DigitalInputMask,                
-                ErrorMessageMask = record1.ErrorMessage
+                DigitalInputMask = digitalInputRecord.DigitalInputMask,                
+                ErrorMessageMask = errorMessageRecord.ErrorMessage
             };
         }
 
@@ -700,10 +693,10 @@ namespace Velsavo.Devices
                 Logger.Info($"Extracted nbrOfPulses: {nbrOfPulses}");
 
                 ushort errorFlags = 0;
-                MbusErrorMessage16BitIntegerDatarecord record4 = allDataRecords?.TryFindRecord<MbusErrorMessage16BitIntegerDatarecord>();
-                if (record4 != null)
+                MbusErrorMessage16BitIntegerDatarecord errorFlagsRecord = allDataRecords?.TryFindRecord<MbusErrorMessage16BitIntegerDatarecord>();
+                if (errorFlagsRecord != null)
                 {
-                    errorFlags = record4.Value;
+                    errorFlags = errorFlagsRecord.Value;
                     Logger.Info($"Extracted error flags: {errorFlags}");
                 }
 
@@ -831,15 +824,13 @@ namespace Velsavo.Devices
         {
             Logger.Info("Processing unidirectional repeater data");                        
 
-            byte version = linkHeader.Version;
-
             if (allDataRecords == null)
             {
                 return null;
             }
 
             // Extract
-            MbusVersion16BitIntegerDatarecord version1 = allDataRecords?.FindRecord<MbusVersion16BitIntegerDatarecord>();
+            MbusVersion16BitIntegerDatarecord versionRecord = allDataRecords?.FindRecord<MbusVersion16BitIntegerDatarecord>();
             MbusVoltageDatarecord voltage = allDataRecords?.FindRecord<MbusVoltageDatarecord>();
             AbstractMbus16BitIntegerDatarecord nbrOfUsedRoutingSlots = allDataRecords?.TryFindRecord<MbusUsedRoutingSlotsDatarecord>();
             if (nbrOfUsedRoutingSlots == null)
@@ -849,7 +840,7 @@ namespace Velsavo.Devices
             
             return new MbusUnidirectionalRepeater(linkHeader, transportHeader)
             {
-                SvnVersion = version1.Version,
+                SvnVersion = versionRecord.Version,
                 NbrOfUsedRoutingSlots = nbrOfUsedRoutingSlots.Value,
                 CurrentBatteryVoltage = voltage.Voltage,
             };
@@ -866,7 +857,7 @@ namespace Velsavo.Devices
             }
 
             // Extract
-            MbusVersion16BitIntegerDatarecord version1 = allDataRecords?.FindRecord<MbusVersion16BitIntegerDatarecord>();
+            MbusVersion16BitIntegerDatarecord versionRecord = allDataRecords?.FindRecord<MbusVersion16BitIntegerDatarecord>();
             MbusVoltageDatarecord voltage = allDataRecords?.FindRecord<MbusVoltageDatarecord>();
             AbstractMbus16BitIntegerDatarecord nbrOfUsedRoutingSlots = allDataRecords?.TryFindRecord<MbusUsedRoutingSlotsDatarecord>();
             if (nbrOfUsedRoutingSlots == null)
@@ -879,7 +870,7 @@ namespace Velsavo.Devices
                 case 0x0B:
                     return new MbusComController(linkHeader, transportHeader)
                     {
-                        SvnVersion = version1.Version,
+                        SvnVersion = versionRecord.Version,
                         NbrOfUsedRoutingSlots = nbrOfUsedRoutingSlots.Value,
                         CurrentBatteryVoltage = voltage.Voltage
                     };
@@ -911,7 +902,7 @@ namespace Velsavo.Devices
                         return new MbusComController(linkHeader, transportHeader)
                         {
                             TotalNbrOfPacketsTransmittedOverMqtt = totalNbrOfPacketsTransmittedOverMqtt,
-                            SvnVersion = version1.Version,
+                            SvnVersion = versionRecord.Version,
                             NbrOfUsedRoutingSlots = nbrOfUsedRoutingSlots.Value,
                             CurrentBatteryVoltage = voltage.Voltage,
                             Imei = imei,
