@@ -81,15 +81,13 @@ namespace Velsavo.Devices
             var carbonDioxideField = payload?.GetField("co2_1");
             var batteryVoltageField = payload?.GetField("batt");
 
-            var device = new MiotyCarbonDioxideSensor
+            return new MiotyCarbonDioxideSensor
             {
                 Temperature = temperatureField.GetValue<double>(),
                 Humidity = humidityField.GetValue<double>(),
                 CarbonDioxide = carbonDioxideField.GetValue<ushort>(),
                 BatteryVoltage = batteryVoltageField.GetValue<double>(),
             };
-
-            return device;
         }
 
         private static MiotyDeviceBase ProcessTemperatureHumiditySensorData(MiotyPayload payload)
@@ -115,7 +113,7 @@ namespace Velsavo.Devices
             var sabotageDetectedField = payload?.GetField("sab_detected");
             var deviceNotActivatedField = payload?.GetField("device_not_activated");
 
-            var device = new MiotyTemperatureHumiditySensorDevice
+            return new MiotyTemperatureHumiditySensorDevice
             {
                 Temperature = temperature,
                 Humidity = humidity,
@@ -124,8 +122,6 @@ namespace Velsavo.Devices
                 SabotageDetected = sabotageDetectedField.GetValue<bool>(),
                 DeviceNotActivated = deviceNotActivatedField.GetValue<bool>(),
             };
-
-            return device;
         }
 
         private static MiotyDeviceBase ProcessDoorWindowDetectorData(MiotyPayload payload)
@@ -140,7 +136,7 @@ namespace Velsavo.Devices
             var sabotageDetectedInternalField = payload?.GetField("sab_detected_internal");
             var sabotageDetectedExternalField = payload?.GetField("sab_detected_external");
 
-            var device = new MiotyDoorWindowDetector
+            return new MiotyDoorWindowDetector
             {
                 TotalNbrOfOpenings = totalNbrOfOpeningsField.GetValue<uint>(),
                 InternalMagnetAlarm = internalMagnetAlarmField.GetValue<bool>(),
@@ -150,8 +146,6 @@ namespace Velsavo.Devices
                 SabotageDetectedInternal = sabotageDetectedInternalField.GetValue<bool>(),
                 SabotageDetectedExternal = sabotageDetectedExternalField.GetValue<bool>(),
             };
-
-            return device;
         }
 
         private static MiotyDeviceBase ProcessLeakageDetectorData(MiotyPayload payload)
@@ -164,7 +158,7 @@ namespace Velsavo.Devices
             var batteryVoltageField = payload?.GetField("battery_voltage");
             var deviceNotActivatedField = payload?.GetField("device_not_activated");
 
-            var device = new MiotyLeakageDetector
+            return new MiotyLeakageDetector
             {
                 LeakageDetectedNowPort1 = leakageDetectedNowPort1Field.GetValue<bool>(),
                 LeakageDetectedNowPort2 = leakageDetectedNowPort2Field.GetValue<bool>(),
@@ -172,8 +166,6 @@ namespace Velsavo.Devices
                 BatteryVoltage = batteryVoltageField.GetValue<double>(),
                 DeviceNotActivated = deviceNotActivatedField.GetValue<bool>(),
             };
-
-            return device;
         }
 
         private static MiotyDeviceBase ProcessDryContactData(MiotyPayload payload)
@@ -189,7 +181,7 @@ namespace Velsavo.Devices
             var operationYearsField = payload?.GetField("op_years");
             var batteryVoltageField = payload?.GetField("battery_voltage");
 
-            var device = new MiotyDryContactSensor
+            return new MiotyDryContactSensor
             {
                 TotalNbrOfOpeningsPort0 = totalNbrOfOpeningsPort0Field.GetValue<uint>(),
                 TotalNbrOfOpeningsPort1 = totalNbrOfOpeningsPort1Field.GetValue<uint>(),
@@ -200,8 +192,6 @@ namespace Velsavo.Devices
                 OperationYears = operationYearsField.GetValue<ushort>(),
                 BatteryVoltage = batteryVoltageField.GetValue<double>(),
             };
-
-            return device;
         }
     }
 }
