@@ -37,7 +37,7 @@ namespace Velsavo.Devices.MbusDevices
             set
             {
                 _DigitalInputValue = value;
-                AlarmStatus = Convert.ToUInt16(_DigitalInputValue & 0x00C4);
+                AlarmStatus = Convert.ToUInt16(_DigitalInputValue & (ushort)AlarmStatusType.All);
             }
         }
 

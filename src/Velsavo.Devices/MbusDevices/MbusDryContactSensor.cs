@@ -37,7 +37,7 @@ namespace Velsavo.Devices.MbusDevices
             set
             {
                 _DigitalInputValue = value;
-                DryContactInputStatus = Convert.ToUInt16(_DigitalInputValue & 0x00C4);
+                DryContactInputStatus = Convert.ToUInt16(_DigitalInputValue & (ushort)DryContactInputStatusType.All);
             }
         }
 
