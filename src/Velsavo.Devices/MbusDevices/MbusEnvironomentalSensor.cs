@@ -126,7 +126,7 @@ namespace Velsavo.Devices.MbusDevices
             bool isValid = false;
             if (this.Pressure != null)
             {
-                if (this.Pressure >= (ushort)950 && this.Pressure <= (ushort)1050)
+                if (this.Pressure >= 950 && this.Pressure <= 1050)
                 {
                     isValid = true;
                 }
@@ -186,8 +186,7 @@ namespace Velsavo.Devices.MbusDevices
 
         public override bool Validate()
         {
-            MbusEnvironmentalSensorVariant variant = this.Variant;
-            string variantName = GetVariantName(variant);
+            string variantName = GetVariantName(this.Variant);
             if (this.Variant == MbusEnvironmentalSensorVariant.Unknown)
             {
                 AddLog(string.Format("Unknown LLA version: {0}", Version));

@@ -51,7 +51,7 @@ namespace Velsavo.Devices.MbusDevices
         {
             if (this.SabotageAdcMeasured != null && this.SabotageAdcCalculated != null)
             {
-                if ((int?)this.SabotageAdcMeasured > ((int?)this.SabotageAdcCalculated + 30))
+                if (this.SabotageAdcMeasured > (this.SabotageAdcCalculated + 30))
                 {
                     return false;
                 }

@@ -32,8 +32,8 @@ namespace Velsavo.Devices.MbusDevices
         {
             this.AddLog($"Transport header status: {this.TransportStatus.ToString()}");
             this.AddHexTestResult("Device status smoke alarm", DeviceStatusSmokeAlarm);
-            this.AddVoltageTestResult("Voltage (radio)", (int)RadioVoltage);
-            this.AddVoltageTestResult("Voltage (smoke detector)", (int)SmokeDetectorVoltage);
+            this.AddVoltageTestResult("Voltage (radio)", RadioVoltage);
+            this.AddVoltageTestResult("Voltage (smoke detector)", SmokeDetectorVoltage);
             this.AddHexTestResult("Last measured senisitivity smoke level", LastMeasuredSensitivitySmokeLevel);
             this.AddQuantityTestResult("Nbr of hours until next test", NbrOfHoursUntilNextTest);
             this.AddQuantityTestResult("Nbr of hours since last test", NbrOfHoursSinceLastTest);
@@ -81,9 +81,9 @@ namespace Velsavo.Devices.MbusDevices
             }
             else 
             {
-                if (System.Convert.ToByte(TransportStatus.ManufacturerSpecificStatus & 0x04) != 0x04)
+                if ((TransportStatus.ManufacturerSpecificStatus & 0x04) != 0x04)
                 {
-                    this.AddLog($"Invalid manufacturer specific status. Measured: 0x{System.Convert.ToByte(TransportStatus.ManufacturerSpecificStatus).ToString("X2")}, expected bit 0x04 to be set (test-button not pressed?)");
+                    this.AddLog($"Invalid manufacturer specific status. Measured: 0x{TransportStatus.ManufacturerSpecificStatus.ToString("X2")}, expected bit 0x04 to be set (test-button not pressed?)");
                 }
 				else if (DeviceStatusSmokeAlarm != 0x000480A0u)
                 {

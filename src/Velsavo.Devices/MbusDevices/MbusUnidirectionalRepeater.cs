@@ -16,7 +16,7 @@ namespace Velsavo.Devices.MbusDevices
         public override bool Validate()
         {
             this.AddQuantityTestResult("Nbr of used routing slots", NbrOfUsedRoutingSlots);
-            this.AddVoltageTestResult("Current battery voltage", (int)CurrentBatteryVoltage);
+            this.AddVoltageTestResult("Current battery voltage", CurrentBatteryVoltage);
             this.AddSvnVersionTestResult(this.SvnVersion);
             return true;
         }

@@ -48,7 +48,7 @@ namespace Velsavo.Devices.MbusDevices
         {
             this.AddTemperatureTestResult(this.Temperature);
             this.AddHumidityTestResult(this.Humidity);
-            this.AddTestResult("VOC value", (int)this.Voc);
+            this.AddTestResult("VOC value", this.Voc);
             if (this.OnTimeDays != null)
             {
                 this.AddTestResult("On time", this.OnTimeDays.ToString(), "days");
@@ -61,15 +61,15 @@ namespace Velsavo.Devices.MbusDevices
             bool testSuccess = false;
             if (!IsTemperatureValid())
             {
-                this.AddLog($"Temperature is OOB. Measured: {((Double)Temperature).ToString("0.##")} C, expected: 15 - 35 C");
+                this.AddLog($"Temperature is OOB. Measured: {Temperature.ToString("0.##")} C, expected: 15 - 35 C");
             }
             else if (!IsHumidityValid())
             {
-                this.AddLog($"Humidity is OOB. Measured: {((Double)Humidity).ToString("0.#")} %, expected: 10 - 95 %");
+                this.AddLog($"Humidity is OOB. Measured: {Humidity.ToString("0.#")} %, expected: 10 - 95 %");
             }
             else if (!IsVocValid())
             {
-                this.AddLog($"VOC value is invalid. Measured: {((int)Voc)}, expected: < 500");
+                this.AddLog($"VOC value is invalid. Measured: {Voc}, expected: < 500");
             }
             else
             {
