@@ -204,16 +204,16 @@ namespace Velsavo.Mbus
                 throw new ArgumentException(Velsavo.Mbus.Resources.Mbus.InvalidManufacturerCodeLength);
             }
 
-            int v1 = (int)(manufacturerCode[0]) - 64;
-            int v2 = (int)(manufacturerCode[1]) - 64;
-            int v3 = (int)(manufacturerCode[2]) - 64;
+            int firstLetter = manufacturerCode[0] - 64;
+            int secondLetter = manufacturerCode[1] - 64;
+            int thirdLetter = manufacturerCode[2] - 64;
 
-            int v4 = v1 << 10;
-            int v5 = v2 << 5;
-            int v6 = v4 + v5 + v3;
+            int firstLetterBits = firstLetter << 10;
+            int secondLetterBits = secondLetter << 5;
+            int manuCode = firstLetterBits + secondLetterBits + thirdLetter;
 
-            byte lsb = Convert.ToByte(v6 & 0xff);
-            byte msb = Convert.ToByte(v6 >> 8);
+            byte lsb = Convert.ToByte(manuCode & 0xff);
+            byte msb = Convert.ToByte(manuCode >> 8);
 
             return new byte[] { lsb, msb };
         }
@@ -434,14 +434,14 @@ namespace Velsavo.Mbus
                     }
                 }
 
-                int idx = ix + 4 + L;
+                int checksumIndex = ix + 4 + L;
 
                 if (bytes.Length >= (ix + 6 + L))
                 {
-                    byte inputChecksum = bytes[idx];
+                    byte inputChecksum = bytes[checksumIndex];
                     byte calculatedChecksum = MbusHelper.CalculateChecksum(bytes, ix + 4, L);
 
-                    if (bytes[idx + 1] == MbusHelper.FRAME_STOP_BYTE && inputChecksum == calculatedChecksum)
+                    if (bytes[checksumIndex + 1] == MbusHelper.FRAME_STOP_BYTE && inputChecksum == calculatedChecksum)
                     {
                         MemoryStream stream = new MemoryStream();
 
@@ -449,9 +449,9 @@ namespace Velsavo.Mbus
 
                         dataStream.SetLength(0);
 
-                        if (idx + 2 < bytes.Length)
+                        if (checksumIndex + 2 < bytes.Length)
                         {
-                            dataStream.Write(bytes, idx + 2, bytes.Length - (idx + 2));
+                            dataStream.Write(bytes, checksumIndex + 2, bytes.Length - (checksumIndex + 2));
                         }
 
                         return stream.ToArray();
@@ -513,11 +513,9 @@ namespace Velsavo.Mbus
 
             int nbrOfCryptoBytes = Convert.ToInt32(transportHeader.NbrOfEncryptedBlocks) * 16;
 
-            byte[] b = new byte[nbrOfCryptoBytes];
+            byte[] cryptoBytes = new byte[nbrOfCryptoBytes];
 
-            Array.Copy(dataBytes, 0, b, 0, nbrOfCryptoBytes);
-
-            byte[] rb = null;
+            Array.Copy(dataBytes, 0, cryptoBytes, 0, nbrOfCryptoBytes);
 
             using (RijndaelManaged rm = new RijndaelManaged())
             {
@@ -531,12 +529,10 @@ namespace Velsavo.Mbus
                     using (var decryptor = rm.CreateDecryptor())
                     using (var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Write))
                     {
-                        cs.Write(b, 0, b.Length);
+                        cs.Write(cryptoBytes, 0, cryptoBytes.Length);
                         cs.FlushFinalBlock();
 
-                        rb = ms.ToArray();
-
-                        return rb;
+                        return ms.ToArray();
                     }
                 }
             }
@@ -552,16 +548,16 @@ namespace Velsavo.Mbus
                 nbrOfEncryptedBlocks++;
             }
 
-            byte[] b = new byte[nbrOfEncryptedBlocks * 16];
+            byte[] paddedBytes = new byte[nbrOfEncryptedBlocks * 16];
 
-            Array.Copy(dataBytes, 0, b, 0, dataBytes.Length);
+            Array.Copy(dataBytes, 0, paddedBytes, 0, dataBytes.Length);
 
-            for (int ix = dataBytes.Length; ix < b.Length; ix++)
+            for (int ix = dataBytes.Length; ix < paddedBytes.Length; ix++)
             {
-                b[ix] = 0x2f;
+                paddedBytes[ix] = 0x2f;
             }
 
-            byte[] rb = null;
+            byte[] encryptedBytes = null;
 
             using (RijndaelManaged rm = new RijndaelManaged())
             {
@@ -575,17 +571,17 @@ namespace Velsavo.Mbus
                     using (var encryptor = rm.CreateEncryptor())
                     using (var cs = new CryptoStream(ms, encryptor, CryptoStreamMode.Write))
                     {
-                        cs.Write(b, 0, b.Length);
+                        cs.Write(paddedBytes, 0, paddedBytes.Length);
                         cs.FlushFinalBlock();
 
-                        rb = ms.ToArray();
+                        encryptedBytes = ms.ToArray();
                     }
                 }
             }
 
             transportHeader.NbrOfEncryptedBlocks = Convert.ToByte(nbrOfEncryptedBlocks);
 
-            return rb;
+            return encryptedBytes;
         }
 
         public static bool IsPayloadEncrypted(MbusLinkHeader linkHeader, MbusTransportHeader transportHeader)
@@ -601,7 +597,7 @@ namespace Velsavo.Mbus
         {
             int dataBytesIndex = offset;
 
-            MbusDatarecordCollection drc = new MbusDatarecordCollection();
+            MbusDatarecordCollection datarecords = new MbusDatarecordCollection();
 
             while (dataBytesIndex < dataBytes.Length)
             {
@@ -611,13 +607,13 @@ namespace Velsavo.Mbus
                     break;
                 }
 
-                AbstractMbusBaseDatarecord dr = null;
+                AbstractMbusBaseDatarecord datarecord = null;
                 try
                 {
-                    int size = CreateDataRecord(dataBytes, dataBytesIndex, out dr);
-                    if (size > 0 && dr != null)
+                    int size = CreateDataRecord(dataBytes, dataBytesIndex, out datarecord);
+                    if (size > 0 && datarecord != null)
                     {
-                        drc.Add(dr);
+                        datarecords.Add(datarecord);
                         dataBytesIndex += size;
                     }
                 }
@@ -628,9 +624,9 @@ namespace Velsavo.Mbus
                 }
             }
 
-            if (drc.Count > 0)
+            if (datarecords.Count > 0)
             {
-                return drc;
+                return datarecords;
             }
 
             return null;
@@ -662,10 +658,10 @@ namespace Velsavo.Mbus
                 byte value = dataBytes[dataBytesIndex++];
                 vibBytes.Add(value);
 
-                if (Convert.ToByte(value & 0x7f) == 0x7c)
+                if (Convert.ToByte(value & 0x7f) == (byte)VifFbTypeEnum.ASCII)
                 {
-                    byte vif2 = dataBytes[dataBytesIndex];
-                    for (int vif2ix = 0; vif2ix < vif2 + 1; vif2ix++)
+                    byte asciiLength = dataBytes[dataBytesIndex];
+                    for (int asciiIx = 0; asciiIx < asciiLength + 1; asciiIx++)
                     {
                         vibBytes.Add(dataBytes[dataBytesIndex++]);
                     }
