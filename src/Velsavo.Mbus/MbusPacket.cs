@@ -6,7 +6,7 @@ namespace Velsavo.Mbus
 {
 	public class MbusPacket
 	{
-		public byte StartField { get; set; } = 0x68;
+		public byte StartField { get; set; } = MbusHelper.FRAME_START_BYTE;
 
 		/// <summary>
 		/// C-Field or control frame
@@ -49,7 +49,7 @@ namespace Velsavo.Mbus
 
 		public byte[] ToBytes()
 		{
-			// 1. Short frame handling
+			// Short frame handling
 			if (StartField == 0x10)
 			{
 				return ToShortFrameBytes();
@@ -67,7 +67,7 @@ namespace Velsavo.Mbus
 
 				stream.Write( decodedPacketBytes, 0, decodedPacketBytes.Length );
 				stream.WriteByte( MbusHelper.CalculateChecksum( decodedPacketBytes ) );
-				stream.WriteByte( 0x16 );
+				stream.WriteByte( MbusHelper.FRAME_STOP_BYTE );
 
 				return stream.ToArray();
 			}
@@ -82,7 +82,7 @@ namespace Velsavo.Mbus
 				stream.WriteByte(StartField); // Start
 				stream.Write(data, 0, data.Length); // C-Field and A-Field
 				stream.WriteByte(MbusHelper.CalculateChecksum(data)); // Checksum
-				stream.WriteByte(0x16); // Stop
+				stream.WriteByte(MbusHelper.FRAME_STOP_BYTE); // Stop
 				return stream.ToArray();
 			}
 		}
@@ -115,7 +115,7 @@ namespace Velsavo.Mbus
 
 		private static void WriteLengthHeader( MemoryStream stream, int dataLength )
 		{
-			stream.WriteByte( 0x68 );
+			stream.WriteByte( MbusHelper.FRAME_START_BYTE );
 			if( dataLength > 255 )
 			{
 				stream.WriteByte( 0xff );
@@ -126,7 +126,7 @@ namespace Velsavo.Mbus
 				stream.WriteByte( Convert.ToByte( dataLength ) );
 				stream.WriteByte( Convert.ToByte( dataLength ) );
 			}
-			stream.WriteByte( 0x68 );
+			stream.WriteByte( MbusHelper.FRAME_START_BYTE );
 		}
 
 		private static byte[] CloneBytes( byte[] bytes )

@@ -86,7 +86,7 @@ namespace Velsavo.Mbus
 			stream.WriteByte( start ); // Short start byte
 			stream.Write( data, 0, data.Length ); // C-Field and A-Field
 			stream.WriteByte( MbusHelper.CalculateChecksum( data ) );
-			stream.WriteByte( 0x16 ); // Stop byte 0x16 => End
+			stream.WriteByte( MbusHelper.FRAME_STOP_BYTE ); // Stop byte 0x16 => End
 
 			var bytes = stream.ToArray();
 
@@ -187,7 +187,7 @@ namespace Velsavo.Mbus
 			}
 
 			// M-Bus packet restricitons/validation
-			if( packetBytes[offset] != 0x68 )
+			if( packetBytes[offset] != MbusHelper.FRAME_START_BYTE )
 			{
 				return null;
 			}
@@ -219,10 +219,10 @@ namespace Velsavo.Mbus
 
 			// Checksum is located after the "data" field
 			var checksumOffset = offset + 4 + Convert.ToUInt32( packetDataLength );
-			var priorChecksum = packetBytes[checksumOffset];
-			var thisChecksum = MbusHelper.CalculateChecksum( packetBytes, Convert.ToInt32( offset + 4 ), packetDataLength );
+			var inputChecksum = packetBytes[checksumOffset];
+			var calculatedChecksum = MbusHelper.CalculateChecksum( packetBytes, Convert.ToInt32( offset + 4 ), packetDataLength );
 
-			if( packetBytes[checksumOffset + 1] != 0x16 || priorChecksum != thisChecksum )
+			if( packetBytes[checksumOffset + 1] != MbusHelper.FRAME_STOP_BYTE || inputChecksum != calculatedChecksum )
 			{
 				Logger.Warn( "Invalid M-Bus packet checksum or stop byte" );
 				return null;
@@ -289,8 +289,7 @@ namespace Velsavo.Mbus
 
 		public int ProcessPayload( byte[] payload )
 		{
-			int parsed = 0;
-			return parsed;
+			return 0;
 		}
 	}
 }

@@ -102,15 +102,13 @@ namespace Velsavo.Mbus
 
 			internal bool AddReceivedPacket( MbusTransportHeader transportHeader )
 			{
-				bool exists = false;
-
 				ReceivedPackets.Add( new ReceivedPacket()
 				{
 					Received = DateTime.Now,
 					TransportHeader = transportHeader
 				} );
 
-				return exists;
+				return false;
 			}
 
 			internal bool HasReceivedPacket( MbusTransportHeader transportHeader )
@@ -219,7 +217,7 @@ namespace Velsavo.Mbus
 			{
 				transportHeader = new MbusLongTransportHeader()
 				{
-					NWK = 0x5b,
+					NWK = ( byte )MbusNWK.SndNK,
 					ManufacturerCode = "LAS",
 					IdentificationNumber = identificationNumber,
 					AccessNumber = LastGeneratedAccessNumber,
@@ -233,7 +231,7 @@ namespace Velsavo.Mbus
 			{
 				transportHeader = new MbusTransportHeader()
 				{
-					NWK = 0x7a,
+					NWK = ( byte )MbusNWK.VariableLongFormat,
 					AccessNumber = LastGeneratedAccessNumber,
 					Mode = 0,
 					NbrOfEncryptedBlocks = 0,

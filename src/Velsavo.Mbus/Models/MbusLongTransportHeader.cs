@@ -13,7 +13,7 @@ namespace Velsavo.Mbus.Models
 	{
 		public override uint HeaderSize { get; set; } = 9 + 4;
 
-		public override byte NWK { get; set; } = 0x72;
+		public override byte NWK { get; set; } = ( byte )MbusNWK.FixedLongFormat;
 
 		public String IdentificationNumber { get; set; }
 		public String ManufacturerCode { get; set; }
