@@ -33,33 +33,33 @@ namespace Velsavo.Mbus.Models
 		{
 			get
 			{
-				UInt16 bytes = 0;
+				UInt16 configuration = 0;
 
 				if( Accessability )
 				{
-					bytes |= 0x1 << 14;
+					configuration |= 0x1 << 14;
 				}
 
 				if( Synchronised )
 				{
-					bytes |= 0x1 << 13;
+					configuration |= 0x1 << 13;
 				}
 
-				bytes |= ( UInt16 )( ( Mode << 8 ) & 0xf00 );
-				bytes |= ( UInt16 )( ( NbrOfEncryptedBlocks << 4 ) & 0xf0 );
-				bytes |= ( UInt16 )( ( ContentOfMessage << 2 ) & 0xc );
+				configuration |= ( UInt16 )( ( Mode << 8 ) & 0xf00 );
+				configuration |= ( UInt16 )( ( NbrOfEncryptedBlocks << 4 ) & 0xf0 );
+				configuration |= ( UInt16 )( ( ContentOfMessage << 2 ) & 0xc );
 
 				if( RepeaterAccess )
 				{
-					bytes |= 0x1 << 1;
+					configuration |= 0x1 << 1;
 				}
 
 				if( HopCounter )
 				{
-					bytes |= 0x1;
+					configuration |= 0x1;
 				}
 
-				return bytes;
+				return configuration;
 			}
 
 			set

@@ -28,8 +28,7 @@ namespace Velsavo.Mbus.Models.Datarecords
 
             for (int i = nbrOfBytes - 1; i >= 0; i--)
             {
-                byte b = bcdBytes[offset + i];
-                bcdString += ByteHelper.ByteToHexString(b);
+                bcdString += ByteHelper.ByteToHexString(bcdBytes[offset + i]);
             }
 
             return bcdString;

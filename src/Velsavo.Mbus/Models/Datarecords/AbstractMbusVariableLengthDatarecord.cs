@@ -157,7 +157,7 @@ namespace Velsavo.Mbus.Models.Datarecords
             Data = new byte[ValueLength];
             Array.Copy(dataBytes, offset + 1, Data, 0, ValueLength); // skipping LVAR
 
-            return Convert.ToInt32(1 + ValueLength); // adding LVAR
+            return 1 + ValueLength; // adding LVAR
         }
 
         protected virtual Int32 ConvertLvarToValueLength(byte lvar)

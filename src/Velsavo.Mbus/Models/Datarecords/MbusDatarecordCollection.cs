@@ -50,13 +50,13 @@ namespace Velsavo.Mbus.Models.Datarecords
                 {
                     if (datarecord is T)
                     {
-                        T dataRecord = datarecord as T;
+                        T typedRecord = datarecord as T;
 
-                        if (dataRecord.Dib.FunctionField == functionField &&
-                            dataRecord.Dib.StorageNumber == storageNumber &&
-                            dataRecord.Dib.Subunit == subunit)
+                        if (typedRecord.Dib.FunctionField == functionField &&
+                            typedRecord.Dib.StorageNumber == storageNumber &&
+                            typedRecord.Dib.Subunit == subunit)
                         {
-                            return dataRecord;
+                            return typedRecord;
                         }
                     }
                 }

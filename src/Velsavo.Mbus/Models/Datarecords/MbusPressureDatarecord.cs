@@ -6,7 +6,7 @@ namespace Velsavo.Mbus.Models.Datarecords
     public class MbusPressureDatarecord : AbstractMbus16BitIntegerDatarecord
     {
         public static Dib.DataCodingType DIB_DATA_CODING = Datarecords.Dib.DataCodingType.Integer16bit;
-        public static byte[] VIB_BYTES = new byte[] { 0x68 };
+        public static byte[] VIB_BYTES = new byte[] { (byte)MbusVifType.PRESSURE };
         public ushort Pressure { get; private set; }
 
         internal override int ProcessData(byte[] dataBytes, int offset)

@@ -58,9 +58,7 @@ namespace Velsavo.Mbus.Models.Datarecords
 						Array.Copy(Bytes, i+2, asciiBytes, 0, lvar);
 						Array.Reverse(asciiBytes);
 
-						string ascii = Encoding.UTF8.GetString(asciiBytes);
-
-						return ascii;
+						return Encoding.UTF8.GetString(asciiBytes);
 					}
 					catch (Exception ex)
 					{
