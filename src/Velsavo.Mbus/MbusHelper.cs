@@ -250,11 +250,11 @@ namespace Velsavo.Mbus
         {
             MemoryStream ms = new MemoryStream();
             ms.WriteByte(Convert.ToByte(header.PacketLength));
-            ms.WriteByte(Convert.ToByte(header.ControlField));
+            ms.WriteByte(header.ControlField);
 
             ms.Write(MbusHelper.ManufacturerCodeToBytes(header.ManufacturerCode), 0, 2);
             ms.Write(MbusHelper.IdentificationNumberToBytes(header.IdentificationNumber), 0, 4);
-            ms.WriteByte(Convert.ToByte(header.Version));
+            ms.WriteByte(header.Version);
             ms.WriteByte(Convert.ToByte(header.DeviceType));
             return ms.ToArray();
         }
@@ -263,7 +263,7 @@ namespace Velsavo.Mbus
         {
             MbusTransportHeader header = null;
 
-            byte networkLayerProtocolByte = Convert.ToByte(bytes[bytesOffset]);
+            byte networkLayerProtocolByte = bytes[bytesOffset];
 
             if (networkLayerProtocolByte == (byte)MbusNWK.FixedLongFormat || networkLayerProtocolByte == (byte)MbusNWK.SndNK)
             {
@@ -287,13 +287,13 @@ namespace Velsavo.Mbus
                     {
                         tpHeader.IdentificationNumber = BytesToIdentificationNumber(bytes, bytesOffset + 1);
                         tpHeader.ManufacturerCode = BytesToManufacturerCode(bytes, bytesOffset + 5);
-                        tpHeader.Version = Convert.ToByte(bytes[bytesOffset + 7]);
+                        tpHeader.Version = bytes[bytesOffset + 7];
                         tpHeader.DeviceType = (MbusDeviceType)bytes[bytesOffset + 8];
                         bytesOffset += 8;
                         header.HeaderSize += 8;
                     }
-                    header.AccessNumber = Convert.ToByte(bytes[bytesOffset + 1]);
-                    header.Status = new MbusTransportStatus(Convert.ToByte(bytes[bytesOffset + 2]));
+                    header.AccessNumber = bytes[bytesOffset + 1];
+                    header.Status = new MbusTransportStatus(bytes[bytesOffset + 2]);
 
                     ushort config = 0;
                     config += Convert.ToUInt16(bytes[bytesOffset + 3]);
@@ -307,8 +307,8 @@ namespace Velsavo.Mbus
                 case (byte)MbusNWK.ExtendedLongFormat:
                 case (byte)MbusNWK.ExtendedLongFormatEncrypted:
                     header.Configuration = 0;
-                    header.Status = new MbusTransportStatus(Convert.ToByte(bytes[bytesOffset + 1]));
-                    header.AccessNumber = Convert.ToByte(bytes[bytesOffset + 2]);
+                    header.Status = new MbusTransportStatus(bytes[bytesOffset + 1]);
+                    header.AccessNumber = bytes[bytesOffset + 2];
 
                     if (networkLayerProtocolByte == (byte)MbusNWK.CompactLongFormatEncrypted)
                     {
@@ -339,7 +339,7 @@ namespace Velsavo.Mbus
         public static byte[] EncodeTransportHeader(MbusTransportHeader header)
         {
             MemoryStream ms = new MemoryStream();
-            ms.WriteByte(Convert.ToByte(header.NWK));
+            ms.WriteByte(header.NWK);
 
             switch (header.NWK)
             {
@@ -352,11 +352,11 @@ namespace Velsavo.Mbus
                     {
                         ms.Write(MbusHelper.IdentificationNumberToBytes(tpHeader.IdentificationNumber), 0, 4);
                         ms.Write(MbusHelper.ManufacturerCodeToBytes(tpHeader.ManufacturerCode), 0, 2);
-                        ms.WriteByte(Convert.ToByte(tpHeader.Version));
+                        ms.WriteByte(tpHeader.Version);
                         ms.WriteByte(Convert.ToByte(tpHeader.DeviceType));
                     }
 
-                    ms.WriteByte(Convert.ToByte(header.AccessNumber));
+                    ms.WriteByte(header.AccessNumber);
                     ms.WriteByte(Convert.ToByte(header.Status?.Value ?? 0));
 
                     byte[] bytes = ByteHelper.UnsignedShortToBytes(header.Configuration, true);
@@ -368,7 +368,7 @@ namespace Velsavo.Mbus
                 case (byte)MbusNWK.ExtendedLongFormat:
                 case (byte)MbusNWK.ExtendedLongFormatEncrypted:
                     ms.WriteByte(Convert.ToByte(header.Status?.Value ?? 0));
-                    ms.WriteByte(Convert.ToByte(header.AccessNumber));
+                    ms.WriteByte(header.AccessNumber);
                     break;
                 default:
                     ms = null;
