@@ -19,11 +19,11 @@ namespace Velsavo.Mbus
         {
             public AbstractMbusBaseDatarecord FindMatchingDatarecord(Dib dib, Vib vib)
             {
-                foreach (DatarecordMapping drt in this)
+                foreach (DatarecordMapping mapping in this)
                 {
-                    if (drt.DataCoding == dib.DataCoding && ByteHelper.MatchesSubArray(vib.Bytes, 0, drt.Vib) == true)
+                    if (mapping.DataCoding == dib.DataCoding && ByteHelper.MatchesSubArray(vib.Bytes, 0, mapping.Vib) == true)
                     {
-                        return (AbstractMbusBaseDatarecord)Activator.CreateInstance(drt.Type);
+                        return (AbstractMbusBaseDatarecord)Activator.CreateInstance(mapping.Type);
                     }
                 }
                 return null;

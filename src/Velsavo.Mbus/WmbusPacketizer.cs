@@ -90,8 +90,7 @@ namespace Velsavo.Mbus
 
 				foreach( var packet in ReceivedPackets )
 				{
-					var comparison = packet.Received.CompareTo( deadlineTime );
-					if( comparison > 0 )
+					if( packet.Received.CompareTo( deadlineTime ) > 0 )
 					{
 						validPackets.Add( packet );
 					}
