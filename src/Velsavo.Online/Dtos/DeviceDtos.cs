@@ -116,13 +116,9 @@ namespace Velsavo.Online.Dtos
         public AllocatedAddressDto[] AllocatedAddresses { get; set; }
     }
 
-    // DeviceDto.cs
-
     public class DeviceDto : DeviceDtoBase
     {
     }
-
-    // DeviceProvisionDto.cs
 
     public class DeviceProvisionDto
     {
@@ -148,8 +144,6 @@ namespace Velsavo.Online.Dtos
 
     }
 
-    // DeviceManualProvisionDto.cs
-
     public class DeviceManualProvisionDto : DeviceProvisionDto
     {
         #region Properties
@@ -159,8 +153,6 @@ namespace Velsavo.Online.Dtos
 
         #endregion
     }
-
-    // DeviceProposedAddressDto.cs
 
     public class DeviceProposedAddressDto
     {
@@ -174,8 +166,6 @@ namespace Velsavo.Online.Dtos
 
         #endregion
     }
-
-    // DeviceTestResultDto.cs
 
     public class DeviceTestResultDto
     {

@@ -43,8 +43,6 @@ namespace  Velsavo.Online.Dtos
         public string AdditionalProp3 { get; set; }
     }
 
-    // ErrorValidationErrorDto.cs
-
     public class ErrorValidationErrorDto
     {
         [JsonProperty("message")]

@@ -47,13 +47,9 @@ namespace Velsavo.Online.Dtos
         #endregion
     }
 
-    // FirmwareListItemDto.cs
-
     public class FirmwareListItemDto : FirmwareDtoBase
     {
     }
-
-    // FirmwareDetailsDto.cs
 
     public class FirmwareDetailsDto : FirmwareDtoBase
     {

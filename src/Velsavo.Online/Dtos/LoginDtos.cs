@@ -42,8 +42,6 @@ namespace Velsavo.Online.Dtos
         public SupplierDto Supplier { get; set; }
     }
 
-    // TenantLoginInfoDto.cs
-
     public class TenantLoginInfoDto
     {
         [JsonProperty("id")]
@@ -58,8 +56,6 @@ namespace Velsavo.Online.Dtos
         [JsonProperty("creationDate")]
         public string CreationDate { get; set; }
     }
-
-    // ApplicationInfoLoginInfoDto.cs
 
     public class ApplicationInfoLoginInfoDto
     {

@@ -47,13 +47,9 @@ namespace Velsavo.Online.Dtos
         public string HardwareVersion { get; set; }
     }
 
-    // MiotyBlueprintListItemDto.cs
-
     public class MiotyBlueprintListItemDto : MiotyBlueprintDtoBase
     {
     }
-
-    // MiotyBlueprintDto.cs
 
     public class MiotyBlueprintDto : MiotyBlueprintDtoBase
     {

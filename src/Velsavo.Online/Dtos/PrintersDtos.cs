@@ -11,8 +11,6 @@ namespace Velsavo.Online.Dtos
         public List<PrinterDto> Printers { get; set; }
     }
 
-    // PrinterDto.cs
-
     public class PrinterDto : CommonIdentifiableObjectDto
     {
         [JsonProperty("name")]

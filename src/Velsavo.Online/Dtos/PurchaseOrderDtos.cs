@@ -43,8 +43,6 @@ namespace Velsavo.Online.Dtos
         public string Comment { get; set; }
     }
 
-    // PurchaseOrderListItemDto.cs
-
     public class PurchaseOrderListItemDto : PurchaseOrderDtoBase
     {
         [JsonProperty("supplierId")]
@@ -54,8 +52,6 @@ namespace Velsavo.Online.Dtos
         public string CustomerId { get; set; }
     }
 
-    // PurchaseOrderDetailsDto.cs
-
     public class PurchaseOrderDetailsDto : PurchaseOrderDtoBase
     {
         [JsonProperty("orderLines")]
@@ -64,8 +60,6 @@ namespace Velsavo.Online.Dtos
         [JsonProperty("supplier")]
         public SupplierDto Supplier { get; set; }
     }
-
-    // PurchaseOrderLineDto.cs
 
     public class PurchaseOrderLineDto : CommonIdentifiableObjectDto
     {
@@ -96,8 +90,6 @@ namespace Velsavo.Online.Dtos
         [JsonProperty("devices")]
         public List<PurchaseOrderLineDeviceDto> Devices { get; set; }
     }
-
-    // PurchaseOrderLineDeviceDto.cs
 
     public class PurchaseOrderLineDeviceDto : DeviceDtoBase
     {

@@ -2,8 +2,6 @@ namespace Velsavo.Online.Dtos
 {
     using Newtonsoft.Json;
 
-    // SupplierDto.cs
-
     public class SupplierDto : CommonIdentifiableObjectDto
     {
         [JsonProperty("companyName")]

@@ -5,8 +5,6 @@ namespace Velsavo.Online.Dtos
 {
     using Newtonsoft.Json;
 
-    // UserCredentialDto.cs
-
     public class UserCredentialDto : CommonIdentifiableObjectDto
     {
         [JsonProperty("name")]
@@ -28,8 +26,6 @@ namespace Velsavo.Online.Dtos
         public ExternalConnectionDto ExternalConnection { get; set; }
     }
 
-    // UserCredentialsMappingsDto.cs
-
     public class UserCredentialsMappingsDto
     {
         [JsonProperty("manufacturerCode")]
@@ -45,8 +41,6 @@ namespace Velsavo.Online.Dtos
         public string Version { get; set; }
     }
 
-    // ExternalConnectionDto.cs
-
     public class ExternalConnectionDto
     {
         [JsonProperty("type")]
@@ -55,8 +49,6 @@ namespace Velsavo.Online.Dtos
         [JsonProperty("settings")]
         public List<ExternalConnectionSettingDto> Settings { get; set; }
     }
-
-    // ExternalConnectionSettingDto.cs
 
     public class ExternalConnectionSettingDto
     {
