@@ -536,8 +536,7 @@ namespace Velsavo.Online
                     var responseDto = JsonConvert.DeserializeObject<DeviceDetailsResponseDto>(jsonResponse);
                     if (responseDto != null)
                     {
-                        var deviceDto = responseDto.Device;
-                        return ConvertDtoToDevice(deviceDto);
+                        return ConvertDtoToDevice(responseDto.Device);
                     }
                 }
                 catch (Exception x)
@@ -561,8 +560,7 @@ namespace Velsavo.Online
                     var responseDto = JsonConvert.DeserializeObject<DeviceDetailsResponseDto>(jsonResponse);
                     if (responseDto != null)
                     {
-                        var deviceDto = responseDto.Device;
-                        return ConvertDtoToDevice(deviceDto);
+                        return ConvertDtoToDevice(responseDto.Device);
                     }
                 }
                 catch (Exception x)
@@ -799,7 +797,7 @@ namespace Velsavo.Online
         }
         #endregion Devices
 
-        #region Miōty blueprints
+        #region Mioty blueprints
 
         public async Task<List<MiotyBlueprintListItem>> GetMiotyBlueprints(bool forceRefresh = false)
         {
@@ -884,7 +882,7 @@ namespace Velsavo.Online
             return null;
         }
 
-        #endregion Miōty blueprints
+        #endregion Mioty blueprints
 
         #region RestClient methods
 
@@ -1114,32 +1112,32 @@ namespace Velsavo.Online
         {
             if(configSettings != null && configSettings.Length != 0)
             {
-                var cts = new List<ConfigurationTemplateSettingDto>();
-                foreach (var c in configSettings)
+                var settingDtos = new List<ConfigurationTemplateSettingDto>();
+                foreach (var setting in configSettings)
                 {
                     ConfigurationTemplateSettingParentDto parent = null;
 
-                    if (c.Parent != null)
+                    if (setting.Parent != null)
                         parent = new ConfigurationTemplateSettingParentDto()
                         {
-                            Id = c.Parent.Id,
-                            index = c.Parent.Index,
+                            Id = setting.Parent.Id,
+                            index = setting.Parent.Index,
                         };
 
-                    cts.Add(new ConfigurationTemplateSettingDto()
+                    settingDtos.Add(new ConfigurationTemplateSettingDto()
                     {
-                        Id = c.Id,
-                        Name = c.Name,
-                        Description = c.Description,
-                        Type = ConfigurationTemplateSetting.ConvertSettingType(c.Type),
-                        Endianness = ConfigurationTemplateSetting.ConvertEndianness(c.Endianness),
-                        Offset = c.Offset,
-                        Length = c.Length,
-                        Value = c.Value,
+                        Id = setting.Id,
+                        Name = setting.Name,
+                        Description = setting.Description,
+                        Type = ConfigurationTemplateSetting.ConvertSettingType(setting.Type),
+                        Endianness = ConfigurationTemplateSetting.ConvertEndianness(setting.Endianness),
+                        Offset = setting.Offset,
+                        Length = setting.Length,
+                        Value = setting.Value,
                         Parent = parent
                     });
                 }
-                return JsonConvert.SerializeObject(cts);
+                return JsonConvert.SerializeObject(settingDtos);
             }
 
             return null;
@@ -1315,7 +1313,7 @@ namespace Velsavo.Online
             var encryptionKey = ConvertBase64ToBytes(deviceDto.EncryptionKey);
             var packet = ConvertBase64ToBytes(deviceDto.Packet);
 
-            var result = new Device()
+            return new Device()
             {
                 Id = deviceDto.Id,
                 Status = DeviceBase.ConvertStatus(deviceDto.Status),
@@ -1337,8 +1335,6 @@ namespace Velsavo.Online
                 FirmwareId = deviceDto.FirmwareId,
                 PacketBytes = packet,
             };
-
-            return result;
         }
 
         private byte[] ConvertBase64ToBytes(string base64String)
@@ -1429,7 +1425,7 @@ namespace Velsavo.Online
                     {
                         result.Add(new DeviceProposedAddressDto()
                         {
-                            AddressType = AddressTemplateAddressType.ConvertAddressType((AddressType?)proposedAddress.AddressType),
+                            AddressType = AddressTemplateAddressType.ConvertAddressType(proposedAddress.AddressType),
                             Value = proposedAddress.Value,
                         });
                     }
@@ -1446,17 +1442,17 @@ namespace Velsavo.Online
         {
             if(testResults != null && testResults.Length != 0)
             {
-                var list = new List<DeviceTestResultDto>();
-                foreach (var t in testResults)
+                var testResultDtos = new List<DeviceTestResultDto>();
+                foreach (var testResult in testResults)
                 {
-                    list.Add(new DeviceTestResultDto()
+                    testResultDtos.Add(new DeviceTestResultDto()
                     {
-                        Comment = t.Comment,
-                        Value = t.Value,
-                        Unit = t.Unit
+                        Comment = testResult.Comment,
+                        Value = testResult.Value,
+                        Unit = testResult.Unit
                     });
                 }
-                return JsonConvert.SerializeObject(list);
+                return JsonConvert.SerializeObject(testResultDtos);
             }
 
             return null;
