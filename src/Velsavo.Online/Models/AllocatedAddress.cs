@@ -18,7 +18,7 @@ namespace Velsavo.Online.Models
 
         public object Clone()
         {
-            var a = new AllocatedAddress()
+            return new AllocatedAddress()
             {
                 Status = this.Status,
                 AddressType = this.AddressType,
@@ -27,7 +27,6 @@ namespace Velsavo.Online.Models
                 Value = this.Value,
                 NumericValue = this.NumericValue
             };
-            return a;
         }
 
         public static AllocatedAddressStatus? ConvertStatus(int value)

@@ -59,15 +59,15 @@ namespace Velsavo.Online.Models
             variant = 0;
             if (!string.IsNullOrEmpty(articleNumber))
             {
-                string[] isplitted = articleNumber.Split('-');
-                if (isplitted != null && isplitted.Length >= 2)
+                string[] parts = articleNumber.Split('-');
+                if (parts != null && parts.Length >= 2)
                 {
-                    prefix = isplitted[0];
-                    int categoryI = 0;
-                    if (!int.TryParse(isplitted[1], out categoryI)) return false;
-                    category = EnumHelper.ParseEnum<ArticleCategory>(categoryI, ArticleCategory.Unknown);
-                    if (isplitted.Length > 2) int.TryParse(isplitted[2], out productNumber);
-                    if (isplitted.Length > 3) int.TryParse(isplitted[3], out variant);
+                    prefix = parts[0];
+                    int categoryNumber = 0;
+                    if (!int.TryParse(parts[1], out categoryNumber)) return false;
+                    category = EnumHelper.ParseEnum<ArticleCategory>(categoryNumber, ArticleCategory.Unknown);
+                    if (parts.Length > 2) int.TryParse(parts[2], out productNumber);
+                    if (parts.Length > 3) int.TryParse(parts[3], out variant);
                     return true;
                 }
             }

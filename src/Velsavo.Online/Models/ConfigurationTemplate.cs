@@ -65,7 +65,7 @@ namespace Velsavo.Online.Models
             var settingsList = new List<ConfigurationTemplateSetting>();
             foreach (var s in this.Settings) settingsList.Add(s.Clone() as ConfigurationTemplateSetting);
 
-            var ct = new ConfigurationTemplate()
+            return new ConfigurationTemplate()
             {
                 Id = this.Id,
                 Name = this.Name,
@@ -77,7 +77,6 @@ namespace Velsavo.Online.Models
                 // Settings
                 Settings = settingsList.ToArray()
             };
-            return ct;
         }
     }
 
@@ -129,9 +128,9 @@ namespace Velsavo.Online.Models
                                 }
                                 else
                                 {
-                                    if (ushort.TryParse(this.Value, out ushort value))
+                                    if (ushort.TryParse(this.Value, out ushort numericValue))
                                     {
-                                        this._valueString = value == 1 ? bool.TrueString : bool.FalseString;
+                                        this._valueString = numericValue == 1 ? bool.TrueString : bool.FalseString;
                                     }
                                     else
                                     {
@@ -281,7 +280,7 @@ namespace Velsavo.Online.Models
 
         public object Clone()
         {
-            var cts = new ConfigurationTemplateSetting()
+            return new ConfigurationTemplateSetting()
             {
                 // IdentifiableObject
                 Id = this.Id,
@@ -295,7 +294,6 @@ namespace Velsavo.Online.Models
                 Value = this.Value,
                 Parent = this.Parent?.Clone() as ConfigurationTemplateSettingParent
             };
-            return cts;
         }
     }
 
@@ -310,14 +308,13 @@ namespace Velsavo.Online.Models
 
         public object Clone()
         {
-            var cts = new ConfigurationTemplateSettingParent()
+            return new ConfigurationTemplateSettingParent()
             {
                 // IdentifiableObject
                 Id = this.Id,
                 // ConfigurationTemplateSettingParent
                 Index = this.Index
             };
-            return cts;
         }
     }
 

@@ -11,13 +11,12 @@ namespace Velsavo.Online.Models
 
         public object Clone()
         {
-            var ctr = new DeviceTestResult()
+            return new DeviceTestResult()
             {
                 Value = this.Value,
                 Unit = this.Unit,
                 Comment = this.Comment,
             };
-            return ctr;
         }
 
         public bool Equals(DeviceTestResult other)
