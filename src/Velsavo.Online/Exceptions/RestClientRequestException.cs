@@ -28,8 +28,7 @@ namespace Velsavo.Online.Exceptions
 
         private static string FormatStatus(HttpStatusCode statusCode, string reasonPhrase)
         {
-            string status = $"{(int)statusCode} {statusCode}";
-            return status;
+            return $"{(int)statusCode} {statusCode}";
         }
     }
 }

@@ -26,8 +26,7 @@ namespace Velsavo.Online.ExternalConnections
             if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
                 throw new Exception("Missing username or password in ConfigTemplate!");
 
-            bool hasUser = await HasUser(username);
-            if (hasUser)
+            if (await HasUser(username))
             {
                 await DeleteUser(username);
                 Logger.Info("Deleted old cloudmqtt user");
@@ -49,7 +48,7 @@ namespace Velsavo.Online.ExternalConnections
                 ["password"] = password,
             });
 
-            string jsonResponse = await Client.PostAsync("/user", jsonRequest);
+            await Client.PostAsync("/user", jsonRequest);
         }
 
         private async Task<bool> HasUser(string username)
@@ -91,7 +90,7 @@ namespace Velsavo.Online.ExternalConnections
                 ["write"] = allowWrites
             });
 
-            string jsonResponse = await Client.PostAsync("/acl", jsonRequest);
+            await Client.PostAsync("/acl", jsonRequest);
         }
     }
 }

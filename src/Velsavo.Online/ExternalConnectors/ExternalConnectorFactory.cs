@@ -56,8 +56,8 @@ namespace Velsavo.Online.ExternalConnectors
             string cedaloToken = externalConnection.FindSettingValue("ApiToken");
             string projectName = externalConnection.FindSettingValue("ProjectName");
             string brokerName = externalConnection.FindSettingValue("BrokerName");
-            string str_cleannRolenames = externalConnection.TryFindSettingValue("ClientRolenames", null);
-            string[] clientRolenames = str_cleannRolenames?.Split(',').
+            string clientRolenamesSetting = externalConnection.TryFindSettingValue("ClientRolenames", null);
+            string[] clientRolenames = clientRolenamesSetting?.Split(',').
                 Select(x => x.Trim()).
                 Where(x => !string.IsNullOrEmpty(x)).
                 ToArray();
