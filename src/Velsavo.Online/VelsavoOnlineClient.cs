@@ -1466,8 +1466,8 @@ namespace Velsavo.Online
             var result = new List<DeviceTestResult>();
             try
             {
-                var deviceTestResultDtoList = JsonConvert.DeserializeObject<DeviceTestResultDto[]>(json);
-                foreach (var deviceTestResultDto in deviceTestResultDtoList)
+                var deviceTestResultDtos = JsonConvert.DeserializeObject<DeviceTestResultDto[]>(json);
+                foreach (var deviceTestResultDto in deviceTestResultDtos)
                 {
                     result.Add(new DeviceTestResult()
                     {

@@ -14,7 +14,7 @@ namespace Velsavo.Online.Models
         public string Value { get; set; }
         public long NumericValue { get; set; }
 
-        // IClone
+        // ICloneable
 
         public object Clone()
         {
