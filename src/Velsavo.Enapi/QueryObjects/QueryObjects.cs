@@ -166,14 +166,14 @@ namespace Velsavo.Enapi.QueryObjects
             uint dataOffset;
             uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_MODEM_TRANSPORT_TYPE), out dataOffset, 1);
 
-            byte b = dataBytes[dataOffset];
+            byte transportType = dataBytes[dataOffset];
 
-            if (!EnumHelper.IsValidMember<EnapiModemTransportType>(b))
+            if (!EnumHelper.IsValidMember<EnapiModemTransportType>(transportType))
             {
-                throw new Exception($"Invalid transport type value {b}!");
+                throw new Exception($"Invalid transport type value {transportType}!");
             }
 
-            this.ModemTransportType = (EnapiModemTransportType)b;
+            this.ModemTransportType = (EnapiModemTransportType)transportType;
 
             return numberOfBytes;
         }
@@ -359,9 +359,9 @@ namespace Velsavo.Enapi.QueryObjects
             uint dataOffset;
             uint numberOfBytes;
             uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_MODEM_VERSION), out dataOffset, out numberOfBytes);
-            string s = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(dataOffset), Convert.ToInt32(numberOfBytes));
+            string modemVersion = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(dataOffset), Convert.ToInt32(numberOfBytes));
 
-            this.Version = s.Trim();
+            this.Version = modemVersion.Trim();
 
             return numberOfBytesReceived;
         }
@@ -471,14 +471,14 @@ namespace Velsavo.Enapi.QueryObjects
             uint dataOffset;
             uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_NETIF_POLICY), out dataOffset, 1);
 
-            byte b = dataBytes[dataOffset];
+            byte policy = dataBytes[dataOffset];
 
-            if (!EnumHelper.IsValidMember<EnapiNetworkInterfacePolicy>(b))
+            if (!EnumHelper.IsValidMember<EnapiNetworkInterfacePolicy>(policy))
             {
-                throw new Exception($"Invalid network interface policy value {b}!");
+                throw new Exception($"Invalid network interface policy value {policy}!");
             }
 
-            this.NetworkInterfacePolicy = (EnapiNetworkInterfacePolicy)b;
+            this.NetworkInterfacePolicy = (EnapiNetworkInterfacePolicy)policy;
 
             return numberOfBytes;
         }
@@ -539,14 +539,14 @@ namespace Velsavo.Enapi.QueryObjects
             uint dataOffset;
             uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_NETIF_TYPE), out dataOffset, 1);
 
-            byte b = dataBytes[dataOffset];
+            byte interfaceType = dataBytes[dataOffset];
 
-            if (!EnumHelper.IsValidMember<EnapiNetworkInterfaceType>(b))
+            if (!EnumHelper.IsValidMember<EnapiNetworkInterfaceType>(interfaceType))
             {
-                throw new Exception($"Invalid network interface value {b}!");
+                throw new Exception($"Invalid network interface value {interfaceType}!");
             }
 
-            this.NetworkInterfaceType = (EnapiNetworkInterfaceType)b;
+            this.NetworkInterfaceType = (EnapiNetworkInterfaceType)interfaceType;
 
             return numberOfBytes;
         }
@@ -578,14 +578,14 @@ namespace Velsavo.Enapi.QueryObjects
             uint dataOffset;
             uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_NETIF_USED), out dataOffset, 1);
 
-            byte b = dataBytes[dataOffset];
+            byte usedInterfaceType = dataBytes[dataOffset];
 
-            if (!EnumHelper.IsValidMember<EnapiUsedNetworkInterfaceType>(b))
+            if (!EnumHelper.IsValidMember<EnapiUsedNetworkInterfaceType>(usedInterfaceType))
             {
-                throw new Exception($"Invalid used network interface value {b}!");
+                throw new Exception($"Invalid used network interface value {usedInterfaceType}!");
             }
 
-            this.UsedNetworkInterfaceType = (EnapiUsedNetworkInterfaceType)b;
+            this.UsedNetworkInterfaceType = (EnapiUsedNetworkInterfaceType)usedInterfaceType;
 
             return numberOfBytes;
         }
@@ -714,7 +714,6 @@ namespace Velsavo.Enapi.QueryObjects
             uint dataOffset;
             uint numberOfBytes = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_NEXT_HOP_REPEATER), out dataOffset, 1 + 4);
 
-            byte id1 = dataBytes[dataOffset];
             this.NextHopRepeaterId = MbusHelper.BytesToIdentificationNumber(dataBytes, dataOffset + 1, 4);
 
             return numberOfBytes;
@@ -950,9 +949,9 @@ namespace Velsavo.Enapi.QueryObjects
 
             memoryStream.WriteByte(this.Index);
 
-            byte[] pulseMultBytes = ByteHelper.UnsignedLongToBytes(this.Pulse, true);
+            byte[] pulseBytes = ByteHelper.UnsignedLongToBytes(this.Pulse, true);
 
-            memoryStream.Write(pulseMultBytes, 0, pulseMultBytes.Length);
+            memoryStream.Write(pulseBytes, 0, pulseBytes.Length);
 
             return memoryStream.ToArray();
         }
