@@ -20,7 +20,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var i = base.ProcessResponse(version, dataBytes, dataBytesOffset);
+      var bytesProcessed = base.ProcessResponse(version, dataBytes, dataBytesOffset);
 
       if (DeviceTypeSuppressionTimer.SlotIndex == EnapiDeviceTypeSuppressionTimer.SLOT_INDEX_UNUSED)
       {
@@ -32,7 +32,7 @@ namespace Velsavo.Enapi.QueryObjects
         throw new Exception(Resources.Enapi.UnexpectedDeviceTypeInResponse);
       }
 
-      return i;
+      return bytesProcessed;
     }
   }
 }

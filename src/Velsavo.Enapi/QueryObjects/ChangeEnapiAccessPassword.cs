@@ -25,34 +25,34 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] bccOldPassword = null;
-            byte[] bccNewPassword = null;
+            byte[] bcdOldPassword = null;
+            byte[] bcdNewPassword = null;
 
             try
             {
-                bccOldPassword = ByteHelper.BcdStringToBytes(OldPassword);
-                bccNewPassword = ByteHelper.BcdStringToBytes(NewPassword);
+                bcdOldPassword = ByteHelper.BcdStringToBytes(OldPassword);
+                bcdNewPassword = ByteHelper.BcdStringToBytes(NewPassword);
             }
             catch (Exception)
             {
             }
 
-            if (bccOldPassword == null)
+            if (bcdOldPassword == null)
             {
                 throw new Exception(Resources.Enapi.InvalidPasswordFormat);
             }
 
-            if (bccNewPassword == null)
+            if (bcdNewPassword == null)
             {
                 throw new Exception(Resources.Enapi.InvalidPasswordFormat);
             }
 
-            if (bccOldPassword.Length != 4)
+            if (bcdOldPassword.Length != 4)
             {
                 throw new Exception(Resources.Enapi.InvalidPasswordLength);
             }
 
-            if (bccNewPassword.Length != 4)
+            if (bcdNewPassword.Length != 4)
             {
                 throw new Exception(Resources.Enapi.InvalidPasswordLength);
             }
@@ -60,8 +60,8 @@ namespace Velsavo.Enapi.QueryObjects
             var payloadMemoryStream = new MemoryStream();
 
             payloadMemoryStream.WriteByte(PasswordNumber);
-            payloadMemoryStream.Write(bccOldPassword, 0, bccOldPassword.Length);
-            payloadMemoryStream.Write(bccNewPassword, 0, bccNewPassword.Length);
+            payloadMemoryStream.Write(bcdOldPassword, 0, bcdOldPassword.Length);
+            payloadMemoryStream.Write(bcdNewPassword, 0, bcdNewPassword.Length);
 
             var payloadBytes = payloadMemoryStream.ToArray();
             int payloadBytesLength = payloadBytes.Length;

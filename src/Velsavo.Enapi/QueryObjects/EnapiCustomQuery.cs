@@ -56,7 +56,7 @@ namespace Velsavo.Enapi.QueryObjects
 
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
-            var headerIndexOfResponse = ValidateResponseData(
+            var headerResponseDataLength = ValidateResponseData(
                 dataBytes, dataBytesOffset, out EnapiCommand command,
                 out uint headerIndexOfPayload, out uint payloadDataLength
                 );
@@ -73,7 +73,7 @@ namespace Velsavo.Enapi.QueryObjects
                 ResponsePayload = null;
             }
 
-            return headerIndexOfResponse;
+            return headerResponseDataLength;
         }
     }
 }

@@ -205,8 +205,8 @@ namespace Velsavo.Enapi.QueryObjects
             if (String.IsNullOrWhiteSpace(this.User)) { this.User = String.Empty; };
             if (String.IsNullOrWhiteSpace(this.Password)) { this.Password = String.Empty; };
 
-            Int32? version3String = version?.Svn;
-            if (version3String < 123 && this.Password.Length > 32)
+            Int32? svn = version?.Svn;
+            if (svn < 123 && this.Password.Length > 32)
             {
                 throw new Exception("Password exceed 32 byte limit!");
             }

@@ -18,7 +18,7 @@ namespace Velsavo.Enapi.QueryObjects
      ***********************************************************************************************************************************************************************/
     internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
     {
-      var i = base.ProcessResponse(version, dataBytes, dataBytesOffset);
+      var bytesProcessed = base.ProcessResponse(version, dataBytes, dataBytesOffset);
 
       // Verify that the response is the same slot index as requested
       if (DeviceTypeSuppressionTimer.SlotIndex != RequestedSlotIndex)
@@ -26,7 +26,7 @@ namespace Velsavo.Enapi.QueryObjects
         throw new Exception(Resources.Enapi.UnexpectedSlotIndexInResponse);
       }
 
-      return i;
+      return bytesProcessed;
     }
   }
 }

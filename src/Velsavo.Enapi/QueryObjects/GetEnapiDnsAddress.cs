@@ -56,9 +56,9 @@ namespace Velsavo.Enapi.QueryObjects
                 EnapiExtentionTable2Command.ENAPI_SET_DNS_ADDRESS, 4
                 ));
 
-            var helpByteArray = ByteHelper.IpAddressToBytes(Address);
+            var addressBytes = ByteHelper.IpAddressToBytes(Address);
 
-            memoryStream.Write(helpByteArray, 0, 4);
+            memoryStream.Write(addressBytes, 0, 4);
 
             return memoryStream.ToArray();
         }

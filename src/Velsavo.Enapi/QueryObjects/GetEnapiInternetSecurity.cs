@@ -22,7 +22,7 @@ namespace Velsavo.Enapi.QueryObjects
         {
             uint dataIndex;
             uint dataTotalLength;
-            var header = ValidateResponseData(dataBytes, dataBytesOffset,
+            var responseLength = ValidateResponseData(dataBytes, dataBytesOffset,
                                                            EnapiCommand.Create(EnapiBaseCommand.ENAPI_INTERNET_SECURITY),
                                                            out dataIndex, out dataTotalLength, 1);
 
@@ -55,7 +55,7 @@ namespace Velsavo.Enapi.QueryObjects
                 SNI = (dataSni == 1);
             }
 
-            return header;
+            return responseLength;
         }
 
         public EnapiTls Tls { get; protected set; }

@@ -182,7 +182,7 @@ namespace Velsavo.Enapi.QueryObjects
                 throw new Exception(Resources.Enapi.MissingMeters);
             }
 
-            var rst = new MemoryStream();
+            var requestMemoryStream = new MemoryStream();
 
 			for (int i = 0; i < this.RequestMeters.Length && i < this.MaxNbrOfRequestMeters; i++)
 			{
@@ -192,7 +192,7 @@ namespace Velsavo.Enapi.QueryObjects
 				var meterBytes = base.GenerateRequest(version);
 				if (meterBytes != null)
 				{
-					rst.Write(meterBytes, 0, meterBytes.Length);
+					requestMemoryStream.Write(meterBytes, 0, meterBytes.Length);
 				}
 				else
 				{
@@ -206,7 +206,7 @@ namespace Velsavo.Enapi.QueryObjects
 				throw new Exception("No meters used by request");
 			}
 
-			return rst.ToArray();
+			return requestMemoryStream.ToArray();
         }
     }
 

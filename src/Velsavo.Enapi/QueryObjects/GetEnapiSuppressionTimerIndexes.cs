@@ -50,7 +50,7 @@ namespace Velsavo.Enapi.QueryObjects
       commandBytesIndex++;
       commandDataBytesTotalLength -= 1;
 
-      var list = new List<EnapiSuppressionTimerIndex>();
+      var indexes = new List<EnapiSuppressionTimerIndex>();
 
       uint suppressionTimerMinutes;
       uint indexNumber = (RequestedIndex == 0xFF) ? 0 : (uint)RequestedIndex;
@@ -58,13 +58,13 @@ namespace Velsavo.Enapi.QueryObjects
       {
         suppressionTimerMinutes = ByteHelper.BytesToUnsignedInt(dataBytes, commandBytesIndex);
         var item = new EnapiSuppressionTimerIndex { Index = indexNumber++, SuppressionTimerMinutes = suppressionTimerMinutes };
-        list.Add(item);
+        indexes.Add(item);
 
         commandBytesIndex += 4;
         commandDataBytesTotalLength -= 4;
       }
 
-      SuppressionTimerIndexes = list.ToArray();
+      SuppressionTimerIndexes = indexes.ToArray();
 
       return responseDataBytesIndex;
     }
