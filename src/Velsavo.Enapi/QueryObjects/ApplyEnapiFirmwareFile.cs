@@ -21,9 +21,7 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataIndex;
-            var dataTotalLength = ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_FW_APPLY), out dataIndex, 1);
-
-            return dataTotalLength;
+            return ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_FW_APPLY), out dataIndex, 1);
         }
 
         public EnapiUpgradeLocalFile FirmwareFile { get; protected set; }

@@ -27,9 +27,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_MAX_DEVICES, 0)).ToArray();
-
-            return request;
+            return base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_MAX_DEVICES, 0)).ToArray();
         }
         /// <summary>
         /// Process command response from supplied data.
@@ -105,9 +103,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MAX_HOPS, 0)).ToArray();
-
-            return request;
+            return base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MAX_HOPS, 0)).ToArray();
         }
         /// <summary>
         /// Process command response from supplied data.

@@ -26,9 +26,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MIN_MODEM_COMM_UPLOAD_INTERVAL, 0)).ToArray();
-
-            return request;
+            return base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MIN_MODEM_COMM_UPLOAD_INTERVAL, 0)).ToArray();
         }
         /// <summary>
         /// Process command response from supplied data.

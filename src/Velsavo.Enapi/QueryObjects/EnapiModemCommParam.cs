@@ -27,9 +27,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_PARAM, 0)).ToArray();
-
-            return request;
+            return base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_PARAM, 0)).ToArray();
         }
         /// <summary>
         /// Process command response from supplied data.
@@ -129,9 +127,7 @@ namespace Velsavo.Enapi.QueryObjects
         /// <returns>Command request byte array.</returns>
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
-            byte[] request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_SETTINGS, 0)).ToArray();
-
-            return request;
+            return base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_COMM_SETTINGS, 0)).ToArray();
         }
         /// <summary>
         /// Process command response from supplied data.
