@@ -140,11 +140,11 @@ namespace Velsavo.Enapi.QueryObjects
 			while (dataBytes.Length - dataBytesOffset > 2) //The meter-list is terminated by a 2-byte terminator
 			{
 				var enapiCommand = EnapiCommand.Create(dataBytes, dataBytesOffset);
-				var enapiSubcommand = enapiCommand.TryGetCommandByteAsEnum<EnapiExtentionTable3Command>();
+				var enapiCommandByte = enapiCommand.TryGetCommandByteAsEnum<EnapiExtentionTable3Command>();
 				//For EnapiWiredMeterRoutingSubcommand.GET the response-list contain 0 or 1 meters
 				//For EnapiWiredMeterRoutingSubcommand.FIND/FIND_NEXT the response-list contains multple meters
 
-				if (enapiSubcommand != EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_TABLE_RESPONSE)
+				if (enapiCommandByte != EnapiExtentionTable3Command.ENAPI_WIRED_SENSOR_ROUTING_TABLE_RESPONSE)
 				{
 					if (meters.Count == 0)
 					{
@@ -194,7 +194,7 @@ namespace Velsavo.Enapi.QueryObjects
 			for (int i = 0; i < RequestMeters.Length && i < MaxNbrOfRequestMeters; i++)
 			{
 				var meter = RequestMeters[i];
-				meter.Index = EnapiSensorRoutingMeter.INDEX_UNUSED; //The devices assign the meter-index
+				meter.Index = EnapiWiredMeterRouting.INDEX_UNUSED; //The devices assign the meter-index
 				RequestMeter = meter;
 
 				var partRequest = base.GenerateRequest(version);
