@@ -19,7 +19,7 @@ namespace Velsavo.Enapi.QueryObjects
       var responseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_DEVICE_TYPE_SUPPRESSION_TIMER, 0);
 
       uint commandBytesIndex;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, responseCommand, out commandBytesIndex, 1);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, responseCommand, out commandBytesIndex, 1);
 
       // Verify result
       if (dataBytes[commandBytesIndex] != 0) // 0= OK, -1=Fail
@@ -29,7 +29,7 @@ namespace Velsavo.Enapi.QueryObjects
 
       DeviceTypeSuppressionTimer = null;
 
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 }

@@ -96,13 +96,13 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes;
-            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_SETTINGS), out dataOffset, out numberOfBytes, 1);
+            uint payloadLength;
+            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_SETTINGS), out dataOffset, out payloadLength, 1);
 
             this.GprsEnabled = Convert.ToBoolean(dataBytes[dataOffset]);
             this.GprsActive = null;
 
-            if (version.Svn >= 129 && numberOfBytes > 1)
+            if (version.Svn >= 129 && payloadLength > 1)
             {
                 this.GprsActive = Convert.ToBoolean(dataBytes[dataOffset + 1]);
             }
@@ -232,10 +232,10 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes;
-            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_UPLOAD_TIME), out dataOffset, out numberOfBytes);
+            uint payloadLength;
+            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_MODEM_UPLOAD_TIME), out dataOffset, out payloadLength);
 
-            this.ModemUploadTime = EnapiModemUploadTime.CreateFromBytes(version, dataBytes, dataOffset, numberOfBytes);
+            this.ModemUploadTime = EnapiModemUploadTime.CreateFromBytes(version, dataBytes, dataOffset, payloadLength);
 
             return numberOfBytesReceived;
         }
@@ -357,9 +357,9 @@ namespace Velsavo.Enapi.QueryObjects
         internal override uint ProcessResponse(EnapiVersion version, byte[] dataBytes, uint dataBytesOffset)
         {
             uint dataOffset;
-            uint numberOfBytes;
-            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_MODEM_VERSION), out dataOffset, out numberOfBytes);
-            string modemVersion = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(dataOffset), Convert.ToInt32(numberOfBytes));
+            uint payloadLength;
+            uint numberOfBytesReceived = this.ValidateResponseData(dataBytes, dataBytesOffset, EnapiCommand.Create(EnapiBaseCommand.ENAPI_GET_MODEM_VERSION), out dataOffset, out payloadLength);
+            string modemVersion = Encoding.UTF8.GetString(dataBytes, Convert.ToInt32(dataOffset), Convert.ToInt32(payloadLength));
 
             this.Version = modemVersion.Trim();
 

@@ -39,7 +39,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
       uint commandBytesIndex;
       uint commandDataBytesTotalLength;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, out EnapiCommand responseCommand, out commandBytesIndex, out commandDataBytesTotalLength);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, out EnapiCommand responseCommand, out commandBytesIndex, out commandDataBytesTotalLength);
 
       var responseCommandAsCommand = responseCommand.TryGetCommandByteAsEnum<EnapiBaseCommand>();
 
@@ -60,7 +60,7 @@ namespace Velsavo.Enapi.QueryObjects
       {
         throw new Exception(string.Format("Invalid UPGRADE_BRIDGE response command: {0}", responseCommand));
       }
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 }

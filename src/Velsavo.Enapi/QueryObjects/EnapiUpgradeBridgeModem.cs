@@ -36,7 +36,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
       uint commandBytesIndex;
       uint commandDataBytesTotalLength;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, out EnapiCommand responseCommand, out commandBytesIndex, out commandDataBytesTotalLength);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, out EnapiCommand responseCommand, out commandBytesIndex, out commandDataBytesTotalLength);
 
       var responseCommandAsCommand = responseCommand.TryGetCommandByteAsEnum<EnapiBaseCommand>();
 
@@ -57,7 +57,7 @@ namespace Velsavo.Enapi.QueryObjects
       {
         throw new Exception(string.Format("Invalid UPGRADE_MODEM response command: {0}", responseCommand));
       }
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 }

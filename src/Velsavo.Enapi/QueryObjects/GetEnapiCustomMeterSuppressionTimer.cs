@@ -40,9 +40,9 @@ namespace Velsavo.Enapi.QueryObjects
     {
       var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_CUSTOM_METER_SUPPRESSION_TIMER, 0);
       uint commandBytesIndex, commandDataBytesTotalLength;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, out commandDataBytesTotalLength, 9);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, out commandDataBytesTotalLength, 9);
       CustomMeterSuppressionTimer = EnapiCustomMeterSuppressionTimer.CreateFromBytes(version, dataBytes, commandBytesIndex, commandDataBytesTotalLength);
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 }

@@ -25,9 +25,9 @@ namespace Velsavo.Enapi.QueryObjects
     {
       var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_INTERNAL_SUPPRESSION_TIMER, 0);
       uint commandBytesIndex;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 1);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 1);
       SuppressionTimer = (EnapiInternalSuppressionTimer)dataBytes[commandBytesIndex];
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 }

@@ -38,7 +38,7 @@ namespace Velsavo.Enapi.QueryObjects
       var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SUPPRESSION_TIMER_INDEXES, 0);
       uint commandBytesIndex;
       uint commandDataBytesTotalLength;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, out commandDataBytesTotalLength);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, out commandDataBytesTotalLength);
 
       var responseRequestedIndex = dataBytes[commandBytesIndex];
       
@@ -66,7 +66,7 @@ namespace Velsavo.Enapi.QueryObjects
 
       SuppressionTimerIndexes = indexes.ToArray();
 
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 }

@@ -25,7 +25,7 @@ namespace Velsavo.Enapi.QueryObjects
     {
       var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_GET_TRANSPORT_TYPE_TEMPLATE, 0);
       uint commandBytesIndex;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 3);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 3);
 
       TransportTypeTemplates = new EnapiTransportTypeTemplates
       {
@@ -34,7 +34,7 @@ namespace Velsavo.Enapi.QueryObjects
         HttpTransportTypeTemplate = (EnapiHttpTransportTypeTemplate)dataBytes[commandBytesIndex + 2]
       };
 
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 

@@ -28,9 +28,9 @@ namespace Velsavo.Enapi.QueryObjects
     {
       var expectedResponseCommand = EnapiCommand.Create(EnapiBaseCommand.ENAPI_TX_INTERVAL, 0);
       uint commandBytesIndex;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 2);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 2);
       TxInterval = ByteHelper.BytesToUnsignedShort(dataBytes, commandBytesIndex);
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 

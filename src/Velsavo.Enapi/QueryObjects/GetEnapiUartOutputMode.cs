@@ -25,9 +25,9 @@ namespace Velsavo.Enapi.QueryObjects
     {
       var expectedResponseCommand = EnapiCommand.Create(EnapiBaseCommand.ENAPI_UART_OUTPUT_MODE, 0);
       uint commandBytesIndex;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 1);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 1);
       UartOutputMode = (EnapiUartOutputMode)dataBytes[commandBytesIndex];
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 

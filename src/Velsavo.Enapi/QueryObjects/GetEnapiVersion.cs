@@ -53,7 +53,7 @@ namespace Velsavo.Enapi.QueryObjects
       uint commandBytesIndex;
 
       uint commandDataBytesTotalLength;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, out EnapiCommand responseCommand, out commandBytesIndex, out commandDataBytesTotalLength);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, out EnapiCommand responseCommand, out commandBytesIndex, out commandDataBytesTotalLength);
 
       var responseCommandAsCommand = responseCommand.TryGetCommandByteAsEnum<EnapiBaseCommand>();
 
@@ -76,7 +76,7 @@ namespace Velsavo.Enapi.QueryObjects
         throw new Exception(string.Format("Invalid AES KEY response command: {0}", responseCommand));
       }
 
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 }

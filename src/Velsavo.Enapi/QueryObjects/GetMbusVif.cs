@@ -48,7 +48,7 @@ namespace Velsavo.Enapi.QueryObjects
 
       var expectedResponseCommand = EnapiCommand.Create(EnapiBaseCommand.ENAPI_VIF, 0);
       uint commandBytesIndex;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 2);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 2);
 
       // Parse response
 
@@ -76,7 +76,7 @@ namespace Velsavo.Enapi.QueryObjects
       Vif = new MbusVif() { Type = responsevifType, Value = responsevifByte };
 
 
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 

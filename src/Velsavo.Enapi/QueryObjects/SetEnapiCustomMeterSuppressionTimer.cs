@@ -39,9 +39,9 @@ namespace Velsavo.Enapi.QueryObjects
     {
       var expectedResponseCommand = EnapiCommand.Create(EnapiExtentionTable3Command.ENAPI_SET_CUSTOM_METER_SUPPRESSION_TIMER, 0);
       uint commandBytesIndex;
-      var responseDataBytesIndex = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 2);
+      var responseLength = ValidateResponseData(dataBytes, dataBytesOffset, expectedResponseCommand, out commandBytesIndex, 2);
       NbrOfAffectedSlots = Convert.ToUInt32(dataBytes[commandBytesIndex]);
-      return responseDataBytesIndex;
+      return responseLength;
     }
   }
 }
