@@ -76,8 +76,8 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             MemoryStream request = base.GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_METER_ID, 4));
-            byte[] bytes = MbusHelper.IdentificationNumberToBytes(this.MeterId);
-            request.Write(bytes, 0, bytes.Length);
+            byte[] meterIdBytes = MbusHelper.IdentificationNumberToBytes(this.MeterId);
+            request.Write(meterIdBytes, 0, meterIdBytes.Length);
 
             return request.ToArray();
         }

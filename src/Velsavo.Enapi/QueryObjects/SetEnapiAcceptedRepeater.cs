@@ -26,8 +26,8 @@ namespace Velsavo.Enapi.QueryObjects
             var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_ACCEPT, 5));
             memoryStreamRequest.WriteByte(Index);
             // insert Id
-            var bytes = MbusHelper.IdentificationNumberToBytes(RepeaterId);
-            memoryStreamRequest.Write(bytes, 0, bytes.Length);
+            var repeaterIdBytes = MbusHelper.IdentificationNumberToBytes(RepeaterId);
+            memoryStreamRequest.Write(repeaterIdBytes, 0, repeaterIdBytes.Length);
             return memoryStreamRequest.ToArray();
         }
     }

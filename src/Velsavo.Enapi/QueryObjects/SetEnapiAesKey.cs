@@ -29,10 +29,10 @@ namespace Velsavo.Enapi.QueryObjects
         internal override byte[] GenerateRequest(EnapiVersion version)
         {
             var memoryStreamRequest = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiBaseCommand.ENAPI_SET_AES_KEY, 16));
-            var bytes = ByteHelper.HexStringToBytes(AesKey);
-            if (bytes == null || bytes.Length != 16) throw new Exception(Resources.Enapi.InvalidEncryptionKeyLength);
+            var aesKeyBytes = ByteHelper.HexStringToBytes(AesKey);
+            if (aesKeyBytes == null || aesKeyBytes.Length != 16) throw new Exception(Resources.Enapi.InvalidEncryptionKeyLength);
             // insert AES key
-            memoryStreamRequest.Write(bytes, 0, bytes.Length);
+            memoryStreamRequest.Write(aesKeyBytes, 0, aesKeyBytes.Length);
             return memoryStreamRequest.ToArray();
         }
 
@@ -49,9 +49,9 @@ namespace Velsavo.Enapi.QueryObjects
                     case EnapiBaseCommand.ENAPI_AES_KEY:
                         if (payloadLength < 16) throw new Exception("Insufficent AES key payload!");
                         // get AES key
-                        var bytes = new byte[16];
-                        Array.Copy(dataBytes, payloadOffset, bytes, 0, 16);
-                        AesKey = ByteHelper.BytesToHexString(bytes);
+                        var aesKeyBytes = new byte[16];
+                        Array.Copy(dataBytes, payloadOffset, aesKeyBytes, 0, 16);
+                        AesKey = ByteHelper.BytesToHexString(aesKeyBytes);
                         break;
                     case EnapiBaseCommand.ENAPI_AES_KEY_CHANGED:
                         if (payloadLength < 1) throw new Exception("Insufficent payload!");

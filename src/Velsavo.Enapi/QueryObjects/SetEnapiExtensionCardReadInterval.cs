@@ -14,8 +14,8 @@ namespace Velsavo.Enapi.QueryObjects
         {
             var request = GenerateRequestMemoryStream(EnapiCommand.Create(EnapiExtentionTable1Command.ENAPI_SET_EXTENSIONCARD_READ_INTERVAL, 4));
 
-            var dataBytes = ByteHelper.UnsignedIntToBytes(Interval);
-            request.Write(dataBytes, 0, dataBytes.Length);
+            var intervalBytes = ByteHelper.UnsignedIntToBytes(Interval);
+            request.Write(intervalBytes, 0, intervalBytes.Length);
 
             return request.ToArray();
         }
