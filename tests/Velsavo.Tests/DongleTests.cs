@@ -16,7 +16,8 @@ namespace Velsavo.Tests
         {
             var dongle = new GatewayDevice();
             if (meter != null) { dongle.Meters.Add(meter); }
-            var transport = new GatewaySerialTransport(dongle, "ttyACM0");
+            // The dongle ACKs a radio frame only after sending it; the communicator starts waiting for that ACK once its write returns
+            var transport = new GatewaySerialTransport(dongle, "ttyACM0") { AnswerDelayMillis = 100 };
             var communicator = new EnapiDongleCommunicator(transport) { DefaultFinalTimeoutMillis = 1000 };
             await communicator.ConnectAsync(new SerialConfiguration("ttyACM0"));
             return (communicator, transport);
